@@ -1,0 +1,9 @@
+/// <summary>
+/// Cursor appearance modes.
+/// </summary>
+public enum ECursorType
+{
+    CursorNormal,
+    CursorAction,
+    CursorMove
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A value read freshly on each call.
+/// </summary>
+public interface IUnityLiveVariable<T>
+{
+    T GetValue();
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Leaderboard time and population scope.
+/// </summary>
+public enum LeaderboardScope
+{
+	GlobalAllTime,
+	GlobalWeek,
+	GlobalDay,
+	FriendsAllTime
+}

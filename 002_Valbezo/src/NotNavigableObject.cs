@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker: colliders carrying this are never picked as navigation targets.
+/// </summary>
+public class NotNavigableObject : MonoBehaviour {
+}

@@ -1,0 +1,9 @@
+using Valbezo;
+using UnityEngine;
+
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class RendererLayer : MonoBehaviour {
+}

@@ -1,0 +1,8 @@
+using Valbezo;
+using UnityEngine;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class SortingLayerExposed : MonoBehaviour {
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to UIButtonMessage.
+/// </summary>
+public class UIButtonMessageValbezo : UIButtonMessage {
+
+}

@@ -1,0 +1,11 @@
+namespace Valbezo
+{
+    /// <summary>
+    /// Direction in which to read more ranking rows.
+    /// </summary>
+    public enum ERankingReaderDirection
+    {
+        Up,
+        Down
+    }
+}

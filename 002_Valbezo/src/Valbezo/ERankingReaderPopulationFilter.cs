@@ -1,0 +1,13 @@
+namespace Valbezo
+{
+    /// <summary>
+    /// Which players a ranking page covers.
+    /// </summary>
+    public enum ERankingReaderPopulationFilter
+    {
+        WorldAroundMe,
+        FriendsAroundMe,
+        WorldTop,
+        FriendsTop
+    }
+}

@@ -1,0 +1,13 @@
+namespace Valbezo
+{
+    /// <summary>
+    /// Time span of a ranking query.
+    /// </summary>
+    public enum ERankingReaderSpanFilter
+    {
+        Day,
+        Week,
+        Month,
+        All
+    }
+}

@@ -1,0 +1,11 @@
+namespace Valbezo
+{
+    /// <summary>
+    /// Achievement and leaderboard IDs.
+    /// </summary>
+    public interface IUserGameCenterConfig
+    {
+        string[] Achievements { get; }
+        string[] Leaderboards { get; }
+    }
+}

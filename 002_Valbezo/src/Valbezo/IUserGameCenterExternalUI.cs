@@ -1,0 +1,10 @@
+namespace Valbezo
+{
+    /// <summary>
+    /// Shows the platform game center screen.
+    /// </summary>
+    internal interface IUserGameCenterExternalUI
+    {
+        void ShowGameCenterUI();
+    }
+}
