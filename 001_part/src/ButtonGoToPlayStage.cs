@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using UI;
 using Valbezo;
 
 public class ButtonGoToPlayStage : ButtonMenuTransition

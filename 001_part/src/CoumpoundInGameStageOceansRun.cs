@@ -220,10 +220,10 @@ public class CoumpoundInGameStageOceansRun : PausableStage
         level = level < 0 ? 0 : level;
         _leaderboardModel = new LeaderboardModelController("level" + level.ToString("000") + "BestScore",
                                                             20,
-                                                            new Valbezo.RankingReaderFilter(Valbezo.ERankingReaderPopulationFilter.FRIENDS, 
-                                                                                          Valbezo.ERankingReaderSpanFilter.ALL_TIME),
-                                                            new Valbezo.RankingReaderFilter(Valbezo.ERankingReaderPopulationFilter.COUNTRY,
-                                                                                          Valbezo.ERankingReaderSpanFilter.ALL_TIME));
+                                                            new Valbezo.RankingReaderFilter(Valbezo.ERankingReaderPopulationFilter.FriendsAroundMe, 
+                                                                                          Valbezo.ERankingReaderSpanFilter.All),
+                                                            new Valbezo.RankingReaderFilter(Valbezo.ERankingReaderPopulationFilter.WorldAroundMe,
+                                                                                          Valbezo.ERankingReaderSpanFilter.All));
 
         ResetMenusStages();
 

@@ -25,27 +25,27 @@ public class DebugConsoleOceanRunCheats : MonoBehaviour
         // Levels below the count get 4 pieces, bounded by the total number of levels inclusive.
         for (int i = 0; i < totalLevelCompleted && i <= InGameStageOceanRun.Instance.TotalNumberOfLevels; i++)
         {
-            UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.User, "level" + i + "NumberOfPiecesCollected", 4);
+            UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "level" + i + "NumberOfPiecesCollected", 4);
         }
 
         if (totalLevelCompleted <= InGameStageOceanRun.Instance.TotalNumberOfLevels)
         {
             // The level at index totalLevelCompleted gets the given partial progress, if it is in
             // range.
-            UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.User, "level" + totalLevelCompleted + "NumberOfPiecesCollected", levelProgression);
+            UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "level" + totalLevelCompleted + "NumberOfPiecesCollected", levelProgression);
         }
 
         // Later levels are reset to 0 pieces so older progress does not linger.
         for (int i = totalLevelCompleted + 1; i <= InGameStageOceanRun.Instance.TotalNumberOfLevels; i++)
         {
-            UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.User, "level" + i + "NumberOfPiecesCollected", 0);
+            UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "level" + i + "NumberOfPiecesCollected", 0);
         }
     }
 
     public void UnLockEpisode(object[] args)
     {
         // The episode is marked as unlocked by in-app purchase, keyed by the raw argument text.
-        UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.User, "episode" + args[0].ToString() + "UnlockedType", "InApp");
+        UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "episode" + args[0].ToString() + "UnlockedType", "InApp");
     }
 
     public void TestFbRequestForHelp(object[] args)

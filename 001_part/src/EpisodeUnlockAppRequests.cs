@@ -129,7 +129,7 @@ public class EpisodeUnlockAppRequests : MonoBehaviour
 		FacebookSystem.Instance.AppRequestHelper.ShowAppRequestDialog(
 			ValbezoLocManager.GetLocalisation( "Unlock_Episode" + episode + "_HelpResponse_Dialog_Message"),
 			ids.ToArray(), 
-			FacebookAppRequest.FacebookAppRequestFilter.NONE, // No filter 
+			FacebookAppRequest.FacebookAppRequestFilter.all, // No filter 
 			null,
 			null, // No recipient limit
 			"helpResponse" + episode, // Request data = episode index
@@ -253,7 +253,7 @@ public class EpisodeUnlockAppRequests : MonoBehaviour
 		FacebookSystem.Instance.AppRequestHelper.ShowAppRequestDialog(
 			ValbezoLocManager.GetLocalisation ("Unlock_Episode_HelpRequest_Dialog_Message"), 
 			null,
-			FacebookAppRequest.FacebookAppRequestFilter.NONE,
+			FacebookAppRequest.FacebookAppRequestFilter.all,
 			new []{"me"},
 			null, // No recipient limit
 			"helpRequest" + episodeIndex, // Request data = episode index

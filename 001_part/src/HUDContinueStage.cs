@@ -43,7 +43,7 @@ public class HUDContinueStage : MenuStage
 
 			// The video offer is made at most once per HighLevelGameFlow flag; later losses go
 			// straight to the paid option.
-			bool _bTryWatchVideoBeforeBuy = !HighLevelGameFlow.WatchVideoHasBeenProposedToContinue && Ads.Instance.IsRewardedAdsAvailable(ERewardedAdsType.Continue);
+			bool _bTryWatchVideoBeforeBuy = !HighLevelGameFlow.WatchVideoHasBeenProposedToContinue && Ads.Instance.IsRewardedAdsAvailable(ERewardedAdsType.E_REWARDED_ADS_TYPE_OFFER_VIDEO);
 			ValbezoDebug.Log("[Continue] Try watch video = " + _bTryWatchVideoBeforeBuy.ToString());
 
 			_buyContainer.SetActive(!_bTryWatchVideoBeforeBuy);
@@ -112,13 +112,13 @@ public class HUDContinueStage : MenuStage
 	public void WatchAVideoToContinue()
 	{
 		_bDisplayingVideo = true;
-		Ads.Instance.ShowRewardedAds(ERewardedAdsType.Continue, false, (bool _bSuccess) => {
+		Ads.Instance.ShowRewardedAds(ERewardedAdsType.E_REWARDED_ADS_TYPE_OFFER_VIDEO, false, (bool _bSuccess) => {
 			_bDisplayingVideo = false;
 			if (_bSuccess)
 			{
 				// Only the first offer with a positive amount is spent, and one offer buys one
 				// continue.
-				Ads.Instance.CheckRewardedCoinsOnAds(ERewardedAdsType.Continue, (List<OfferData> _offers) =>
+				Ads.Instance.CheckRewardedCoinsOnAds(ERewardedAdsType.E_REWARDED_ADS_TYPE_OFFER_VIDEO, (List<OfferData> _offers) =>
 				{
 					if (_offers.Count > 0)
 					{

@@ -228,7 +228,7 @@ public class HUDPlayStage : SlidableMenuStage
                 string episodeType;
                 // Episode 0 never shows the popup. It also stays hidden when no unlock type was
                 // saved for the episode.
-                if(episodeIndex > 0 && UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.E_SCORE, "episode" + episodeIndex + "UnlockedType", out episodeType))
+                if(episodeIndex > 0 && UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.E_PRODUCTION, "episode" + episodeIndex + "UnlockedType", out episodeType))
                 {
                     NotificationsManager.AskForPopup(_congratulationPopup, new object[] {
                         episodeIndex,
@@ -299,7 +299,7 @@ public class HUDPlayStage : SlidableMenuStage
         else
         {
             InGameStageOceanRun.Instance.SetLevelIndex(levelIndex);
-            ParentStage.GoToStage("InGameStageDelayed");
+            ((SubStageInterface)ParentStage).GoToStage("InGameStageDelayed");
         }
     }
 

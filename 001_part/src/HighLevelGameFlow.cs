@@ -549,7 +549,7 @@ public static class HighLevelGameFlow
 	private static void OnInAppPurchase(string inAppName, Valbezo.Shop.EPurchaseResult result)
 	{
 		// Only successful purchases are counted and logged.
-		if (result != Valbezo.Shop.EPurchaseResult.E_OK)
+		if (result != Valbezo.Shop.EPurchaseResult.SUCCESS)
 		{
 			return;
 		}
@@ -1517,7 +1517,7 @@ public static class HighLevelGameFlow
             UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "level" + levelIndex.ToString("000") + "BestScore", score);
 
             UserGameCenter ugc = UserGameCenter.Instance;
-            if (ugc != null && ugc.HasFeature(EUserGameCenterFeatures.Score))
+            if (ugc != null && ugc.HasFeature(EUserGameCenterFeatures.LeaderboardsWriter))
             {
                 _currentBestScoreSubmitionState = BestScoreSubmitionState.Submitting;
                 ugc.SubmitRanking("level" + levelIndex.ToString("000") + "BestScore", (long)score, BestScoreSubmitted);
@@ -1545,7 +1545,7 @@ public static class HighLevelGameFlow
 
         UserGameCenter ugc = UserGameCenter.Instance;
 
-        if (ugc != null && ugc.HasFeature(EUserGameCenterFeatures.Score))
+        if (ugc != null && ugc.HasFeature(EUserGameCenterFeatures.LeaderboardsWriter))
         {
             _currentBestScoreSubmitionState = BestScoreSubmitionState.Submitting;
             ugc.SubmitRanking("totalBestScore", totalBestScore, delegate(EUserGameCenterResult result2) 

@@ -41,17 +41,17 @@ public class LeaderboardItem : MonoBehaviour
         // used for other players.
         switch(row.userLinkType)
         {
-            case EUserLinkType.PLAYER:
+            case EUserLinkType.Me:
             {
                 color = _playerColor;
                 break;
             }
-            case EUserLinkType.FRIEND:
+            case EUserLinkType.Friend:
             {
                 color = _friendColor;
                 break;
             }
-            case EUserLinkType.OTHER:
+            case EUserLinkType.Other:
             {
                 color = _otherColor;
                 break;

@@ -40,7 +40,7 @@ public class LivesDisplayer : MonoBehaviour
         if ((System.DateTime.Now - _rewardedAdsLastCheck).TotalSeconds > _rewardedAdsCheckDelay)
         {
             _rewardedAdsLastCheck = System.DateTime.Now;
-            _rewardedAdsAvailable = Ads.Instance.IsRewardedAdsAvailable(ERewardedAdsType.All);
+            _rewardedAdsAvailable = Ads.Instance.IsRewardedAdsAvailable(ERewardedAdsType.E_REWARDED_ADS_TYPE_ANY);
         }        
     }
 
@@ -151,7 +151,7 @@ public class LivesDisplayer : MonoBehaviour
     void OnClickFree()
     {
         HighLevelGameFlow.AnalyticsAdsDisplayOfferWall();
-        Ads.Instance.ShowRewardedAds(ERewardedAdsType.Video, true, CallbackToCheckCoins);
+        Ads.Instance.ShowRewardedAds(ERewardedAdsType.E_REWARDED_ADS_TYPE_OFFER_VIDEO, true, CallbackToCheckCoins);
     }
 
     /// <summary>
@@ -162,7 +162,7 @@ public class LivesDisplayer : MonoBehaviour
     {
         if (result)
         {
-            Ads.Instance.CheckRewardedCoinsOnAds(ERewardedAdsType.All, CallbackToSaveCoins);
+            Ads.Instance.CheckRewardedCoinsOnAds(ERewardedAdsType.E_REWARDED_ADS_TYPE_ANY, CallbackToSaveCoins);
         }     
     }
 
@@ -191,7 +191,7 @@ public class LivesDisplayer : MonoBehaviour
         EUserSettingsResult result = UserSettingsSystem.Instance.Save();
 
         // Spend coins only if saving is sucessfull
-        if(result == EUserSettingsResult.OK)
+        if(result == EUserSettingsResult.Success)
         {
             Ads.Instance.SpendRewardCoins(list);
         }

@@ -336,14 +336,14 @@ public class MainCharacterOceanRun : MonoBehaviour
                 {
                     keyRepeated = IsKeyRepeated(KeyCode.UpArrow);
                     return keyRepeated || Input.GetKeyDown(KeyCode.UpArrow) ||
-                    Input.GetKeyDown(Valbezo.ControllerPlugged.GetCode(Valbezo.ControllerPlugged.GameInput.RUN_UP)) ||
+                    Input.GetKeyDown(Valbezo.ControllerPlugged.GetCode(Valbezo.ControllerPlugged.GameInput.UPBUTTON)) ||
                     (_hasJustExitedDeadZone && _direction == Direction.UP);
                 }
             case CharacterInput.DOWN:
                 {
                     keyRepeated = IsKeyRepeated(KeyCode.DownArrow);
                     return keyRepeated || Input.GetKeyDown(KeyCode.DownArrow) ||
-                    Input.GetKeyDown(Valbezo.ControllerPlugged.GetCode(Valbezo.ControllerPlugged.GameInput.RUN_DOWN)) ||
+                    Input.GetKeyDown(Valbezo.ControllerPlugged.GetCode(Valbezo.ControllerPlugged.GameInput.DOWNBUTTON)) ||
                     (_hasJustExitedDeadZone && _direction == Direction.DOWN);
                 }
             case CharacterInput.RIGHT:

@@ -1,4 +1,3 @@
-using Valbezo.Interval;
 using Valbezo;
 using UnityEngine;
 

@@ -16,7 +16,7 @@ public class OfferwallButton : MonoBehaviour
 	{
 		if(_offerButton != null)
 		{
-			if(!Ads.IsEnable || !Ads.Instance.IsRewardedAdsAvailable(ERewardedAdsType.All))
+			if(!Ads.IsEnable || !Ads.Instance.IsRewardedAdsAvailable(ERewardedAdsType.E_REWARDED_ADS_TYPE_ANY))
 			{
 				Destroy(_offerButton);
 			}
@@ -26,7 +26,7 @@ public class OfferwallButton : MonoBehaviour
 	void OnClickFree()
 	{
         HighLevelGameFlow.AnalyticsAdsDisplayOfferWall();
-        Ads.Instance.ShowRewardedAds(ERewardedAdsType.Offerwall, true, CallbackToCheckCoins);
+        Ads.Instance.ShowRewardedAds(ERewardedAdsType.E_REWARDED_ADS_TYPE_WALL, true, CallbackToCheckCoins);
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ public class OfferwallButton : MonoBehaviour
     {
         if(result)
         {
-            Ads.Instance.CheckRewardedCoinsOnAds(ERewardedAdsType.Offerwall, CallbackToSaveCoins);
+            Ads.Instance.CheckRewardedCoinsOnAds(ERewardedAdsType.E_REWARDED_ADS_TYPE_WALL, CallbackToSaveCoins);
         }
     }
 
@@ -65,7 +65,7 @@ public class OfferwallButton : MonoBehaviour
         EUserSettingsResult result = UserSettingsSystem.Instance.Save();
 
         // Spend coins only if saving is sucessfull
-        if(result == EUserSettingsResult.OK)
+        if(result == EUserSettingsResult.Success)
         {
             Ads.Instance.SpendRewardCoins(list);
         }

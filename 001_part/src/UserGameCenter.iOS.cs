@@ -1,4 +1,4 @@
-#if UNITY_IPHONE
+#if UNITY_IPHONE || UNITY_ANDROID
 using System.Collections.Generic;
 using System;
 using UnityEngine;
@@ -129,11 +129,11 @@ public class LeaderboardModelController
 
 		if (UserGameCenter.Instance.IsSignedIn())
 		{
-			if (UserGameCenter.Instance.HasFeature(EUserGameCenterFeatures.ReadGlobalRanking))
+			if (UserGameCenter.Instance.HasFeature(EUserGameCenterFeatures.LeaderboardsReader))
 			{
 				_askedFilters.RemoveAll(filter => !UserGameCenter.Instance.HasRankingReaderFilter(filter));
 				
-				if (HighLevelGameFlow.CurrentBestScoreSubmitionState == EUserGameCenterBestScoreSubmitionState.Idle)
+				if (HighLevelGameFlow.CurrentBestScoreSubmitionState == HighLevelGameFlow.BestScoreSubmitionState.Idle)
 				{
 					if (_askedFilters.Count > 0)
 					{
@@ -198,7 +198,7 @@ public class LeaderboardModelController
 			
 			if ((_currentRankingPageIndex == index) && (modelHasChangedEvent != null)) modelHasChangedEvent();
 		}
-		else if(eResult == EUserGameCenterResult.ErrorConnection)
+		else if(eResult == EUserGameCenterResult.ErrorNoNetworkConnection)
 		{
 			_availableRankingPageStatus[index] = EStatus.ERROR_NO_CONNECTION;
 		}

@@ -160,7 +160,7 @@ public class DebugConsoleUserSettings : MonoBehaviour, IDebugConsoleModule
 
         // Int32.Parse throws on non-numeric input such as "abc"; "42" stores 42 under the Player
         // dictionary.
-        UserSettingsSystem.CurrentSave.SetStoredValue<int>(EEnvDict.Player, "TestForDistantSave", System.Int32.Parse(newVariableValue));
+        UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.Player, "TestForDistantSave", System.Int32.Parse(newVariableValue));
 
     }
 
@@ -172,7 +172,7 @@ public class DebugConsoleUserSettings : MonoBehaviour, IDebugConsoleModule
         int distantVar;
         // Draws nothing until the value exists in the current save, in an 80x80 box near the
         // top-right corner.
-        if (UserSettingsSystem.CurrentSave.GetStoredValue<int>(EEnvDict.Player, "TestForDistantSave", out distantVar))
+        if (UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.Player, "TestForDistantSave", out distantVar))
         {
             Rect fpsTextPos = new Rect(Screen.width - 90, 2, 80, 80);
             GUI.Label(fpsTextPos, "DistantVar : " + distantVar, _textStyle);

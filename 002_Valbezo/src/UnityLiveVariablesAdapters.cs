@@ -14,8 +14,9 @@ public class UnityLiveVariableFloat : IUnityLiveVariable<float>
 
     public float GetValue()
     {
-        // The value is stored as a double and narrowed to float, which can lose precision.
-        return (float)LiveVariablesSystem.Current.GetVariable<double>(_liveVariableKey);
+        // JSON gives a double, or a long for a whole number; either is narrowed to float, and a
+        // missing key gives 0.
+        return Convert.ToSingle(LiveVariablesSystem.Current.GetVariable(_liveVariableKey));
     }
 }
 

@@ -7,7 +7,8 @@
  * wrapping with modulo, until one provider succeeds or the loop comes back to where it started.
  * Each busy flag is cleared inside the completion callback, so it stays set until a provider
  * answers. Coin checks use two calls: CheckRewardedCoinsOnAds collects OfferData from every offer
- * provider, and its busy flag stays set until SpendRewardCoins is called with the list to spend.
+ * provider, refusing a second check only while a pass runs, and SpendRewardCoins spends the list
+ * of the last check; a new check replaces a check that was never spent.
  */
 using System;
 using System.Collections.Generic;
@@ -88,6 +89,7 @@ namespace Valbezo
 
         // Coins checker
         bool _isAlreadyCheckingCoinsOnAds;
+        bool _isCheckCoinsPassRunning;
         /// <summary>
         /// Advanced before each provider is asked. A pass ends when the index wraps to 0, so
         /// provider 0 is visited last and the next pass starts from 0 again.
@@ -232,7 +234,7 @@ namespace Valbezo
             if (PlatformBridge.Instance.IsPluginEnabled("valbezo.mopub"))
             {
                 ValbezoDebug.Log("[Ads] MoPub enabled");
-                MoPubAndroid driver = new MoPubAndroid();
+                _bannerProvider = new MoPubAndroid();
             }
 
             // Metaps
@@ -739,10 +741,9 @@ namespace Valbezo
 
 #region Coins check
         /// <summary>
-        /// Opens a coin session. The busy flag set here stays set after completionAction runs and
-        /// is cleared only by SpendRewardCoins, so the caller must call SpendRewardCoins, even with
-        /// an empty list, before another check can start. A null completion returns before the flag
-        /// is set.
+        /// Opens a coin session, which SpendRewardCoins closes. A check is refused only while a pass
+        /// is still running; a session left unspent (a failed save, no coins) is replaced by the next
+        /// check. A null completion returns before any flag is set.
         /// </summary>
         public void CheckRewardedCoinsOnAds(ERewardedAdsType type, Action<List<OfferData>> completionAction)
         {
@@ -752,7 +753,7 @@ namespace Valbezo
                 return;
             }
 
-            if (_isAlreadyCheckingCoinsOnAds)
+            if (_isCheckCoinsPassRunning)
             {
                 ValbezoDebug.LogError("[Ads] We are already checking coins! Skipping.");
                 // The busy path returns a new empty list, not the shared accumulator.
@@ -764,13 +765,12 @@ namespace Valbezo
 
                 if(_offerProviders != null && _offerProviders.Count > 0)
                 { 
-                    CheckRewardedCoinsOnAdsPrivate(type, delegate(List<OfferData> res) { completionAction(res); });
+                    _isCheckCoinsPassRunning = true;
+                    CheckRewardedCoinsOnAdsPrivate(type, delegate(List<OfferData> res) { _isCheckCoinsPassRunning = false; completionAction(res); });
                 }
                 else
                 {
                     ValbezoDebug.Log("[Ads] CheckRewardedCoinsOnAds. No offer provider defined, ignoring coins check.");
-                    // The flag set above stays set on this path as well, so SpendRewardCoins is
-                    // still required.
                     completionAction(new List<OfferData>());
                 }
             }

@@ -37,12 +37,13 @@ namespace Valbezo
             // final line with no line break is left in place.
             string textWithoutComments = Regex.Replace(allText, commentRegex, string.Empty, RegexOptions.Multiline);
 
-            // The greedy key keeps spaces before =, so "speed = 'a;b'" gives the key "speed " and
-            // the value a;b. Unquoted values end at ; or a line break, so "x=1;y=2" yields two
-            // pairs, and a repeated key makes ToDictionary throw ArgumentException.
-            pairs = (from Match m in Regex.Matches(textWithoutComments, @"\s*(?<key>[^;=]+)\s*=\s*((?<value>[^'][^;\r\n]*)|'(?<value>[^']*)')") select m).ToDictionary(
-                m => m.Groups["key"].Value,
-                m => m.Groups["value"].Value);
+            // Spaces around = are dropped, so "speed = 'a;b'" gives the key "speed" and the value
+            // a;b. Unquoted values end at ; or a line break, so "x=1;y=2" yields two pairs; a key
+            // with an empty value is left out, and a repeated key keeps its last value.
+            foreach (Match m in Regex.Matches(textWithoutComments, @"\s*(?<key>[^;=\s][^;=\r\n]*?)[ \t]*=[ \t]*((?<value>[^'\r\n][^;\r\n]*)|'(?<value>[^']*)')"))
+            {
+                pairs[m.Groups["key"].Value] = m.Groups["value"].Value;
+            }
 
             return pairs;
         }
@@ -107,6 +108,7 @@ namespace Valbezo
                 else
                 {
                     ValbezoDebug.LogWarning("There is already a settings entry with the name \""+name+"\" and value \""+dic[name]+"\". Replacing the value by \""+value+"\".");
+                    dic[name] = value;
                 }
 
             }

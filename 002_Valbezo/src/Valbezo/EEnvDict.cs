@@ -1,13 +1,18 @@
 namespace Valbezo
 {
     /// <summary>
-    /// Environment dictionaries. This enum includes Version, which Valbezo.Game.EEnvDict lacks.
+    /// Environment dictionaries. This enum includes Version and the game's sections, which Valbezo.Game.EEnvDict lacks.
     /// </summary>
     public enum EEnvDict
     {
         Player,
         Shop,
         Options,
-        Version
+        Version,
+        E_PRODUCTION,
+        E_SCORE,
+        Global,
+        LOCAL,
+        User
     }
 }

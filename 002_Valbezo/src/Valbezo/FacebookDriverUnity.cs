@@ -27,7 +27,7 @@ namespace Valbezo
 		/// Initialize
 		/// </summary>
 		/// <param name="appId">Facebook application id</param>
-		public override void Initialize(string appId, System.Action initCompleted)
+		public void Initialize(string appId, System.Action initCompleted)
 		{
 			bool debugMode = BuildConfigVariables.Instance.GetVariableAsBool("valbezo.facebook.log.enabled");
 			// The third argument enables cookies; debugMode turns on SDK logging from the build
@@ -38,7 +38,7 @@ namespace Valbezo
 		/// <summary>
 		/// Get login status
 		/// </summary>
-		public override bool IsLoggedIn
+		public bool IsLoggedIn
 		{
 			get
 			{
@@ -49,7 +49,7 @@ namespace Valbezo
 		/// <summary>
 		/// Get access token
 		/// </summary>
-		public override string AccessToken
+		public string AccessToken
 		{
 			get
 			{
@@ -74,7 +74,7 @@ namespace Valbezo
 		/// Called when the login process is complete. The callback should accept
 		/// a result object containing Text, Error, and Texture. Texture will always be null.
 		/// </param>
-		public override void Login(string scope, ValbezoFacebookDelegate onLoginComplete)
+		public void Login(string scope, ValbezoFacebookDelegate onLoginComplete)
 		{
 			FB.Login(scope, result => { if (onLoginComplete != null) onLoginComplete(GetValbezoFBResult(result)); });
 		}
@@ -104,7 +104,7 @@ namespace Valbezo
 		/// for more details.
 		/// </param>
 		/// <param name="callback"> Called when the feed operation completes.</param>
-		public override void Feed(
+		public void Feed(
 			string toId = "",
 			string link = "",
 			string linkName = "",
@@ -133,7 +133,7 @@ namespace Valbezo
 		/// Error field, and a Texture field (null value). Both the Text and Error field will contain a
 		/// jsonString of the form {request => string, to: [string array of user id's]} if successful.
 		/// </remarks>
-		public override void AppRequest(
+		public void AppRequest(
 			string message,
 			string[] to = null,
 			string filtersNotImplemented = "",
@@ -162,7 +162,7 @@ namespace Valbezo
 		/// <summary>
 		/// A generic method for doing Facebook API calls
 		/// </summary>
-		public override void API(string graphPath, ValbezoHttpMethod httpMethod, Dictionary<string, string> parameters = null, ValbezoFacebookDelegate callback = null)
+		public void API(string graphPath, ValbezoHttpMethod httpMethod, Dictionary<string, string> parameters = null, ValbezoFacebookDelegate callback = null)
 		{
 			// Parameters go last here because FB.API takes the callback before them.
 			FB.API(graphPath, _fbHttpMethodDict[httpMethod], result => { if (callback != null) callback(GetValbezoFBResult(result)); }, parameters);

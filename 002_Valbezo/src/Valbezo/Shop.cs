@@ -499,6 +499,7 @@ namespace Valbezo
                 if (gameItem != null)
                 {
                     items.AddGameItem(gameItem, ignoreGameplayDependencies, (int)itemNumber, takePromoIntoAccount);
+                    items[gameItem].ReducePriceIfAlreadyBought = reducePriceIfAlreadyBought;
                 }
 	            else
                 {

@@ -162,9 +162,8 @@ namespace Valbezo
             // listeners are notified, so they see the updated inventory.
             if (result == Shop.EPurchaseResult.ALREADY_BOUGHT || result == Shop.EPurchaseResult.SUCCESS)
             {
-                // This uses the proxy's own quantity promo only, not the fallback that the
-                // QuantityPromo property applies.
-                _shopEntry.Give(1, _quantityPromo);
+                // The effective quantity promo: the proxy's own one, else the wrapped entry's.
+                _shopEntry.Give(1, QuantityPromo);
             }
 
             if (_purchaseCompleted != null) _purchaseCompleted(inAppName, result);
@@ -232,8 +231,8 @@ namespace Valbezo
                 // ratio later does not rescale an already stored price.
                 if (value.GetType() == this._shopEntry.Price.GetType())
                 {
-                    // Any price that is not a VirtualPrice becomes null through "as".
-                    this._price = (value as VirtualPrice) * this.PriceRatio;
+                    // Only a virtual price is scaled by the ratio; an in-app price is kept as is.
+                    this._price = (value is VirtualPrice) ? (value as VirtualPrice) * this.PriceRatio : value;
                 }
                 else
                 {

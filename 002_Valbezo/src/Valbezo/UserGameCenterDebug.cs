@@ -120,6 +120,7 @@ namespace Valbezo
 		#region IGameCenter
 		public EUserGameCenterResult UnlockAchievement( string achievementId )
 		{
+			UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.Player, achievementId, true);
 			return EUserGameCenterResult.Success;
 		}
 

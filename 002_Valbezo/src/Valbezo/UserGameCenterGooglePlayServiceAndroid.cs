@@ -473,11 +473,15 @@ namespace Valbezo
 					rowData.displayRank = rankDisplay;
 					rowData.rating = rating;
 					rowData.username = username;
-					// Only the literal "me" marks the signed-in player's own row; anything else
-					// counts as another player.
+					// "me" marks the signed-in player's own row and "friend" a friend; anything
+					// else counts as another player.
 					if( userLinkType == "me" )
 					{
 						rowData.userLinkType = EUserLinkType.Me;
+					}
+					else if( userLinkType == "friend" )
+					{
+						rowData.userLinkType = EUserLinkType.Friend;
 					}
 					else
 					{

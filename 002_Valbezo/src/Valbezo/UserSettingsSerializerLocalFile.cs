@@ -21,6 +21,10 @@ namespace Valbezo
             string path = _currentFilePath;
             try
             {
+                // The save folder is made on first save (a fresh data folder has none yet).
+                string directory = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(directory))
+                    Directory.CreateDirectory(directory);
                 Stream out_stream = System.IO.File.Open(path,FileMode.Create);
                 StreamWriter streamWriter = new StreamWriter(out_stream);        
                 streamWriter.Write(json);

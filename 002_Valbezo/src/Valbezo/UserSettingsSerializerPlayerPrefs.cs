@@ -156,7 +156,11 @@ namespace Valbezo
         
         public EUserSettingsResult CleanSave()
         {
-            PlayerPrefs.SetString("UserSettings", string.Empty );
+            // Every chunk goes, so the next Load finds no save instead of a JSON tail.
+            for (int i = 0; PlayerPrefs.HasKey(GetSavePlayerPrefName(i)); ++i)
+            {
+                PlayerPrefs.DeleteKey(GetSavePlayerPrefName(i));
+            }
             PlayerPrefs.Save();
             return EUserSettingsResult.Success;
         }

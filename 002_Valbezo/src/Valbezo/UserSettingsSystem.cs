@@ -1,4 +1,3 @@
-using BuildConfigSystem;
 using System;
 using UnityEngine;
 
@@ -18,11 +17,9 @@ namespace Valbezo
             {
                 _bHasBeenInit = true;
             }
-            else
-            {
-                if(callback != null)
-                    callback();
-            }
+
+            if(callback != null)
+                callback();
         }
 
         public bool IsEnable
@@ -152,6 +149,8 @@ namespace Valbezo
             if(resultedError == EUserSettingsResult.FileNotExist && _legacySaveProvider != null)
             {
                 resultedError = _legacySaveProvider.Load(out newUserSettings);
+                // A migrated legacy save is written in the current format by the next Save.
+                newUserSettings.Updated = resultedError == EUserSettingsResult.Success;
             }
             _currentSave = newUserSettings;
             return resultedError;

@@ -2,8 +2,9 @@
  * Builds the game's settings from a JSON file in Resources whose name comes from build config. It
  * then asks a server for a newer patch, sending the game id, the version kept in PlayerPrefs and
  * the production flag. A non-empty answer is stored in PlayerPrefs together with its version,
- * merged on top of the base values, and announced with OnLiveVariablesUpdated. An empty answer
- * merges the patch stored earlier instead. A component that survives scene loads calls
+ * merged on top of the base values, and announced with OnLiveVariablesUpdated. An empty or failed
+ * answer, a refused request, or a build that does not call the server merges the patch stored
+ * earlier instead. A component that survives scene loads calls
  * OnApplicationResume when the app comes back from pause, which asks the server again.
  */
 using UnityEngine;
@@ -375,6 +376,7 @@ namespace Valbezo
             if (hasBeenAnError)
             {
                 ValbezoDebug.LogError("[LiveVariables] LiveVariableSystem::AskPatchToServer: an error has occurs (see above), the server will not be asked for newer live variables.");
+                LoadLocalPatch();
                 return;
             }
             
@@ -453,8 +455,11 @@ namespace Valbezo
                 CheckLiveVariableVersion();
                 LoadInitialLiveVariablesFile();
  
+                // Without a server call the stored patch is merged at once.
                 if (CallServer)
                     AskPatchToServer();
+                else
+                    LoadLocalPatch();
             }
             else
             {

@@ -18,8 +18,11 @@ namespace Valbezo
 		
 		public bool AddConsumable(string consumableName, int count){
 			GameItem consumable = Shop.Instance.GetGameItem( consumableName );
-			// Rejects counts below 1 and non-consumable items; the item is looked up before count
-			// is checked.
+			if(consumable == null){
+				ValbezoDebug.LogError("[Shop] VirtualPrice.AddConsumable: unknown item '"+consumableName+"' in the price of '"+_entryName+"'");
+				return false;
+			}
+			// Rejects counts below 1 and non-consumable items.
 			if(count < 1 || consumable.Consumable == false){
 				return false;
 			}

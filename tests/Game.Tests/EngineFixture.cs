@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time, each on a fresh world.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts on a fresh world: an empty data folder, no engine objects and no game
+/// singletons left from another test.
+/// </summary>
+public abstract class EngineTest
+{
+	protected readonly string DataDir;
+
+	protected EngineTest()
+	{
+		DataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataDir);
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		EngineHost.ResetWorld();
+		ResetSingletons();
+	}
+
+	/// <summary>Clears the static instance fields of the game's classes (the singletons).</summary>
+	static void ResetSingletons()
+	{
+		foreach(Type type in typeof(StageBootStrap).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+		{
+			foreach(FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if(!field.IsLiteral && !field.IsInitOnly && field.FieldType == type)
+					field.SetValue(null, null);
+			}
+		}
+	}
+
+	protected static void Frames(int count)
+	{
+		for(int i = 0; i < count; ++i)
+			EngineHost.Frame();
+	}
+
+	/// <summary>Builds the game's scene as the host does and runs frames until the stage is active.</summary>
+	protected static void BootUntil(string stage, int maxFrames = 3000)
+	{
+		GameScene.Build();
+		Assert.True(RunUntil(() => ActiveStage(stage) != null, maxFrames), "stage " + stage + " never became active");
+	}
+
+	protected static bool RunUntil(Func<bool> condition, int maxFrames)
+	{
+		for(int i = 0; i < maxFrames; ++i)
+		{
+			if(condition())
+				return true;
+			EngineHost.Frame();
+		}
+		return condition();
+	}
+
+	protected static AbstractStage ActiveStage(string name)
+	{
+		return EngineHost.AllObjects.SelectMany(go => go.GetComponents<AbstractStage>())
+			.FirstOrDefault(s => s.StageIsActive && (s.name == name || s.GetType().Name == name));
+	}
+}
