@@ -40,6 +40,7 @@ public static partial class GameScene
 	{
 		_active.Clear();
 		BuildManagers();
+		BuildSocial();
 		BuildWorld();
 		BuildStages();
 		foreach(GameObject go in _active)
@@ -88,6 +89,8 @@ public static partial class GameScene
 	}
 
 	static partial void BuildManagers();
+	/// <summary>Scene singletons of the social features (Facebook requests, their popups).</summary>
+	static partial void BuildSocial();
 	static partial void BuildWorld();
 	// Each adds its menu stages to MENUS as name, stage pairs; the title comes first and is entered first.
 	static partial void BuildTitle(List<object> menus);

@@ -69,9 +69,9 @@ namespace Valbezo
 			UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.Player, "flurryUserID", out _flurryUserID);
 			UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.Player, "flurryUserToken", out _flurryUserToken);
 
-			// An empty id or token means no usable profile, so a new one is requested;
-			// isInitializedSuccessfully stays false until the reply arrives.
-			if (_flurryUserID.Length == 0 || _flurryUserToken.Length == 0)
+			// A missing (first launch) or empty id or token means no usable profile, so a new one is
+			// requested; isInitializedSuccessfully stays false until the reply arrives.
+			if (string.IsNullOrEmpty(_flurryUserID) || string.IsNullOrEmpty(_flurryUserToken))
 			{
 				ValbezoDebug.Log("[Initialize] Need to create a profile on website");
 				Dictionary<string,object> methodArgs = new Dictionary<string, object>();
