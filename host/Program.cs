@@ -12,9 +12,16 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		TextReader script = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		// The live-variables server stand-in serves the run's patch at GAME_SERVER_URL.
+		string serverUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		bool serve = !string.IsNullOrEmpty(serverUrl) && !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_LIVEVARIABLES_PATCH"));
+		if(serve)
+			LiveVariablesServer.Start(serverUrl);
 		GameScene.Build();
 		int result = new ScriptRunner(Console.Out).Run(script);
 		EngineHost.Shutdown();
+		if(serve)
+			LiveVariablesServer.Stop();
 		return result;
 	}
 }

@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System;
 using Valbezo;
 
-public class DebugConsoleOceanRunCheats : MonoBehaviour
+public class DebugConsoleOceanRunCheats : MonoBehaviour, IDebugConsoleModule
 {
+    public string NameAsCategory { get { return "OceanRunCheats"; } }
+    public bool RelevantAsCategory() { return true; }
+    public List<string> GetCommands() { return new List<string>(); }
+
     public void SetProgression(object[] args)
     {
         int totalLevelCompleted;
@@ -95,6 +99,7 @@ public class DebugConsoleOceanRunCheats : MonoBehaviour
             }
             else
             {
+                analyticsEventStage.CurrentFilter = eFilter;
                 MenuTransitionManager.Instance.SetTransition(MenuTransitionManager.EMenuTransition.Sonar);
                 analyticsEventStage.EnterStage();
             }

@@ -30,6 +30,12 @@ public class NoAdsButton : MenuStageComponent
     /// </summary>
     void HideIfNecessary()
     {
+        // Owning the no-ads item turns ads off for good (and hides the banner).
+        GameItem noAdsItem = Shop.Instance.GetGameItem("NoAdsItem");
+        if(noAdsItem != null && noAdsItem.IsOwned && Ads.IsEnable)
+        {
+            Ads.Instance.DisableAds();
+        }
         if(_noAdsButton != null)
         {
             IShopEntry shopEntry = Shop.Instance.GetShopInApp("NoAds");

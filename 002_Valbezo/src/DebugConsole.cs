@@ -66,7 +66,15 @@ public class DebugConsole : MonoBehaviour
 				continue;
 			object[] arguments = words.Skip(1).Select(w => ParseArgument(w)).ToArray();
 			ValbezoDebug.Log("[DebugConsole] " + module.NameAsCategory + "." + command + " " + string.Join(" ", words.Skip(1).ToArray()));
-			method.Invoke(module, new object[] { arguments });
+			try
+			{
+				method.Invoke(module, new object[] { arguments });
+			}
+			catch(TargetInvocationException e)
+			{
+				// As the engine does for a failing handler: logged, and the game goes on.
+				ValbezoDebug.LogError("[DebugConsole] " + command + " failed: " + e.InnerException);
+			}
 			return true;
 		}
 		ValbezoDebug.LogWarning("[DebugConsole] Unknown command " + line);

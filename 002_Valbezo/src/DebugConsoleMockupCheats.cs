@@ -41,8 +41,7 @@ public class DebugConsoleMockupCheats : MonoBehaviour, IDebugConsoleModule
     List<string> commands = null;
     if (RelevantAsCategory()) {
       commands = new List<string>() {
-        "DisableSoundEffects",
-        "GiveAllObjects",
+        "DoNothing",
         "CheatCommands"
       };
     }
@@ -68,7 +67,7 @@ public class DebugConsoleMockupCheats : MonoBehaviour, IDebugConsoleModule
 
   #region General
 
-  public List<object> DoNothingParams(List<object> chosenArguments) {
+  public List<string> DoNothingParams(List<string> chosenArguments) {
     return null;
   }
 

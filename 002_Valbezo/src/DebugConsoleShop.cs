@@ -7,9 +7,14 @@
  */
 using Valbezo;
 using UnityEngine;
+using System.Collections.Generic;
 
-public class DebugConsoleShop : MonoBehaviour 
+public class DebugConsoleShop : MonoBehaviour, IDebugConsoleModule
 {
+  public string NameAsCategory { get { return "Shop"; } }
+  public bool RelevantAsCategory() { return true; }
+  public List<string> GetCommands() { return new List<string>(); }
+
   private bool _isInitialize = false;
   public bool IsInitialize { 
     get { 

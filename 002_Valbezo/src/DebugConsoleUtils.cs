@@ -111,15 +111,15 @@ public class DebugConsoleUtils : MonoBehaviour, IDebugConsoleModule
     }
 
     /// <summary>
-    /// Takes no arguments; each call flips the overlay on or off.
+    /// Ignores its arguments; each call flips the overlay on or off.
     /// </summary>
-    public void ShowGraphicInfo()
+    public void ShowGraphicInfo(object[] args)
     {
         _bShowGraphInfo = !_bShowGraphInfo;
 
     }
 
-    public void ShowFPS()
+    public void ShowFPS(object[] args)
     {
         _showFPS = !_showFPS;
 

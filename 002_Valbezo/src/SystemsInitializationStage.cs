@@ -353,8 +353,6 @@ public class SystemsInitializationStage : ConcurentStages, IUserGameCenterConfig
 
         NotificationsManager.Initialize();
 
-        InitializeUserSettings();
-        
         _withinInitialization = false;
     }
         
@@ -445,8 +443,6 @@ public class SystemsInitializationStage : ConcurentStages, IUserGameCenterConfig
         _withinInitialization = true;
         // InitAllAds is given no callback, so nothing here waits for it to complete.
         Ads.Instance.InitAllAds();
-
-        InitializePushNotifications();
 
         _withinInitialization = false;
     }

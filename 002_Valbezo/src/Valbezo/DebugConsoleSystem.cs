@@ -48,6 +48,8 @@ namespace Valbezo
                 // copy through scene changes.
                 var instance = MonoBehaviour.Instantiate(debugConsole);
                 MonoBehaviour.DontDestroyOnLoad(instance);
+                // A prefab kept inactive gives an inactive copy: the console runs active.
+                ((DebugConsole)instance).gameObject.SetActive(true);
             }
         }
 
