@@ -154,10 +154,12 @@ public static partial class GameScene
 		GameObject motd = Scene.Object("MessageOfTheDay", title);
 		MessageOfTheDay message = motd.AddComponent<MessageOfTheDay>();
 		Scene.Set(message, "_messageOfTheDay", Widget<UILabel>("MessageOfTheDayLabel", motd.transform, 0f, -480f));
-		Scene.Set(message, "_dummyBasePos", Scene.Object("MessageBasePos", motd.transform).transform);
-		Scene.Set(message, "_dummyRightPosition", Scene.Object("MessageRightPos", motd.transform).transform);
-		((Transform)Scene.Get(message, "_dummyBasePos")).localPosition = new Vector3(-900f, -480f, 0f);
-		((Transform)Scene.Get(message, "_dummyRightPosition")).localPosition = new Vector3(900f, -480f, 0f);
+		Transform basePos = Scene.Object("MessageBasePos", motd.transform).transform;
+		basePos.localPosition = new Vector3(-900f, -480f, 0f);
+		Transform rightPos = Scene.Object("MessageRightPos", motd.transform).transform;
+		rightPos.localPosition = new Vector3(900f, -480f, 0f);
+		Scene.Set(message, "_dummyBasePos", basePos);
+		Scene.Set(message, "_dummyRightPosition", rightPos);
 		motd.SetActive(true);
 	}
 	#endregion

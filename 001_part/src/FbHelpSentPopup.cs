@@ -74,7 +74,8 @@ public class FbHelpSentPopup : PopupWithFbPicts
 			
 		}
 		UserSettingsSystem.Instance.Save();
-		for (int index = 0; index < this._rewardsName.Length; ++index)
+		// Every friend's reward is given; the first _rewardsSprite.Length are shown.
+		for (int index = 0; index < this._rewardsName.Length && index < this._rewardsSprite.Length; ++index)
 		{
 			if (this._rewardsName[index] == "hearts")
 				this._rewardsSprite[index].spriteName = "Life";

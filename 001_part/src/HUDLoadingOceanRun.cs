@@ -128,6 +128,7 @@ public class HUDLoadingOceanRun : MenuStage
 		// pick one at random, and remove it from the shuffle list
 		newTips = _tipsData[ _shuffleIndexList[0] ];
 		_shuffleIndexList.RemoveAt(0);
+		SaveShuffleList();
 		
 		return newTips;
 	}

@@ -392,13 +392,13 @@ public class HUDOptionStage : MenuStage
 		}
 
 		string mail = BuildConfigVariables.Instance.GetVariable("valbezo.game.mailsupport");
-		Application.OpenURL("mailto:support@game-studio.example?subject="+mail+"%20Android");
+		Application.OpenURL("mailto:"+mail+"?subject="+_baseSupportSubject+"%20Android");
 	}
 
 	private void OnPrivacy()
 	{
 		string urlPrivacy = Valbezo.LegalTermsSystem.Instance.UrlPrivacyPolicy;
-		if(urlPrivacy != string.Empty)
+		if(!string.IsNullOrEmpty(urlPrivacy))
 		{
 			NGUITools.SetActive( _privacyButton.gameObject, true);
 			Application.OpenURL( Valbezo.LegalTermsSystem.Instance.UrlPrivacyPolicy );

@@ -9,7 +9,7 @@
  * screens are only logged. It answers the game as the phone does, with a message to the
  * GameObject "ValbezoGooglePlayServiceAndroidManager": OnSignIn(status), OnSubmitRanking(status)
  * and OnReadRanking("status/requestId"), status "success" or "errorNotSignedIn".
- * The cloud-save methods of the same Java class are not stood in for.
+ * The cloud-save methods of the same Java class are in GooglePlayGameServicePlugin.Cloud.cs.
  */
 using System;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ using System.Text.Json;
 namespace StubsAndroid
 {
 	[JavaClass("com.valbezo.googleplaygameservice.GooglePlayGameServicePlugin")]
-	public class GooglePlayGameServicePlugin
+	public partial class GooglePlayGameServicePlugin
 	{
 		private const string _managerName = "ValbezoGooglePlayServiceAndroidManager";
 		private const string _fileName = "googleplaygames.json";
@@ -73,12 +73,17 @@ namespace StubsAndroid
 		private static GooglePlayGameServicePlugin _instance = null;
 
 		private bool _signedIn = false;
+		private string _filePath;
 		private SavedState _state;
 		private Dictionary<int, Page> _pages = new Dictionary<int, Page>();
 
+		/// <summary>
+		/// One plug-in per data folder: a run (or test) on another folder starts signed out, on that
+		/// folder's file.
+		/// </summary>
 		public static GooglePlayGameServicePlugin instance()
 		{
-			if (_instance == null)
+			if (_instance == null || _instance._filePath != FilePath)
 			{
 				_instance = new GooglePlayGameServicePlugin();
 			}
@@ -87,7 +92,8 @@ namespace StubsAndroid
 
 		private GooglePlayGameServicePlugin()
 		{
-			_state = Load();
+			_filePath = FilePath;
+			_state = Load(_filePath);
 		}
 
 		#region Sign in
@@ -273,9 +279,8 @@ namespace StubsAndroid
 			get { return Path.Combine(UnityEngine.Application.DataDirectory, _fileName); }
 		}
 
-		private static SavedState Load()
+		private static SavedState Load(string path)
 		{
-			string path = FilePath;
 			if (!File.Exists(path))
 			{
 				return new SavedState();
@@ -285,9 +290,8 @@ namespace StubsAndroid
 
 		private void Save()
 		{
-			string path = FilePath;
-			Directory.CreateDirectory(UnityEngine.Application.DataDirectory);
-			File.WriteAllText(path, JsonSerializer.Serialize(_state, new JsonSerializerOptions { WriteIndented = true }));
+			Directory.CreateDirectory(Path.GetDirectoryName(_filePath));
+			File.WriteAllText(_filePath, JsonSerializer.Serialize(_state, new JsonSerializerOptions { WriteIndented = true }));
 		}
 		#endregion
 

@@ -4,8 +4,10 @@
  *   {"id": "...", "name": "...", "friends": [{"id","name"}],
  *    "appRequests": [{"id", "from": {"id","name"}, "data", "message"}], "likes": ["pageId"],
  *    "permissions": ["user_likes", ...] (absent: every permission asked is granted),
- *    "refuseLogin": false, "cancelAppRequests": false}
- * No file gives an account without friends. It answers the Graph paths the game asks (me/permissions
+ *    "refuseLogin": false, "cancelAppRequests": false,
+ *    "sentRequestFiles": ["other-run/facebook_sent.json"] (relative to the account file)}
+ * No file gives an account without friends. The requests another run sent to this account's id,
+ * read from its facebook_sent.json files, wait for the player too (id "<request>_<this id>"). It answers the Graph paths the game asks (me/permissions
  * in the v1.0 shape, me/apprequests, <id>/picture, <id> with fields=name, DELETE of a request, the
  * page_fan FQL query); app requests sent are kept in SentRequests and appended, one JSON object a
  * line, to GAME_DATA_DIR/facebook_sent.json. Callbacks are called at once.
@@ -44,7 +46,7 @@ public sealed class FB
 		get { return Text(s_account, "id") ?? "100000000000001"; }
 	}
 
-	/// <summary>The app requests sent by the player in this run: {"request", "to": [...], "data", "message", "title"}.</summary>
+	/// <summary>The app requests sent by the player in this run: {"request", "from": {"id","name"}, "to": [...], "data", "message", "title"}.</summary>
 	public static List<JsonObject> SentRequests
 	{
 		get { return s_sentRequests; }
@@ -167,7 +169,8 @@ public sealed class FB
 					toArray.Add(id);
 				}
 				string requestId = (s_nextId++).ToString();
-				JsonObject sent = new JsonObject { ["request"] = requestId, ["to"] = toArray, ["data"] = data, ["message"] = message, ["title"] = title };
+				JsonObject from = new JsonObject { ["id"] = UserId, ["name"] = NameOf(UserId) };
+				JsonObject sent = new JsonObject { ["request"] = requestId, ["from"] = from, ["to"] = toArray, ["data"] = data, ["message"] = message, ["title"] = title };
 				s_sentRequests.Add(sent);
 				AppendSent(sent);
 				result = new FBResult(new JsonObject { ["request"] = requestId, ["to"] = toArray.DeepClone() }.ToJsonString());
@@ -327,8 +330,35 @@ public sealed class FB
 			}
 		}
 		s_waitingRequests = new List<JsonObject>(Items(s_account, "appRequests"));
+		JsonArray sentFiles = s_account["sentRequestFiles"] as JsonArray;
+		if (sentFiles != null)
+		{
+			foreach (JsonNode file in sentFiles)
+			{
+				ReadRequestsSentToMe(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), file.GetValue<string>()));
+			}
+		}
 		s_loggedIn = false;
 		s_granted.Clear();
+	}
+
+	/// <summary>Adds the requests of another run's facebook_sent.json whose recipients hold this account's id.</summary>
+	static void ReadRequestsSentToMe(string file)
+	{
+		if (!File.Exists(file))
+		{
+			Debug.LogWarning("[FB] No sent requests file " + file);
+			return;
+		}
+		foreach (string line in File.ReadAllLines(file))
+		{
+			JsonObject sent = line.Trim().Length > 0 ? JsonNode.Parse(line) as JsonObject : null;
+			JsonArray to = sent == null ? null : sent["to"] as JsonArray;
+			if (to != null && Contains(to, UserId))
+			{
+				s_waitingRequests.Add(new JsonObject { ["id"] = Text(sent, "request") + "_" + UserId, ["from"] = sent["from"] == null ? null : sent["from"].DeepClone(), ["data"] = Text(sent, "data"), ["message"] = Text(sent, "message") });
+			}
+		}
 	}
 
 	static void AppendSent(JsonObject sent)

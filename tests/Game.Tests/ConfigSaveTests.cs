@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Valbezo;
@@ -31,14 +30,7 @@ public abstract class ConfigTest : EngineTest, IDisposable
 	protected static void Restart()
 	{
 		EngineHost.ResetWorld();
-		foreach(Type type in typeof(StageBootStrap).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
-		{
-			foreach(FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				if(!field.IsLiteral && !field.IsInitOnly && field.FieldType == type)
-					field.SetValue(null, null);
-			}
-		}
+		ResetSingletons();
 	}
 
 	protected static UserSettings Save

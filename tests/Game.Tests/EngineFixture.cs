@@ -26,7 +26,7 @@ public abstract class EngineTest
 	}
 
 	/// <summary>Clears the static instance fields of the game's classes (the singletons).</summary>
-	static void ResetSingletons()
+	protected static void ResetSingletons()
 	{
 		foreach(Type type in typeof(StageBootStrap).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
 		{

@@ -74,26 +74,23 @@ public class LiveVariablesTests : ConfigTest
 	}
 
 	[Theory]
-	[InlineData(0, 3)]
-	[InlineData(5, 5)]
-	public void OnlyANewerPatchVersionApplies(int heldVersion, int versionAfter)
+	[InlineData(0, 3, "Patched")]
+	[InlineData(5, 5, null)]
+	public void OnlyANewerPatchVersionApplies(int heldVersion, int versionAfter, string expected)
 	{
 		PlayerPrefs.SetInt("LiveVariablesVersion", heldVersion);
 		PlayerPrefs.Save();
 		Serve(3, "Patched");
-		bool answered = false;
-		new LiveVariablesWebRequest(4201, heldVersion, false, (patch, version) => answered = true);
 		BootSystems();
-		LiveVariablesWebRequest request = new LiveVariablesWebRequest(4201, heldVersion, false, (patch, version) =>
-		{
-			answered = true;
-			Assert.Equal(versionAfter, version);
-			Assert.Equal(heldVersion < 3, patch.Length > 0);
-		});
-		ValbezoWebService.Instance.ExecuteRequest(request);
+		// Asked after the system's own request, so answered after it.
+		int answered = -1;
+		ValbezoWebService.Instance.ExecuteRequest(new LiveVariablesWebRequest(4201, heldVersion, false, (patch, version) => answered = version));
 
-		Assert.True(WaitFor(() => answered));
-		Assert.True(WaitFor(() => PlayerPrefs.GetInt("LiveVariablesVersion") == versionAfter && (Message() == "Patched") == (heldVersion < 3)));
+		Assert.True(WaitFor(() => answered >= 0));
+		Frames(2);
+		Assert.Equal(versionAfter, answered);
+		Assert.Equal(versionAfter, PlayerPrefs.GetInt("LiveVariablesVersion"));
+		Assert.Equal(expected ?? BaseMessage(), Message());
 	}
 
 	[Theory]

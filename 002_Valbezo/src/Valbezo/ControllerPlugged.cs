@@ -140,11 +140,11 @@ namespace Valbezo
 		
 		public static KeyCode GetCode(GameInput input)
 		{
-			// Before any initialization, every input returns JoystickButton0.
+			// Before any initialization no pad button is mapped, so no input reads a pad button.
 			if(_controllerInputCode.Count > 0)
 				return _controllerInputCode[(int)input];
 			else
-				return KeyCode.JoystickButton0;
+				return KeyCode.None;
 		}
 	}
 }

@@ -70,12 +70,11 @@ namespace Valbezo
 
 					 if (callback != null)
 					 {
-						 // A dialog closed without sending still counts as success, with an empty
-						 // list rather than null.
+						 // A dialog closed without sending counts as a failure, with an empty list.
 						 var userIds = new List<string>();
 						 ParseShowAppRequestDialogResult(result.Text, ref userIds);
 
-						 callback(true, userIds);
+						 callback(userIds.Count > 0, userIds);
 					 }
 				 }
 				 else
@@ -84,9 +83,8 @@ namespace Valbezo
 
 					 if (callback != null)
 					 {
-						 // On failure the id list is null, not empty, so callers must check
-						 // success before using it.
-						 callback(false, null);
+						 // On failure the id list is empty.
+						 callback(false, new List<string>());
 					 }
 				 }
 			 });

@@ -14,7 +14,7 @@ namespace Valbezo
 		/// http://developers.facebook.com/docs/reference/api/
 		/// </remarks>
 
-		private List<string> _likes; //ids of the liked pages
+		private List<string> _likes = new List<string>(); //ids of the liked pages
 
 		public void RequestLikes(System.Action<bool> completionHandler, params string[] ids)
 		{
@@ -102,7 +102,7 @@ namespace Valbezo
 
 		public bool IsLiked(string pageId)
 		{
-			// Throws NullReferenceException until RequestLikes has run at least once.
+			// False for every page until RequestLikes has succeeded.
 			return _likes.Contains(pageId);
 		}
 	}

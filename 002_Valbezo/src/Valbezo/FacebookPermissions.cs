@@ -95,8 +95,7 @@ namespace Valbezo
 		
 		private void NewPermissionsArrived(WaitingPermission arrival)
 		{
-			// Struct equality compares every field, including the new id, so this removal never
-			// matches and entries stay in the approval list.
+			// arrival is the entry added for this request (struct equality, same id).
 			_permissionApprovalList.Remove(arrival);
 
 			//if A needs approval because of: B, C, D,AND E
@@ -191,13 +190,14 @@ namespace Valbezo
 					_permissionStack.Add(waiting);
 					
 				}else{
-					_permissionApprovalList.Add (new WaitingPermission(requiredReadPermissions, requiredPublishPermissions, completionHandler, errorHandler));
+					var approval = new WaitingPermission(requiredReadPermissions, requiredPublishPermissions, completionHandler, errorHandler);
+					_permissionApprovalList.Add (approval);
 				
 					// Both outcomes release waiting requests before the caller's own handler runs.
 					GetNewPermissionsApproval(requiredReadPermissions, requiredPublishPermissions,
 					() =>
 					{
-						NewPermissionsArrived(new WaitingPermission(requiredReadPermissions, requiredPublishPermissions, completionHandler, errorHandler));
+						NewPermissionsArrived(approval);
 						
 						if (completionHandler != null)
 						{
@@ -206,7 +206,7 @@ namespace Valbezo
 					},
 					(result) =>
 					{
-						NewPermissionsArrived(new WaitingPermission(requiredReadPermissions, requiredPublishPermissions, completionHandler, errorHandler));
+						NewPermissionsArrived(approval);
 						
 						if (errorHandler != null)
 						{

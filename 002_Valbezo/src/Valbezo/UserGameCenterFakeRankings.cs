@@ -17,15 +17,13 @@ namespace Valbezo
 		}
 
 		private const string _localPlayerName = "Me";
-		private static int _createdRankings = 0;
 		private List<FakePlayer> _players = new List<FakePlayer>();
 		private FakePlayer _localPlayer = null;
 
 		public UserGameCenterFakeRankings(int numberOfFakePlayers)
 		{
-			// Seeded per board, so each board differs from the others but is the same from one run
-			// to the next.
-			System.Random random = new System.Random(numberOfFakePlayers + _createdRankings++);
+			// A fixed seed, so the fake players and scores are the same from one run to the next.
+			System.Random random = new System.Random(numberOfFakePlayers);
 			for (int i = 0; i < numberOfFakePlayers; i++)
 			{
 				FakePlayer player = new FakePlayer();

@@ -313,13 +313,9 @@ namespace Valbezo
                 if (distantSave.Data.ContainsKey(keyDictionary)) distantDict = distantSave.Data[keyDictionary];
 
 
-                EEnvDict dictEnum;
-                // The result section is stored under the parsed enum's name, because
-                // GetEnvironnementDict indexes by env.ToString(), not under the raw section
-                // string.
-                Enum<EEnvDict>.TryParse(keyDictionary, out dictEnum);
-                Dictionary<string, object> resultingDict;
-                resultSave.GetEnvironnementDict(dictEnum, out resultingDict);
+                // Each section keeps its own name, also one that is not an EEnvDict member.
+                Dictionary<string, object> resultingDict = new Dictionary<string, object>();
+                resultSave.Data[keyDictionary] = resultingDict;
 
                 // A section present on only one side is copied whole, without consulting any
                 // rules.
