@@ -78,12 +78,7 @@ public static partial class GameScene
 		MenuButton("CreditsButton", title.transform, 0f, -150f, "Menu_Credits", Title, "CreditsMenu");
 		GameObject exit = MessageButton("ExitButton", title.transform, 0f, -250f, "Menu_Quit", title, "OnExitGame");
 
-		GameObject social = Scene.Object("SocialButtons", title.transform);
-		GameObject facebook = MenuButton("FacebookButton", social.transform, 500f, 150f, "Menu_Facebook", Title, "FacebookMenu");
-		SocialMenuButtons socialButtons = social.AddComponent<SocialMenuButtons>();
-		Scene.Set(socialButtons, "_gartaroButton", Widget<UISprite>("GartaroButton", social.transform, 500f, 50f).gameObject);
-		Scene.Set(socialButtons, "_valbezoButton", Widget<UISprite>("ValbezoButton", social.transform, 500f, -50f).gameObject);
-		social.SetActive(true);
+		GameObject facebook = MenuButton("FacebookButton", title.transform, 500f, 150f, "Menu_Facebook", Title, FacebookStageName);
 		GameObject moreGames = MessageButton("GetMoreGamesButton", title.transform, 500f, -150f, "Menu_MoreGames", title, "OnGetMoreGameClick");
 
 		GameObject gameCenterBackground = Widget<UISprite>("GameCenterBackground", title.transform, -500f, 0f).gameObject;

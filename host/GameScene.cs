@@ -43,6 +43,8 @@ public static partial class GameScene
 		BuildSocial();
 		BuildWorld();
 		BuildStages();
+		BuildAds();
+		BuildGameCenter();
 		foreach(GameObject go in _active)
 			go.SetActive(true);
 		// StageBootStrap comes last, once every field is set.
@@ -83,6 +85,7 @@ public static partial class GameScene
 		BuildLoading(Loading);
 		BuildSystems(Systems);
 		BuildInGame(Compound);
+		BuildInGameMenus(Compound);
 
 		Boot = Scene.Make<StageBootStrap>("StageBootStrap");
 		Scene.Set(Boot, "_rootStage", Systems);
@@ -92,6 +95,8 @@ public static partial class GameScene
 	/// <summary>Scene singletons of the social features (Facebook requests, their popups).</summary>
 	static partial void BuildSocial();
 	static partial void BuildWorld();
+	/// <summary>The ads' scene objects (the splash interstitial on the title), once the stages exist.</summary>
+	static partial void BuildAds();
 	// Each adds its menu stages to MENUS as name, stage pairs; the title comes first and is entered first.
 	static partial void BuildTitle(List<object> menus);
 	static partial void BuildPlay(List<object> menus);
@@ -101,5 +106,8 @@ public static partial class GameScene
 	static partial void BuildFacebook(List<object> menus);
 	static partial void BuildLoading(HUDLoadingOceanRun loading);
 	static partial void BuildSystems(SystemsInitializationStage systems);
+	/// <summary>The compound's gameplay stage and world links.</summary>
 	static partial void BuildInGame(CoumpoundInGameStageOceansRun compound);
+	/// <summary>The compound's HUD, pause, continue, game-over and background stages.</summary>
+	static partial void BuildInGameMenus(CoumpoundInGameStageOceansRun compound);
 }

@@ -17,7 +17,11 @@ public static class Program
 		bool serve = !string.IsNullOrEmpty(serverUrl) && !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_LIVEVARIABLES_PATCH"));
 		if(serve)
 			LiveVariablesServer.Start(serverUrl);
-		GameScene.Build();
+		// GAME_START_SCENE=Loader starts with the loader scene, as the phone build does.
+		if(Environment.GetEnvironmentVariable("GAME_START_SCENE") == LoaderScene.Name)
+			LoaderScene.Start();
+		else
+			GameScene.Build();
 		int result = new ScriptRunner(Console.Out).Run(script);
 		EngineHost.Shutdown();
 		if(serve)

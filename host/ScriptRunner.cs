@@ -162,12 +162,27 @@ public class ScriptRunner
 		return Frames(2);
 	}
 
+	/// <summary>The first active object of that name; "ANCESTOR/NAME" takes one under an object named ANCESTOR.</summary>
 	static GameObject FindActive(string name)
 	{
-		return EngineHost.AllObjects.FirstOrDefault(go => go != null && go.activeInHierarchy && go.name == name);
+		int slash = name.LastIndexOf('/');
+		string ancestor = slash < 0 ? "" : name.Substring(0, slash);
+		name = name.Substring(slash + 1);
+		return EngineHost.AllObjects.FirstOrDefault(go => go != null && go.activeInHierarchy && go.name == name
+			&& (ancestor.Length == 0 || HasAncestor(go.transform, ancestor)));
 	}
 
-	/// <summary>print stages | print NAME (the labels under the object, its stages).</summary>
+	static bool HasAncestor(Transform t, string name)
+	{
+		for(t = t.parent; t != null; t = t.parent)
+		{
+			if(t.name == name)
+				return true;
+		}
+		return false;
+	}
+
+	/// <summary>print stages | print NAME (the labels, slider values and playing sounds under the object, its stages).</summary>
 	void Print(string name)
 	{
 		if(name == "stages")
@@ -183,9 +198,16 @@ public class ScriptRunner
 			return;
 		}
 		_out.WriteLine(name + ": " + (target.activeInHierarchy ? "active" : "inactive"));
+		_out.WriteLine("  position " + target.transform.position);
 		foreach(AbstractStage stage in target.GetComponents<AbstractStage>())
 			_out.WriteLine("  stage " + stage.GetType().Name + (stage.StageIsActive ? " active" : " inactive"));
 		foreach(UILabel label in target.GetComponentsInChildren<UILabel>(true))
 			_out.WriteLine("  label " + label.name + ": " + label.text);
+		foreach(UISprite sprite in target.GetComponentsInChildren<UISprite>())
+			_out.WriteLine("  shown " + sprite.name);
+		foreach(UIProgressBar bar in target.GetComponentsInChildren<UIProgressBar>(true))
+			_out.WriteLine("  value " + bar.name + ": " + bar.value);
+		foreach(AudioSource source in target.GetComponentsInChildren<AudioSource>(true).Where(a => a.isPlaying))
+			_out.WriteLine("  playing " + source.clip.name + " volume " + source.volume.ToString("0.00"));
 	}
 }

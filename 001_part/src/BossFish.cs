@@ -109,7 +109,9 @@ public class BossFish : MonoBehaviour
 		// Picks which side the pass starts on; the X curve then lerps toward the mirrored side.
 		_apparitionMinX = Random.Range(0, 2) == 0 ? -5.0f : 5.0f;
 		OnResume();
+		InGameStageOceanRun.Instance.onPauseEvent -= OnPause;
 		InGameStageOceanRun.Instance.onPauseEvent += OnPause;
+		InGameStageOceanRun.Instance.onResumeEvent -= OnResume;
 		InGameStageOceanRun.Instance.onResumeEvent += OnResume;
 	}
 	

@@ -114,8 +114,8 @@ public class CoumpoundInGameStageOceansRun : PausableStage
         {
             _continueStage.LeaveStage();
             _gameOverStage.EnterStage();
-            // From continue the screen is entered before gameplay's GameOver, while the direct
-            // path below does the reverse.
+            // The screen is entered before gameplay's GameOver saves the best score, so it can
+            // tell a new best from the old one.
             _gameplayStage.GameOver();
         }
         else if (!_gameOverStage.Active)
@@ -126,8 +126,8 @@ public class CoumpoundInGameStageOceansRun : PausableStage
                 _gameplayStage.Pause();
                 _inGameMenuStage.LeaveStage();
             }
-            _gameplayStage.GameOver();
             _gameOverStage.EnterStage();
+            _gameplayStage.GameOver();
         }
         else
         {

@@ -26,13 +26,13 @@ public class DebugConsoleOceanRunCheats : MonoBehaviour, IDebugConsoleModule
             return;
         }
 
-        // Levels below the count get 4 pieces, bounded by the total number of levels inclusive.
-        for (int i = 0; i < totalLevelCompleted && i <= InGameStageOceanRun.Instance.TotalNumberOfLevels; i++)
+        // Levels below the count get 4 pieces, bounded by the total number of levels.
+        for (int i = 0; i < totalLevelCompleted && i < InGameStageOceanRun.Instance.TotalNumberOfLevels; i++)
         {
             UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "level" + i + "NumberOfPiecesCollected", 4);
         }
 
-        if (totalLevelCompleted <= InGameStageOceanRun.Instance.TotalNumberOfLevels)
+        if (totalLevelCompleted < InGameStageOceanRun.Instance.TotalNumberOfLevels)
         {
             // The level at index totalLevelCompleted gets the given partial progress, if it is in
             // range.
@@ -40,7 +40,7 @@ public class DebugConsoleOceanRunCheats : MonoBehaviour, IDebugConsoleModule
         }
 
         // Later levels are reset to 0 pieces so older progress does not linger.
-        for (int i = totalLevelCompleted + 1; i <= InGameStageOceanRun.Instance.TotalNumberOfLevels; i++)
+        for (int i = totalLevelCompleted + 1; i < InGameStageOceanRun.Instance.TotalNumberOfLevels; i++)
         {
             UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "level" + i + "NumberOfPiecesCollected", 0);
         }

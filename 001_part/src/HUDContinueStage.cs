@@ -69,11 +69,11 @@ public class HUDContinueStage : MenuStage
 			return;
 
 		GameItem _item = Shop.Instance.GetGameItem("ContinueItem");
-		// A bought continue is consumed by zeroing its count and saving locally and on the server
-		// before resuming, so it cannot be reused.
+		// One owned continue is used up and saved locally and on the server before resuming, so it
+		// cannot be reused.
 		if (_item != null && _item.IsOwned)
 		{
-			_item.SetOwnedCount(0);
+			_item.Use();
 			UserSettingsSystem.Instance.Save();
 			DistantUserSettingsSystem.Instance.SaveOnServer((EUserSettingsResult res) => { });
 			Continue();

@@ -781,8 +781,9 @@ public static class HighLevelGameFlow
 			{
 				return ELevelUnlocked.E_UNLOCKED;
 			}
-			// If not but is the first level of an episode, then says the episode is locked
-			else if (IsLevelFirstOfItsEpisode(levelIndex))
+			// If not but is the first level of an episode, then says the episode is locked; an
+			// episode past episodesUnlockInfos can never unlock, so its levels stay locked.
+			else if (IsLevelFirstOfItsEpisode(levelIndex) && GetEpisodeIndex(levelIndex) < episodesUnlockInfos.Length)
 			{
 				return ELevelUnlocked.E_EPISODE_LOCKED;
 			}
@@ -1551,7 +1552,8 @@ public static class HighLevelGameFlow
             ugc.SubmitRanking("totalBestScore", totalBestScore, delegate(EUserGameCenterResult result2) 
             {
                 _currentBestScoreSubmitionState = BestScoreSubmitionState.Idle;
-                if (result2 == EUserGameCenterResult.Success && OnBestScoreSubmitted != null)
+                // Raised whatever the result: leaderboards read during the submission wait for it.
+                if (OnBestScoreSubmitted != null)
                 {
                     OnBestScoreSubmitted();
                 }

@@ -515,10 +515,9 @@ public class InGameStageOceanRun : PausableStage {
 		_cachedBestScore = _currentLevel.GetBestScore();
 		_currentSequenceIndexInLevel = -1;
 		ChangeSequence();
-		// The swimmer starts at the first sequence's raw ratio, while ChangeSequence has queued
-		// the lerped value at the first pattern position. The speed can therefore change when the
-		// swimmer reaches it.
-		_characterSpeedScale = _currentSequence.SequenceSpeedRatio;
+		// The swimmer starts at the first sequence's lerped speed, the value ChangeSequence has also
+		// queued at the first pattern position.
+		_characterSpeedScale = _patternSpeedScale;
 		// The virtual clock starts at the time needed to reach the first pattern. With a start of
 		// 20 and a speed of 15 * 1.0, that is about 1.33 s.
 		_patternVirtualTime = _currentPatternPosition / (_characterBaseSpeed * _characterSpeedScale);
@@ -566,17 +565,22 @@ public class InGameStageOceanRun : PausableStage {
 	
 	protected override void OnPause() {
 		base.OnPause();
+		Valbezo.InGameStageHelper.Pause();
 		KeyboardNavigation.EnableKeyboardMovements = true;
 		KeyboardNavigation.EnableKeyboardValidate = true;
 	}
 	protected override void OnResume() {
 		base.OnResume();
+		Valbezo.InGameStageHelper.Resume();
 		KeyboardNavigation.EnableKeyboardMovements = false;
 		KeyboardNavigation.EnableKeyboardValidate = false;
 	}
 	protected override void OnLeaveStage ()
     {
 		base.OnLeaveStage ();
+		// Leaving clears the pause without a resume, so the paused effects are resumed here.
+		if (Valbezo.InGameStageHelper.Paused)
+			Valbezo.InGameStageHelper.Resume();
 		KeyboardNavigation.EnableKeyboardMovements = true;
 		KeyboardNavigation.EnableKeyboardValidate = true;
 		_mainCharacter.gameObject.SetActive(false);

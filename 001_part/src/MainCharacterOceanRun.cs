@@ -129,8 +129,6 @@ public class MainCharacterOceanRun : MonoBehaviour
     [SerializeField]
     private Transform _legsTransform;
 
-    private Dictionary<KeyCode, KeyTimes> _keyTimeMap = new Dictionary<KeyCode, KeyTimes>();
-    
     private List<KeyCode> _keyList = new List<KeyCode>();
     private KeyTimes _padKeyTime = new KeyTimes();
 
@@ -439,14 +437,14 @@ public class MainCharacterOceanRun : MonoBehaviour
         int index;
         switch (keyCode)
         {
-            case KeyCode.UpArrow: index = 4; break;
-            case KeyCode.DownArrow: index = 5; break;
-            case KeyCode.LeftArrow: index = 6; break;
-            case KeyCode.RightArrow: index = 7; break;
-            case KeyCode.Keypad0: index = 8; break;
-            case KeyCode.Keypad1: index = 9; break;
-            case KeyCode.Keypad2: index = 10; break;
-            case KeyCode.Keypad3: index = 11; break;
+            case KeyCode.UpArrow: index = 0; break;
+            case KeyCode.DownArrow: index = 1; break;
+            case KeyCode.LeftArrow: index = 2; break;
+            case KeyCode.RightArrow: index = 3; break;
+            case KeyCode.Keypad0: index = 4; break;
+            case KeyCode.Keypad1: index = 5; break;
+            case KeyCode.Keypad2: index = 6; break;
+            case KeyCode.Keypad3: index = 7; break;
             default:
                 {
                     keyTimes = null;
@@ -461,7 +459,7 @@ public class MainCharacterOceanRun : MonoBehaviour
     void CalculateTimeKeyPressed()
     {
         float dt = Time.deltaTime;
-        int nbKeysToCheck = _keyTimeMap.Count;
+        int nbKeysToCheck = _keyList.Count;
         for (int i = 0; i < nbKeysToCheck; i++)
         {
             KeyCode keyToCheck = _keyList[i];

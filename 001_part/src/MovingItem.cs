@@ -26,6 +26,7 @@ public class MovingItem : AbstractItemComponent
     private float _timer = -1;
     private bool started = false;
     private float _baseZPosition;
+    private InGameStageOceanRun.LaneAction _seeAction, _moveAction;
 
     void PlayAnimation(string animationName)
     {
@@ -50,8 +51,8 @@ public class MovingItem : AbstractItemComponent
             ValbezoDebug.LogWarning("[MovingItem] see animation will not be fully played. Character is too close.");
         }
         
-        InGameStageOceanRun.Instance.AddActionOnTheLane(transform.position.z - testDistance, SeeCharacter);
-        InGameStageOceanRun.Instance.AddActionOnTheLane(transform.position.z - _triggerDistance, StartMoving);
+        _seeAction = InGameStageOceanRun.Instance.AddActionOnTheLane(transform.position.z - testDistance, SeeCharacter);
+        _moveAction = InGameStageOceanRun.Instance.AddActionOnTheLane(transform.position.z - _triggerDistance, StartMoving);
 
         PlayAnimation(_idleAnimationName);
     }
@@ -60,6 +61,9 @@ public class MovingItem : AbstractItemComponent
     {
         base.Stop();
         started = false;
+        // The queued lane actions of this use must not start the item again once it is back in its pool.
+        _seeAction.active = false;
+        _moveAction.active = false;
     }
 
     void StartMoving()

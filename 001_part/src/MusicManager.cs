@@ -250,14 +250,17 @@ public class MusicManager : MonoBehaviour
 
     public void OnPause()
     {
-        // Loading music is faded too, since it may still be audible behind the current music.
-        FadeMusic(_loadingMusic, _loadingMusic.Ratio, _pauseMusicVolumeRatio, _pauseFadeDuration);
+        // Loading music is faded too while it is still audible behind the current music; a fade
+        // would restart it once stopped.
+        if (_loadingMusic.Source.isPlaying)
+            FadeMusic(_loadingMusic, _loadingMusic.Ratio, _pauseMusicVolumeRatio, _pauseFadeDuration);
         FadeMusic(_currentMusic, _currentMusic.Ratio, _pauseMusicVolumeRatio, _pauseFadeDuration);
     }
 
     public void OnResume()
     {
-        FadeMusic(_loadingMusic, _loadingMusic.Ratio, 1.0f, 2.0f);
+        if (_loadingMusic.Source.isPlaying)
+            FadeMusic(_loadingMusic, _loadingMusic.Ratio, 1.0f, 2.0f);
         FadeMusic(_currentMusic, _currentMusic.Ratio, 1.0f, 2.0f);
     }
 

@@ -216,8 +216,7 @@ public class OceanRunSoundManager : MonoBehaviour
     {
         if(source != null)
         {
-            // The global ratio applied in PlaySound is left out here, so a refreshed source ends
-            // up louder than when it started.
+            // The ambiance sources take no global ratio.
             source.volume = SystemAudio.GetSoundVolume() * SystemAudio.GetClipVolumeRatio(source.clip);
         }
     }
@@ -226,7 +225,7 @@ public class OceanRunSoundManager : MonoBehaviour
     {
         foreach(AudioSource source in _activesSound)
         {
-            UpdateAudioSourceVolume(source);
+            source.volume = SystemAudio.GetClipVolumeRatio(source.clip) * SystemAudio.GetSoundVolume() * _allSoundVolumeRatio;
         }
 
         UpdateAmbianceVolume();
@@ -280,6 +279,8 @@ public class OceanRunSoundManager : MonoBehaviour
 
     private void Update()
     {
+        // The volumes follow the user's setting, like the music's.
+        UpdateAllSoundsVolume();
         if (_activesSound.Count > 0)
         {
             CheckActiveSound();

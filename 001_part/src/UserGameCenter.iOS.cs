@@ -151,7 +151,10 @@ public class LeaderboardModelController
 							_availableRankingPageStatus.Add(EStatus.RETRIEVING_DATA);
 							_availableFilters.Add(currentFilter);
 							_availableRankingPage.Add(null);
-							
+						}
+						// Every filter has its slot before the first read, which may answer at once.
+						foreach(var currentFilter in _askedFilters)
+						{
 							int indexCopy = index;
 							UserGameCenter.Instance.ReadRankingPage(_leaderboardName, currentFilter, _pageSize, (EUserGameCenterResult eResult, RankingReaderPage page) => { OnReceiveResult(indexCopy, eResult, page); });
 							++index;
@@ -210,6 +213,8 @@ public class LeaderboardModelController
 		{
 			_availableRankingPageStatus[index] = EStatus.ERROR_UNKNOWN;
 		}
+
+		if ((eResult != EUserGameCenterResult.Success) && (_currentRankingPageIndex == index) && (modelHasChangedEvent != null)) modelHasChangedEvent();
 	}
 	
 	//

@@ -68,7 +68,7 @@ public class FxPools : MonoBehaviour
         });
     }
 
-    public void PlayOnTransform(GameObject prefab, Vector3 position, Transform transform)
+    public void PlayOnTransform(GameObject prefab, Vector3 position, Transform target)
     {
         if (!_fxPoolsByPrefab.ContainsKey(prefab))
         {
@@ -92,10 +92,11 @@ public class FxPools : MonoBehaviour
 
         simpleFx.transform.position = position;
         // Parenting makes the effect follow the target transform.
-        simpleFx.transform.parent = transform;
+        simpleFx.transform.parent = target;
         simpleFx.StartFx((thisFx) => 
         {
-            thisFx.transform.parent = transform;            
+            // Back under the pools' object, so a finished effect no longer follows the target.
+            thisFx.transform.parent = transform;
             thisFx.GetComponent<AutoDisposablePooledObject>().AutoDispose();// This will not be executed synchronously and the life cycle will continue
         });
     }

@@ -106,8 +106,8 @@ public sealed class FB
 	public static void Logout()
 	{
 		Debug.Log("[FB] Logout");
+		// The permissions granted to the app stay granted, as on the service.
 		s_loggedIn = false;
-		s_granted.Clear();
 	}
 
 	public static void API(string query, Facebook.HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)
@@ -168,7 +168,8 @@ public sealed class FB
 				{
 					toArray.Add(id);
 				}
-				string requestId = (s_nextId++).ToString();
+				// Unique across the runs of several accounts, whose requests may meet in one account.
+				string requestId = UserId + (s_nextId++);
 				JsonObject from = new JsonObject { ["id"] = UserId, ["name"] = NameOf(UserId) };
 				JsonObject sent = new JsonObject { ["request"] = requestId, ["from"] = from, ["to"] = toArray, ["data"] = data, ["message"] = message, ["title"] = title };
 				s_sentRequests.Add(sent);
@@ -330,6 +331,7 @@ public sealed class FB
 			}
 		}
 		s_waitingRequests = new List<JsonObject>(Items(s_account, "appRequests"));
+		s_sentRequests.Clear();
 		JsonArray sentFiles = s_account["sentRequestFiles"] as JsonArray;
 		if (sentFiles != null)
 		{

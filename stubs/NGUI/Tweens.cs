@@ -1,12 +1,9 @@
 // Stands in for NGUI 3.x tween components: TweenPosition, TweenRotation, TweenScale, TweenAlpha and TweenColor.
 using UnityEngine;
 
-/// <summary>Tweens the local position from "from" to "to".</summary>
-public class TweenPosition : UITweener
+/// <summary>A tween of the object's transform, which it keeps at hand.</summary>
+public abstract class TransformTweener : UITweener
 {
-	public Vector3 from;
-	public Vector3 to;
-
 	Transform mTrans;
 
 	public Transform cachedTransform
@@ -20,6 +17,13 @@ public class TweenPosition : UITweener
 			return mTrans;
 		}
 	}
+}
+
+/// <summary>Tweens the local position from "from" to "to".</summary>
+public class TweenPosition : TransformTweener
+{
+	public Vector3 from;
+	public Vector3 to;
 
 	public Vector3 value
 	{
@@ -37,34 +41,15 @@ public class TweenPosition : UITweener
 		TweenPosition comp = UITweener.Begin<TweenPosition>(go, duration);
 		comp.from = comp.value;
 		comp.to = pos;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
+		return FinishIfInstant(comp, duration);
 	}
 }
 
 /// <summary>Tweens the local rotation between two sets of Euler angles (degrees, interpolated per axis).</summary>
-public class TweenRotation : UITweener
+public class TweenRotation : TransformTweener
 {
 	public Vector3 from;
 	public Vector3 to;
-
-	Transform mTrans;
-
-	public Transform cachedTransform
-	{
-		get
-		{
-			if (mTrans == null)
-			{
-				mTrans = transform;
-			}
-			return mTrans;
-		}
-	}
 
 	public Quaternion value
 	{
@@ -85,34 +70,15 @@ public class TweenRotation : UITweener
 		TweenRotation comp = UITweener.Begin<TweenRotation>(go, duration);
 		comp.from = comp.value.eulerAngles;
 		comp.to = rot.eulerAngles;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
+		return FinishIfInstant(comp, duration);
 	}
 }
 
 /// <summary>Tweens the local scale.</summary>
-public class TweenScale : UITweener
+public class TweenScale : TransformTweener
 {
 	public Vector3 from = Vector3.one;
 	public Vector3 to = Vector3.one;
-
-	Transform mTrans;
-
-	public Transform cachedTransform
-	{
-		get
-		{
-			if (mTrans == null)
-			{
-				mTrans = transform;
-			}
-			return mTrans;
-		}
-	}
 
 	public Vector3 value
 	{
@@ -130,12 +96,7 @@ public class TweenScale : UITweener
 		TweenScale comp = UITweener.Begin<TweenScale>(go, duration);
 		comp.from = comp.value;
 		comp.to = scale;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
+		return FinishIfInstant(comp, duration);
 	}
 }
 
@@ -185,12 +146,7 @@ public class TweenAlpha : UITweener
 		TweenAlpha comp = UITweener.Begin<TweenAlpha>(go, duration);
 		comp.from = comp.value;
 		comp.to = alpha;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
+		return FinishIfInstant(comp, duration);
 	}
 }
 
@@ -236,11 +192,6 @@ public class TweenColor : UITweener
 		TweenColor comp = UITweener.Begin<TweenColor>(go, duration);
 		comp.from = comp.value;
 		comp.to = color;
-		if (duration <= 0f)
-		{
-			comp.Sample(1f, true);
-			comp.enabled = false;
-		}
-		return comp;
+		return FinishIfInstant(comp, duration);
 	}
 }

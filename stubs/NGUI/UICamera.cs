@@ -161,11 +161,12 @@ public class UICamera : MonoBehaviour
 
 	/// <summary>
 	/// A full click on an object, for the host: OnHover(true), OnPress(true), OnPress(false), OnClick().
-	/// The object becomes the hovered one.
+	/// The object becomes the hovered one. As a ray would miss it, an object whose collider is
+	/// disabled (a button turned off) gets nothing.
 	/// </summary>
 	public static void SimulateClick(GameObject go)
 	{
-		if (go == null)
+		if (go == null || (go.collider != null && !go.collider.enabled))
 		{
 			return;
 		}

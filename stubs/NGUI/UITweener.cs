@@ -291,6 +291,17 @@ public abstract class UITweener : MonoBehaviour
 		comp.enabled = true;
 		return comp;
 	}
+
+	/// <summary>For the Begin of a Tween* once from and to are set: a duration of 0 or less samples the end at once and disables it.</summary>
+	protected static T FinishIfInstant<T>(T comp, float duration) where T : UITweener
+	{
+		if (duration <= 0f)
+		{
+			comp.Sample(1f, true);
+			comp.enabled = false;
+		}
+		return comp;
+	}
 	#endregion
 
 	static AnimationCurve DefaultCurve()

@@ -3,8 +3,10 @@
  * jar:file://<folder>!/<path> read local files at once; http(s) requests run through
  * System.Net.Http on a background task, so isDone turns true off the main thread. Web requests go
  * to this machine: the scheme, host and port of an http(s) URL to another host are replaced by
- * env GAME_SERVER_URL (default http://127.0.0.1:9, where nothing answers). Downloads never hold an
- * asset bundle. Caching keeps a file per cached URL and version under <data folder>/Caching.
+ * env GAME_SERVER_URL (default http://127.0.0.1:9, where nothing answers). A download holds an
+ * asset bundle when its bytes begin with a Unity 4 bundle signature ("UnityRaw" or "UnityWeb"); the
+ * bundle's assets are not read. Caching keeps a file per cached URL and version under
+ * <data folder>/Caching.
  */
 using System;
 using System.Collections;
@@ -30,6 +32,7 @@ namespace UnityEngine
 		string _error;
 		volatile bool _isDone;
 		Texture2D _texture;
+		AssetBundle _assetBundle;
 		#endregion
 
 		#region Constructors
@@ -260,10 +263,20 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>No download holds a bundle here.</summary>
+		/// <summary>The bundle of a finished download that begins with a bundle signature, else null.</summary>
 		public AssetBundle assetBundle
 		{
-			get { return null; }
+			get
+			{
+				if(_assetBundle == null && _isDone && _error == null && (HasPrefix("UnityRaw") || HasPrefix("UnityWeb")))
+					_assetBundle = new AssetBundle();
+				return _assetBundle;
+			}
+		}
+
+		bool HasPrefix(string signature)
+		{
+			return _bytes.Length >= signature.Length && Encoding.ASCII.GetString(_bytes, 0, signature.Length) == signature;
 		}
 
 		public void Dispose()

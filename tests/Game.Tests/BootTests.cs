@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using StubsAndroid;
 using UnityEngine;
 using Valbezo;
@@ -24,6 +27,8 @@ public class BootTests : EngineTest, IDisposable
 	public void Dispose()
 	{
 		Environment.SetEnvironmentVariable("GAME_COUNTRY", null);
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+		GetMoreGamesServer.Stop();
 	}
 
 	static string Logged(Action run)
@@ -37,6 +42,22 @@ public class BootTests : EngineTest, IDisposable
 	}
 
 	static DebugConsole TheConsole { get { return UnityEngine.Object.FindObjectOfType<DebugConsole>(); } }
+
+	/// <summary>Clicks the active object of that name once its screen has taken input.</summary>
+	static void Click(string name)
+	{
+		Frames(60);
+		GameObject target = EngineHost.AllObjects.FirstOrDefault(go => go.activeInHierarchy && go.name == name);
+		Assert.NotNull(target);
+		UICamera.SimulateClick(target);
+		Frames(2);
+	}
+
+	/// <summary>Runs frames until the condition holds, for up to 10 s of real time (web requests).</summary>
+	static bool SpinUntil(Func<bool> condition)
+	{
+		return SpinWait.SpinUntil(() => { Frames(1); return condition(); }, 10000);
+	}
 
 	static int Stored(string key)
 	{
@@ -91,37 +112,37 @@ public class BootTests : EngineTest, IDisposable
 	}
 
 	[Fact]
-	public void PushNotificationsToggleOffAndOn()
+	public void PushNotificationsToggleOffAndOnInTheOptions()
 	{
-		BootUntil("MainGameflow");
-		SystemPushNotification push = SystemPushNotification.Instance;
+		BootUntil("HUDTitleStage");
+		Click("OptionsButton");
 		GoogleCloudMessagingPlugin gcm = GoogleCloudMessagingPlugin.instance();
-		Assert.True(push.CanTogglePushNotifications && gcm.isRegistered());
+		Assert.True(gcm.isRegistered());
 
-		push.PushNotificationsAreEnabled = false;
-		Assert.False(push.PushNotificationsAreEnabled || gcm.isRegistered());
-		push.PushNotificationsAreEnabled = true;
-		Assert.True(push.PushNotificationsAreEnabled && gcm.isRegistered());
+		Click("NotificationsOffButton");
+		Assert.False(SystemPushNotification.Instance.PushNotificationsAreEnabled || gcm.isRegistered());
+		Click("NotificationsOnButton");
+		Assert.True(SystemPushNotification.Instance.PushNotificationsAreEnabled && gcm.isRegistered());
 	}
 
 	[Fact]
 	public void AnAnalyticsEventLoggedByTheGameShowsInTheInternalList()
 	{
-		BootUntil("MainGameflow");
-		GetMoreGames.instance.DisplayGMG();
+		BootUntil("HUDTitleStage");
+		Click("GetMoreGamesButton");
 		TheConsole.Execute("ToggleAnalyticsEvents");
 		Frames(30);
 
 		Assert.True(GameScene.AnalyticsEvents.StageIsActive);
-		Assert.Contains("ads_display_get_more_game", AnalyticsRows());
+		Assert.Contains(AnalyticsRows(), row => row.StartsWith("ads_display_get_more_game "));
 	}
 
 	[Fact]
 	public void GetMoreGamesOpens()
 	{
-		BootUntil("MainGameflow");
+		BootUntil("HUDTitleStage");
 		int shown = GetMoreGamesPlugin.instance().DisplayCount;
-		Assert.True(GetMoreGames.instance.DisplayGMG());
+		Click("GetMoreGamesButton");
 		Assert.Equal(shown + 1, GetMoreGamesPlugin.instance().DisplayCount);
 	}
 
@@ -139,6 +160,33 @@ public class BootTests : EngineTest, IDisposable
 		BootUntil("MainGameflow");
 		Assert.True(TheConsole.Execute("SetProgression 2 3"));
 		Assert.Equal(new[] { 4, 4, 3, 0 }, Enumerable.Range(0, 4).Select(i => Stored("level" + i + "NumberOfPiecesCollected")));
+		int pastTheLast;
+		Assert.False(UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.E_PRODUCTION,
+			"level" + InGameStageOceanRun.Instance.TotalNumberOfLevels + "NumberOfPiecesCollected", out pastTheLast));
+	}
+
+	[Fact]
+	public void GetMoreGamesServiceListsTheOtherGamesAndThePlayedOnes()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+		GetMoreGamesServer.Start(url, "4201", "4202", "4203");
+		PlatformBridge.Instance.Initialize(() => { });
+		ValbezoGetMoreGames service = ValbezoGetMoreGames.Instance;
+
+		bool updated = false;
+		List<string> played = null;
+		List<BeanGetMoreGames> games = null;
+		service.UpdatePlayerGamesServiceCall(ok => updated = ok);
+		Assert.True(SpinUntil(() => updated));
+		service.GetPlayedGamesServiceCall(list => played = list);
+		service.GetMoreGamesServiceCall(list => games = list);
+		Assert.True(SpinUntil(() => played != null && games != null));
+		Assert.Equal(new[] { "4201" }, played);
+		Assert.Equal(new[] { "4202", "4203" }, games.Select(g => g.GameID));
 	}
 	#endregion
 

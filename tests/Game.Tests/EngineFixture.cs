@@ -23,16 +23,18 @@ public abstract class EngineTest
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		EngineHost.ResetWorld();
 		ResetSingletons();
+		// A run left paused (continue offer, game over) would hold the effects of the next world.
+		Valbezo.InGameStageHelper.Paused = false;
 	}
 
-	/// <summary>Clears the static instance fields of the game's classes (the singletons).</summary>
+	/// <summary>Clears the static instance fields of the game's classes (the singletons) and their static events.</summary>
 	protected static void ResetSingletons()
 	{
 		foreach(Type type in typeof(StageBootStrap).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
 		{
 			foreach(FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 			{
-				if(!field.IsLiteral && !field.IsInitOnly && field.FieldType == type)
+				if(!field.IsLiteral && !field.IsInitOnly && (field.FieldType == type || typeof(Delegate).IsAssignableFrom(field.FieldType)))
 					field.SetValue(null, null);
 			}
 		}

@@ -158,12 +158,13 @@ namespace Valbezo
 
         private void OnPurchaseCompleteEvent(string inAppName, Shop.EPurchaseResult result)
         {
-            // A successful or already-bought purchase grants one unit. This happens before
-            // listeners are notified, so they see the updated inventory.
+            // A successful or already-bought purchase grants one unit, saved at once. This happens
+            // before listeners are notified, so they see the updated inventory.
             if (result == Shop.EPurchaseResult.ALREADY_BOUGHT || result == Shop.EPurchaseResult.SUCCESS)
             {
                 // The effective quantity promo: the proxy's own one, else the wrapped entry's.
                 _shopEntry.Give(1, QuantityPromo);
+                UserSettingsSystem.Instance.Save();
             }
 
             if (_purchaseCompleted != null) _purchaseCompleted(inAppName, result);
