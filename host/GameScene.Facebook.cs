@@ -123,21 +123,9 @@ public static partial class GameScene
 /// Host debug console module: the play screen's part of the friends' help flow, for scripts. It
 /// moves under the debug console once the console exists.
 /// </summary>
-public class DebugConsoleSocial : MonoBehaviour, IDebugConsoleModule
+public class DebugConsoleSocial : HostConsoleModule
 {
-	public string NameAsCategory { get { return "Social"; } }
-	public bool RelevantAsCategory() { return true; }
-	public List<string> GetCommands() { return new List<string>(); }
-
-	void Update()
-	{
-		if (transform.parent == null)
-		{
-			DebugConsole console = FindObjectOfType<DebugConsole>();
-			if (console != null)
-				transform.parent = console.transform;
-		}
-	}
+	public override string NameAsCategory { get { return "Social"; } }
 
 	/// <summary>FbAskForHelp E: the Facebook button of the episode popup.</summary>
 	public void FbAskForHelp(object[] args)

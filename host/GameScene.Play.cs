@@ -30,7 +30,7 @@ public static partial class GameScene
 		Transform t = Play.transform;
 
 		Scene.Set(Play, "_labelStarsColledted", Widget<UILabel>("StarsCollectedLabel", t, 700f, 450f));
-		BuildLevelList(Play);
+		BuildScrollList(Play, "Level", true, 320f, 400f, LevelButtonTemplate);
 
 		BuyPopup buyPopup = BuyPopupTemplate("BuyPopup");
 		Scene.Set(Play, "_buyMoreLivesPopup", buyPopup);
@@ -66,23 +66,28 @@ public static partial class GameScene
 	}
 
 	#region Level list
-	/// <summary>The scroll view (with its panel) and grid the stage fills, and the level button template.</summary>
-	static void BuildLevelList(HUDPlayStage play)
+	/// <summary>
+	/// The scroll view (with its panel) and grid a list stage fills (the play screen's levels, the
+	/// shop's entries), both laid out one way in cells of the size given, and the item template that
+	/// makeTemplate builds for the grid: set on the stage as _contentPrefab, _draggablePanel, _uiGrid.
+	/// </summary>
+	static UIGrid BuildScrollList(MonoBehaviour stage, string prefix, bool horizontal, float cellWidth, float cellHeight, System.Func<UIGrid, UIDragScrollView> makeTemplate)
 	{
-		GameObject scroll = Scene.Object("LevelScrollView", play.transform);
+		GameObject scroll = Scene.Object(prefix + "ScrollView", stage.transform);
 		scroll.AddComponent<UIPanel>();
 		UIScrollView scrollView = scroll.AddComponent<UIScrollView>();
-		scrollView.movement = UIScrollView.Movement.Horizontal;
-		UIGrid grid = Scene.Object("LevelGrid", scroll.transform).AddComponent<UIGrid>();
-		grid.arrangement = UIGrid.Arrangement.Horizontal;
-		grid.cellWidth = 320f;
-		grid.cellHeight = 400f;
+		scrollView.movement = horizontal ? UIScrollView.Movement.Horizontal : UIScrollView.Movement.Vertical;
+		UIGrid grid = Scene.Object(prefix + "Grid", scroll.transform).AddComponent<UIGrid>();
+		grid.arrangement = horizontal ? UIGrid.Arrangement.Horizontal : UIGrid.Arrangement.Vertical;
+		grid.cellWidth = cellWidth;
+		grid.cellHeight = cellHeight;
 		grid.gameObject.SetActive(true);
 		scroll.SetActive(true);
 
-		Scene.Set(play, "_contentPrefab", LevelButtonTemplate(grid));
-		Scene.Set(play, "_draggablePanel", scrollView);
-		Scene.Set(play, "_uiGrid", grid);
+		Scene.Set(stage, "_contentPrefab", makeTemplate(grid));
+		Scene.Set(stage, "_draggablePanel", scrollView);
+		Scene.Set(stage, "_uiGrid", grid);
+		return grid;
 	}
 
 	/// <summary>
@@ -291,21 +296,9 @@ public static partial class GameScene
 /// Host debug console module: the play screen's state for scripts, set as the game sets it. It
 /// moves under the debug console once the console exists.
 /// </summary>
-public class DebugConsolePlay : MonoBehaviour, IDebugConsoleModule
+public class DebugConsolePlay : HostConsoleModule
 {
-	public string NameAsCategory { get { return "Play"; } }
-	public bool RelevantAsCategory() { return true; }
-	public List<string> GetCommands() { return new List<string>(); }
-
-	void Update()
-	{
-		if (transform.parent == null)
-		{
-			DebugConsole console = FindObjectOfType<DebugConsole>();
-			if (console != null)
-				transform.parent = console.transform;
-		}
-	}
+	public override string NameAsCategory { get { return "Play"; } }
 
 	/// <summary>TutorialDone: the three lessons marked finished, as the tutorial's end does.</summary>
 	public void TutorialDone(object[] args)

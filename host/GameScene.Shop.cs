@@ -27,7 +27,8 @@ public static partial class GameScene
 		ItemsOwned("PearlsOwned", t, 500f, 450f, "Pearls500");
 		ItemsOwned("LivesOwned", t, 700f, 450f, "RefillOneLifeItem");
 
-		BuildShopList(ShopStage);
+		// The vertical list of entries (the row template below).
+		Scene.Set(ShopStage, "_gridItems", BuildScrollList(ShopStage, "Shop", false, 1400f, 160f, ShopRowTemplate));
 
 		Scene.Set(ShopStage, "_popupBuy", BuyPopupTemplate("ShopBuyPopup"));
 
@@ -54,26 +55,6 @@ public static partial class GameScene
 	}
 
 	#region Entry list
-	/// <summary>The vertical scroll view (with its panel) and grid the stage fills, and the row template.</summary>
-	static void BuildShopList(HUDShopOceanRun shop)
-	{
-		GameObject scroll = Scene.Object("ShopScrollView", shop.transform);
-		scroll.AddComponent<UIPanel>();
-		UIScrollView scrollView = scroll.AddComponent<UIScrollView>();
-		scrollView.movement = UIScrollView.Movement.Vertical;
-		UIGrid grid = Scene.Object("ShopGrid", scroll.transform).AddComponent<UIGrid>();
-		grid.arrangement = UIGrid.Arrangement.Vertical;
-		grid.cellWidth = 1400f;
-		grid.cellHeight = 160f;
-		grid.gameObject.SetActive(true);
-		scroll.SetActive(true);
-
-		Scene.Set(shop, "_contentPrefab", ShopRowTemplate(grid));
-		Scene.Set(shop, "_draggablePanel", scrollView);
-		Scene.Set(shop, "_uiGrid", grid);
-		Scene.Set(shop, "_gridItems", grid);
-	}
-
 	/// <summary>
 	/// One entry: its displayers (purchase, title and description, owned count, price, promotion)
 	/// on the root, which the Buy button calls (OnBuy); the Store button opens the buy popup.

@@ -88,10 +88,14 @@ public static partial class GameScene
 		GameObject gameCenter = MessageButton("GameCenterButton", title.transform, -500f, 50f, null, title, "OnGameCenterClick");
 		GameObject leaderboard = MessageButton("LeaderboardButton", title.transform, -500f, -50f, null, title, "OnLeaderboardClick");
 		GameObject achievement = MessageButton("AchievementButton", title.transform, -500f, -150f, null, title, "OnAchievementClick");
+		// Shown by the title once signed in, so they start hidden (a button hidden at the stage's
+		// entry keeps its collider on).
+		foreach(GameObject signedInButton in new[] { gameCenter, leaderboard, achievement })
+			signedInButton.SetActive(false);
 		object googleButtons = Scene.Nested(typeof(HUDTitleStage), "UserGameCenterButtons",
 			"_signInButton", signIn, "_accessGameCenterButton", gameCenter,
 			"_leaderboardButton", leaderboard, "_achievementButton", achievement,
-			"_platform", new List<EGameCenter> { EGameCenter.GoogleGameServices });
+			"_platform", new List<EGameCenter> { EGameCenter.GoogleGameServices, EGameCenter.DebugGameCenter });
 
 		Scene.Set(Title, "_perGameCenterButtons", new object[] { googleButtons });
 		Scene.Set(Title, "_getMoreGameButton", moreGames);

@@ -118,8 +118,8 @@ public class InGameStageLoadingDelayerOceanRun : AbstractStage
         if (_loadingStage != null && _loadingStage.Active)
             _loadingStage.LeaveStage();
 
-        LeaveStage();
-        // The stage name must match one known to the main gameflow.
+        // The stage name must match one known to the main gameflow. Leaving the menus leaves this
+        // stage with them.
         _mainGameflow.GoToStage("InGame");
     }
 }

@@ -57,6 +57,13 @@ public class AdsTests : MenuTest, IDisposable
 		return Shop.Instance.GetGameItem(name);
 	}
 
+	/// <summary>One life left, the last used now (none regained yet).</summary>
+	static void OneLife()
+	{
+		UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "LastLifeUse", DateTime.UtcNow.ToBinary());
+		Item("RefillOneLifeItem").OwnedCount = 1;
+	}
+
 	/// <summary>The level list, its transition done, the tutorial finished.</summary>
 	static void OpenPlay()
 	{
@@ -73,6 +80,16 @@ public class AdsTests : MenuTest, IDisposable
 		Click("LevelButton(Clone)000");
 		Assert.True(RunUntil(() => ActiveStage("InGameStageOceanRun") != null, 300));
 		Assert.True(RunUntil(() => GameScene.ContinueMenu.StageIsActive, 3000), "the character never died");
+	}
+
+	/// <summary>Once the title shows: the Google sign-in offered to a fresh save declined, Play clickable.</summary>
+	static void OnTheTitle()
+	{
+		Assert.True(RunUntil(() => GameScene.Title.StageIsActive, 3000), "the title never showed");
+		RunUntil(() => NotificationsManager.DisplayingPopup, 5);
+		if(NotificationsManager.CurrentPopup is YesNoPopup)
+			Click("GooglePopupNoButton");
+		Assert.True(RunUntil(() => Find("PlayButton").collider.enabled, 30));
 	}
 
 	static void ClickWhenEnabled(string name)
@@ -92,22 +109,13 @@ public class AdsTests : MenuTest, IDisposable
 			Assert.True(RunUntil(() => NotificationsManager.InputDisabled, 3000), "no interstitial on the title");
 			Assert.True(GameScene.Title.StageIsActive);
 			Assert.True(RunUntil(() => !NotificationsManager.InputDisabled, 3));
-			BootToTitleAgain();
+			OnTheTitle();
+			OpenPlay();
+			Click("PlayBackButton");
+			Assert.True(RunUntil(() => GameScene.Title.StageIsActive && Find("PlayButton").collider.enabled, 60));
 		});
 
 		Assert.Equal(1, Count(log, InterstitialShown));
-	}
-
-	/// <summary>Play, back to the title: a second entry.</summary>
-	static void BootToTitleAgain()
-	{
-		RunUntil(() => NotificationsManager.DisplayingPopup, 5);
-		if(NotificationsManager.CurrentPopup is YesNoPopup)
-			Click("GooglePopupNoButton");
-		Assert.True(RunUntil(() => Find("PlayButton").collider.enabled, 30));
-		OpenPlay();
-		Click("PlayBackButton");
-		Assert.True(RunUntil(() => GameScene.Title.StageIsActive && Find("PlayButton").collider.enabled, 60));
 	}
 
 	[Fact]
@@ -152,9 +160,8 @@ public class AdsTests : MenuTest, IDisposable
 	public void AFreeLifeByRewardedAdsGivesTheCoinsAsLivesAndSpendsThem(string button)
 	{
 		BootToTitle();
+		OneLife();
 		OpenPlay();
-		Item("RefillOneLifeItem").OwnedCount = 1;
-		Frames(2);
 
 		ClickWhenEnabled(button);
 		Assert.True(RunUntil(() => Item("RefillOneLifeItem").OwnedCount == 3, 10));
@@ -198,6 +205,7 @@ public class AdsTests : MenuTest, IDisposable
 			OpenPlay();
 			Assert.False(Ads.IsEnable);
 			Assert.False(MoPubPlugin.instance().BannerShown);
+			EngineHost.Shutdown();
 			EngineHost.ResetWorld();
 			ResetSingletons();
 		}
@@ -213,11 +221,11 @@ public class AdsTests : MenuTest, IDisposable
 				GameScene.Build();
 				Assert.True(RunUntil(() => NotificationsManager.CurrentPopup is COPPAPopup, 100));
 				Click("COPPANo");
-				BootToTitleAgain();
+				OnTheTitle();
 			}
 			else
 				BootToTitle();
-			Item("RefillOneLifeItem").OwnedCount = 1;
+			OneLife();
 			OpenPlay();
 			Frames(2);
 		});
@@ -370,15 +378,17 @@ public class AdsTests : MenuTest, IDisposable
 	public void CoinsAreSpentOnlyAfterTheSaveSucceeds()
 	{
 		BootToTitle();
+		OneLife();
 		OpenPlay();
-		Item("RefillOneLifeItem").OwnedCount = 1;
 		string blocker = Path.Combine(DataDir, "blocker");
 		File.WriteAllText(blocker, "");
 		Scene.Set(UserSettingsSystem.Instance, "_localSaveProvider", new UserSettingsSerializerLocalFile(Path.Combine(blocker, "UserSettings.json")));
 
+		string dbg = Logged(() => {
 		ClickWhenEnabled("OfferwallButton");
 		Assert.True(RunUntil(() => Item("RefillOneLifeItem").OwnedCount == 3, 10));
-		Frames(2);
+		Frames(2); });
+		Console.Error.WriteLine("DBG " + dbg.Replace("\n", " | "));
 
 		Assert.Equal(2, TapjoyPlugin.instance().Coins);
 	}

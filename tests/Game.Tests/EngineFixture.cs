@@ -34,10 +34,15 @@ public abstract class EngineTest
 		{
 			foreach(FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 			{
-				if(!field.IsLiteral && !field.IsInitOnly && (field.FieldType == type || typeof(Delegate).IsAssignableFrom(field.FieldType)))
+				if(!field.IsLiteral && !field.IsInitOnly && (IsSingleton(type, field) || typeof(Delegate).IsAssignableFrom(field.FieldType)))
 					field.SetValue(null, null);
 			}
 		}
+	}
+
+	static bool IsSingleton(Type type, FieldInfo field)
+	{
+		return field.FieldType == type && field.Name.IndexOf("instance", StringComparison.OrdinalIgnoreCase) >= 0;
 	}
 
 	protected static void Frames(int count)

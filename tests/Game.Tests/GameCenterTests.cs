@@ -19,8 +19,6 @@ public class GameCenterTests : MenuTest, IDisposable
 	const string PlayDays = "AchievementPlayTheGameSeveralDaysInARow";
 	const string PlayDaysAchievement = "Achievement_06_PlayTheGameSeveralDaysInARow";
 
-	class BlankStage : PausableStage { }
-
 	public void Dispose()
 	{
 		Environment.SetEnvironmentVariable("GAME_PLUGINS", null);
@@ -38,10 +36,7 @@ public class GameCenterTests : MenuTest, IDisposable
 
 	static void SignIn(bool google)
 	{
-		if(google)
-			Click("SignInButton");
-		else
-			GameScene.Title.SendMessage("OnUserGameCenterSignInClick");
+		Click("SignInButton");
 		Assert.True(Center.IsSignedIn());
 	}
 
@@ -60,14 +55,9 @@ public class GameCenterTests : MenuTest, IDisposable
 		return Regex.Matches(log, Regex.Escape(text)).Count;
 	}
 
-	/// <summary>Enters a run of the level as the level list does; the in-game menus are blank stages.</summary>
+	/// <summary>Enters a run of the level as the level list does.</summary>
 	static void StartRun(int level)
 	{
-		foreach(string field in new[] { "_inGameMenuStage", "_pauseMenuStage", "_exitPauseMenuStage", "_continueStage", "_gameOverStage", "_inGameMenusBackground" })
-		{
-			if((AbstractStage)Scene.Get(GameScene.Compound, field) == null)
-				Scene.Set(GameScene.Compound, field, Scene.Make<BlankStage>(field));
-		}
 		HighLevelGameFlow.HasFinishedTutorialLeftAndRight = true;
 		HighLevelGameFlow.HasFinishedTutorialJump = true;
 		HighLevelGameFlow.HasFinishedTutorialCrouch = true;
@@ -136,7 +126,7 @@ public class GameCenterTests : MenuTest, IDisposable
 
 		SignIn(google);
 
-		Assert.Equal(google, Find("LeaderboardButton") != null);
+		Assert.NotNull(Find("LeaderboardButton"));
 		Assert.Null(Find("SignInButton"));
 	}
 

@@ -86,11 +86,9 @@ public class LiveVariablesTests : ConfigTest
 		int answered = -1;
 		ValbezoWebService.Instance.ExecuteRequest(new LiveVariablesWebRequest(4201, heldVersion, false, (patch, version) => answered = version));
 
-		Assert.True(WaitFor(() => answered >= 0));
-		Frames(2);
+		Assert.True(WaitFor(() => answered >= 0 && Message() == (expected ?? BaseMessage())));
 		Assert.Equal(versionAfter, answered);
 		Assert.Equal(versionAfter, PlayerPrefs.GetInt("LiveVariablesVersion"));
-		Assert.Equal(expected ?? BaseMessage(), Message());
 	}
 
 	[Theory]
@@ -118,5 +116,12 @@ public class LiveVariablesTests : ConfigTest
 		Assert.False(LiveVariablesSystem.Instance.LiveVariablesUpdated);
 		Assert.Equal(BaseMessage(), Message());
 		Assert.Equal(30L, LiveVariablesSystem.Current.GetVariable<long>("Game.NumOfMinBetweenLifeGain"));
+		// The level assets read whole and decimal JSON numbers through the float adapter.
+		UnityLiveVariableFloat bronze = new UnityLiveVariableFloat();
+		Scene.Set(bronze, "_liveVariableKey", "Game.Levels.Level0.Bronze");
+		UnityLiveVariableFloat life = new UnityLiveVariableFloat();
+		Scene.Set(life, "_liveVariableKey", "Game.Levels.Level0.LifeStart");
+		Assert.Equal(300f, bronze.GetValue());
+		Assert.Equal(60f, life.GetValue());
 	}
 }

@@ -430,7 +430,7 @@ public class WorldTests : EngineTest
 		foreach(string handlers in new[] { "onPauseEvent", "onResumeEvent" })
 		{
 			Delegate list = (Delegate)typeof(PausableStage).GetField(handlers, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Stage);
-			Assert.Single(list.GetInvocationList(), d => d.Target == fish);
+			Assert.Single(list.GetInvocationList(), d => ReferenceEquals(d.Target, fish));
 		}
 	}
 
