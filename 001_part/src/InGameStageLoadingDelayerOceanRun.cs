@@ -101,16 +101,21 @@ public class InGameStageLoadingDelayerOceanRun : AbstractStage
         }
     }
 
+    LoadingTimes _loadingTimes = new LoadingTimes();
+
     void AddNameInLoadingTimes(string name)
     {
+        _loadingTimes.AddName(name);
     }
 
     void SetTimeInLoadingTimes(float time)
     {
+        _loadingTimes.SetTime(time);
     }
 
     void LogLoadingTimes()
     {
+        _loadingTimes.Log("InGameLoadingDelayedStage");
     }
 
     void GoToNextStage()

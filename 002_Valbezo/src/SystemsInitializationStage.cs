@@ -322,16 +322,21 @@ public class SystemsInitializationStage : ConcurentStages, IUserGameCenterConfig
         }
     }
 
+    LoadingTimes _loadingTimes = new LoadingTimes();
+
     void AddNameInLoadingTimes(string name)
     {
+        _loadingTimes.AddName(name);
     }
 
     void SetTimeInLoadingTimes(float time)
     {
+        _loadingTimes.SetTime(time);
     }
 
     void LogLoadingTimes()
     {
+        _loadingTimes.Log("SystemsInitializationStage");
     }
 
     #region Systems init

@@ -384,11 +384,9 @@ public class AdsTests : MenuTest, IDisposable
 		File.WriteAllText(blocker, "");
 		Scene.Set(UserSettingsSystem.Instance, "_localSaveProvider", new UserSettingsSerializerLocalFile(Path.Combine(blocker, "UserSettings.json")));
 
-		string dbg = Logged(() => {
 		ClickWhenEnabled("OfferwallButton");
 		Assert.True(RunUntil(() => Item("RefillOneLifeItem").OwnedCount == 3, 10));
-		Frames(2); });
-		Console.Error.WriteLine("DBG " + dbg.Replace("\n", " | "));
+		Frames(2);
 
 		Assert.Equal(2, TapjoyPlugin.instance().Coins);
 	}
