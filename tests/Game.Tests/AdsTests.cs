@@ -77,6 +77,7 @@ public class AdsTests : MenuTest, IDisposable
 	/// <summary>Level 1 started, then run without input until the character dies (the continue offer).</summary>
 	static void PlayUntilDeath()
 	{
+		UnityEngine.Random.seed = 12345;
 		Click("LevelButton(Clone)000");
 		Assert.True(RunUntil(() => ActiveStage("InGameStageOceanRun") != null, 300));
 		Assert.True(RunUntil(() => GameScene.ContinueMenu.StageIsActive, 3000), "the character never died");
