@@ -2,7 +2,8 @@
  * Stand-in for the phone build's Java class com.valbezo.game.GameConfig: the build variables, the
  * plug-ins and inputs enabled in the phone build and the phone's country. The build's values come
  * from Resources/BuildConfig/Android.json ({"variables": {...}, "plugins": {...}, "inputs": {...}});
- * GAME_PLUGINS ("id=on,id=off") overrides single plug-ins, GAME_COUNTRY gives the country.
+ * GAME_PLUGINS ("id=on,id=off") overrides single plug-ins, GAME_BUILDCONFIG ("key=value;key=value")
+ * single build variables, GAME_COUNTRY gives the country.
  */
 using System;
 using System.IO;
@@ -23,7 +24,20 @@ namespace StubsAndroid
 		public static string getBuildConfig()
 		{
 			JsonObject variables = Section("variables");
-			return variables == null ? "{}" : variables.ToJsonString();
+			JsonObject result = variables == null ? new JsonObject() : (JsonObject)JsonNode.Parse(variables.ToJsonString());
+			string overrides = Environment.GetEnvironmentVariable("GAME_BUILDCONFIG");
+			if (!string.IsNullOrEmpty(overrides))
+			{
+				foreach (string pair in overrides.Split(';'))
+				{
+					int separator = pair.IndexOf('=');
+					if (separator > 0)
+					{
+						result[pair.Substring(0, separator).Trim()] = pair.Substring(separator + 1).Trim();
+					}
+				}
+			}
+			return result.ToJsonString();
 		}
 
 		public static bool isPluginEnabled(string pluginName)

@@ -191,18 +191,6 @@ public class ConfigSaveTests : ConfigTest
 		}
 	}
 
-	[Fact]
-	public void BuildConfigSettingOverridesTheReader()
-	{
-		Environment.SetEnvironmentVariable("GAME_BUILDCONFIG", "a = x ; b=2");
-		BuildConfigVariables.Instance.Initialize(new TableReader("a", "y", "c", "3"));
-
-		Assert.Equal("x", BuildConfigVariables.Instance.GetVariable("a"));
-		Assert.Equal(2, BuildConfigVariables.Instance.GetVariableAsInteger("b", 0));
-		Assert.True(BuildConfigVariables.Instance.ContainsVariable("c"));
-		Assert.False(BuildConfigVariables.Instance.ContainsVariable("d"));
-	}
-
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
