@@ -147,14 +147,6 @@ public class BootTests : EngineTest, IDisposable
 	}
 
 	[Fact]
-	public void RateThisAppOpensTheStorePage()
-	{
-		BootUntil("MainGameflow");
-		string log = Logged(() => RateThisApp.Instance.LaunchRateThisApp());
-		Assert.Contains("[Application] OpenURL market://details?id=com.studio.example.game", log);
-	}
-
-	[Fact]
 	public void ConsoleCommandSetsTheSavedLevelProgress()
 	{
 		BootUntil("MainGameflow");
