@@ -5,10 +5,8 @@
  * backgrounds, effects) kept inactive. The level assets (LevelData, TutoLevel, Sequence,
  * EnvironmentMood) are made in code: twelve levels (two episodes of six), the test level and the
  * three tutorial levels. Art is blank (no meshes); the colliders sit on the layers the code checks.
- *
- * The engine stand-in has no layer collision matrix, so the magnet's sensing shapes (the magnet
- * field's own sphere and the sensor box at the root of each pick-up) sit under the track, where no
- * other collider is: only they meet, and the field never touches an item's own collider.
+ * The character and the boss fish carry kinematic rigidbodies, so items meet them but not each
+ * other; the layer collision matrix lets the magnet field meet only the pick-ups' sensor boxes.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,8 +15,7 @@ public static partial class GameScene
 {
 	public static InGameStageOceanRun World;
 
-	const float MagnetDepth = -10f;
-	static int _mainCharacterLayer, _surfLayer, _bossFishLayer;
+	static int _mainCharacterLayer, _surfLayer, _bossFishLayer, _magneticFieldLayer, _pickUpSensorLayer;
 
 	#region Build
 	static partial void BuildWorld()
@@ -26,6 +23,14 @@ public static partial class GameScene
 		_mainCharacterLayer = LayerMask.NameToLayer("MainCharacter");
 		_surfLayer = LayerMask.NameToLayer("Surf");
 		_bossFishLayer = LayerMask.NameToLayer("BossFish");
+		_magneticFieldLayer = LayerMask.NameToLayer("MagneticField");
+		_pickUpSensorLayer = LayerMask.NameToLayer("PickUpSensor");
+		// The project's layer collision matrix: the magnet field and the pick-ups' sensors meet only each other.
+		for(int layer = 0; layer < 32; ++layer)
+		{
+			Physics.IgnoreLayerCollision(_magneticFieldLayer, layer, layer != _pickUpSensorLayer);
+			Physics.IgnoreLayerCollision(_pickUpSensorLayer, layer, layer != _magneticFieldLayer);
+		}
 
 		Active<InputStateMachine>("InputStateMachine");
 		Active<InputController>("InputController");
@@ -149,6 +154,7 @@ public static partial class GameScene
 	{
 		GameObject root = Scene.Object("MainCharacter");
 		root.layer = _mainCharacterLayer;
+		root.AddComponent<Rigidbody>().isKinematic = true;
 		MainCharacterOceanRun character = root.AddComponent<MainCharacterOceanRun>();
 		Transform t = root.transform;
 
@@ -188,11 +194,9 @@ public static partial class GameScene
 		Scene.Set(characterAnimation, "_characterAnimation", animation);
 		Scene.Set(characterAnimation, "_mixTransform", torso);
 
-		// The field's sphere sits under the track: see the note at the top of the file.
-		GameObject field = Child("MagneticField", t, Vector3.zero);
+		GameObject field = Child("MagneticField", t, Vector3.zero, _magneticFieldLayer);
 		SphereCollider fieldSphere = field.AddComponent<SphereCollider>();
 		fieldSphere.isTrigger = true;
-		fieldSphere.center = new Vector3(0f, MagnetDepth, 0f);
 		fieldSphere.radius = 0.3f;
 		fieldSphere.enabled = false;
 		CharacterMagneticField magneticField = field.AddComponent<CharacterMagneticField>();
@@ -238,6 +242,7 @@ public static partial class GameScene
 	{
 		GameObject root = Scene.Object("BossFish");
 		root.layer = _bossFishLayer;
+		root.AddComponent<Rigidbody>().isKinematic = true;
 		root.AddComponent<BoxCollider>().size = new Vector3(3f, 3f, 6f);
 		Animation animation = root.AddComponent<Animation>();
 		AddClip(animation, "Anim_Idle", 2f, WrapMode.Once);
@@ -289,8 +294,6 @@ public static partial class GameScene
 		AddClip(swim, "SwordFish_See", 0.5f, WrapMode.Once);
 		AddClip(swim, "SwordFish_Swim", 1f, WrapMode.Loop);
 		Scene.Set(moving, "_animationController", swim);
-		// It starts 20 units before its place and swims there at half the runner's speed, inside its own pattern.
-		Scene.Set(moving, "_speedRatio", 0.5f);
 		Scene.Set(moving, "_idleAnimationName", "SwordFish_Idle");
 		Scene.Set(moving, "_seeCharacterAnimationName", "SwordFish_See");
 		Scene.Set(moving, "_swimmingAnimationName", "SwordFish_Swim");
@@ -313,14 +316,14 @@ public static partial class GameScene
 	}
 
 	/// <summary>
-	/// A pick-up: the root carries the magnet's sensor box (under the track) and the pool's handle;
-	/// the child carries the item and its own trigger at body height.
+	/// A pick-up: the root carries the magnet's sensor box and the pool's handle; the child carries
+	/// the item and its own trigger at body height.
 	/// </summary>
 	static GameObject PickUp(string name, PickUpItem.EPickUp type, GameObject fx)
 	{
 		GameObject root = Scene.Object(name);
+		root.layer = _pickUpSensorLayer;
 		BoxCollider sensor = root.AddComponent<BoxCollider>();
-		sensor.center = new Vector3(0f, MagnetDepth, 0f);
 		sensor.size = new Vector3(13f, 0.5f, 12f);
 		GameObject child = Child("Item", root.transform, Vector3.zero);
 		BoxCollider box = child.AddComponent<BoxCollider>();

@@ -1,9 +1,11 @@
 /*
  * Stand-in for the colliders and layers of the Unity 4 engine (UnityEngine): Collider with
  * BoxCollider, SphereCollider and CapsuleCollider shapes placed by their transform, Collider.Raycast
- * against one collider, LayerMask with a fixed layer table, and the trigger pass: at each fixed
- * step, each pair of enabled colliders on active objects, at least one a trigger, whose shapes
- * start to overlap sends OnTriggerEnter(other) to the behaviours of both objects.
+ * against one collider, LayerMask with a fixed layer table, Physics.IgnoreLayerCollision (the layer
+ * collision matrix), and the trigger pass: at each fixed step, each pair of enabled colliders on
+ * active objects, at least one a trigger, at least one with an attached Rigidbody (on its object
+ * or an ancestor) and not both on the same one, on layers that collide, whose shapes start to
+ * overlap sends OnTriggerEnter(other) to the behaviours of both objects.
  */
 using System;
 using System.Collections.Generic;
@@ -452,6 +454,8 @@ namespace UnityEngine
 			names[8] = "MainCharacter";
 			names[9] = "Surf";
 			names[10] = "BossFish";
+			names[11] = "MagneticField";
+			names[12] = "PickUpSensor";
 			return names;
 		}
 
@@ -487,14 +491,46 @@ namespace UnityEngine
 		}
 	}
 
+	public static class Physics
+	{
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			Triggers.IgnoreLayers(layer1, layer2, ignore);
+			Triggers.IgnoreLayers(layer2, layer1, ignore);
+		}
+	}
+
 	/// <summary>The trigger pass run at each fixed step.</summary>
 	internal static class Triggers
 	{
 		static HashSet<long> s_overlapping = new HashSet<long>();
+		/// <summary>Per layer, the mask of the layers its colliders ignore.</summary>
+		static readonly int[] s_ignoredLayers = new int[32];
 
 		internal static void Reset()
 		{
 			s_overlapping.Clear();
+			Array.Clear(s_ignoredLayers, 0, s_ignoredLayers.Length);
+		}
+
+		internal static void IgnoreLayers(int layer, int other, bool ignore)
+		{
+			if(ignore)
+				s_ignoredLayers[layer] |= 1 << other;
+			else
+				s_ignoredLayers[layer] &= ~(1 << other);
+		}
+
+		/// <summary>The nearest Rigidbody on the collider's object or its ancestors, or null.</summary>
+		static Rigidbody AttachedRigidbody(Collider collider)
+		{
+			for(Transform t = collider._gameObject._transform; (object)t != null; t = t._parent)
+			{
+				Rigidbody body = t.GetComponent<Rigidbody>();
+				if((object)body != null && !body._destroyed)
+					return body;
+			}
+			return null;
 		}
 
 		internal static void Step()
@@ -509,8 +545,10 @@ namespace UnityEngine
 			int count = colliders.Count;
 			WorldShape[] shapes = new WorldShape[count];
 			Vector3[] mins = new Vector3[count], maxs = new Vector3[count];
+			Rigidbody[] bodies = new Rigidbody[count];
 			for(int i = 0; i < count; ++i)
 			{
+				bodies[i] = AttachedRigidbody(colliders[i]);
 				shapes[i] = colliders[i].Shape();
 				shapes[i].GetAabb(out mins[i], out maxs[i]);
 			}
@@ -522,6 +560,10 @@ namespace UnityEngine
 				{
 					Collider a = colliders[i], b = colliders[j];
 					if(!a.isTrigger && !b.isTrigger || (object)a._gameObject == b._gameObject)
+						continue;
+					if((object)bodies[i] == null ? (object)bodies[j] == null : (object)bodies[i] == bodies[j])
+						continue;
+					if((s_ignoredLayers[a._gameObject.layer] & (1 << b._gameObject.layer)) != 0)
 						continue;
 					if(mins[i].x > maxs[j].x || mins[j].x > maxs[i].x || mins[i].y > maxs[j].y || mins[j].y > maxs[i].y || mins[i].z > maxs[j].z || mins[j].z > maxs[i].z)
 						continue;
