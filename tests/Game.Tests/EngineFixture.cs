@@ -25,6 +25,18 @@ public abstract class EngineTest
 		ResetSingletons();
 		// A run left paused (continue offer, game over) would hold the effects of the next world.
 		Valbezo.InGameStageHelper.Paused = false;
+		// Statics the menus read, at their start values (a run may have left them off).
+		KeyboardNavigation.EnableKeyboardMovements = true;
+		KeyboardNavigation.EnableKeyboardValidate = true;
+		KeyboardNavigation.EnableKeyboardBack = true;
+		NotificationsManager.InputDisabled = false;
+		ResetAudio();
+	}
+
+	/// <summary>The audio volumes are statics loaded once from the save: a new start loads them again.</summary>
+	protected static void ResetAudio()
+	{
+		typeof(Valbezo.SystemAudio).GetField("_initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	/// <summary>Clears the static instance fields of the game's classes (the singletons) and their static events.</summary>

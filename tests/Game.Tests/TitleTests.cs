@@ -8,23 +8,6 @@ using Xunit;
 /// <summary>Boots to the title and drives the menus as the host's click and key commands do.</summary>
 public abstract class MenuTest : EngineTest
 {
-	/// <summary>A new start: the statics the menus read are at their start values (a run may have left them off).</summary>
-	protected MenuTest()
-	{
-		ResetAudio();
-		KeyboardNavigation.EnableKeyboardMovements = true;
-		KeyboardNavigation.EnableKeyboardValidate = true;
-		KeyboardNavigation.EnableKeyboardBack = true;
-		KeyboardNavigation.backNavigationHandler = null;
-		NotificationsManager.InputDisabled = false;
-	}
-
-	/// <summary>The audio volumes are statics loaded once from the save: a new start loads them again.</summary>
-	protected static void ResetAudio()
-	{
-		typeof(SystemAudio).GetField("_initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-	}
-
 	protected static GameObject Find(string name)
 	{
 		return EngineHost.AllObjects.FirstOrDefault(go => go.activeInHierarchy && go.name == name);
