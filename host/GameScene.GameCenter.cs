@@ -3,7 +3,6 @@
  * console once it exists and gives the scripts what only days of play give on a phone: the last
  * play day and the streak of days in a row, saved as the game saves them.
  */
-using System.Collections.Generic;
 using UnityEngine;
 using Valbezo;
 
@@ -18,21 +17,9 @@ public static partial class GameScene
 }
 
 /// <summary>Host debug console module: the play days of the days-in-a-row achievement.</summary>
-public class DebugConsoleGameCenter : MonoBehaviour, IDebugConsoleModule
+public class DebugConsoleGameCenter : HostConsoleModule
 {
-	public string NameAsCategory { get { return "GameCenter"; } }
-	public bool RelevantAsCategory() { return true; }
-	public List<string> GetCommands() { return new List<string>(); }
-
-	void Update()
-	{
-		if (transform.parent == null)
-		{
-			DebugConsole console = FindObjectOfType<DebugConsole>();
-			if (console != null)
-				transform.parent = console.transform;
-		}
-	}
+	public override string NameAsCategory { get { return "GameCenter"; } }
 
 	/// <summary>PlayDays N: the game last played yesterday, on the N-th day in a row.</summary>
 	public void PlayDays(object[] args)

@@ -1,7 +1,7 @@
 /*
- * The base of the host's debug console modules (DebugConsolePlay, DebugConsoleSocial): built with
- * the scene, a module moves under the debug console once the console exists; its commands are its
- * public methods taking object[].
+ * The base of the host's debug console modules (DebugConsolePlay, DebugConsoleSocial,
+ * DebugConsoleGameCenter): built with the scene, a module moves under the debug console once the
+ * console exists; its commands are its public methods taking object[].
  */
 using System.Collections.Generic;
 using UnityEngine;

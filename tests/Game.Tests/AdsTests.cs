@@ -35,16 +35,6 @@ public class AdsTests : MenuTest, IDisposable
 
 	#region Helpers
 	/// <summary>What the run writes to the log.</summary>
-	static string Logged(Action run)
-	{
-		TextWriter output = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { run(); }
-		finally { Console.SetOut(output); }
-		return log.ToString();
-	}
-
 	static int Count(string log, string text)
 	{
 		return log.Split(new[] { text }, StringSplitOptions.None).Length - 1;

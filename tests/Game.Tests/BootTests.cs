@@ -31,16 +31,6 @@ public class BootTests : EngineTest, IDisposable
 		GetMoreGamesServer.Stop();
 	}
 
-	static string Logged(Action run)
-	{
-		TextWriter output = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { run(); }
-		finally { Console.SetOut(output); }
-		return log.ToString();
-	}
-
 	static DebugConsole TheConsole { get { return UnityEngine.Object.FindObjectOfType<DebugConsole>(); } }
 
 	/// <summary>Clicks the active object of that name once its screen has taken input.</summary>

@@ -205,17 +205,7 @@ public class CloudLoaderTests : EngineTest, IDisposable
 	[Fact]
 	public void AWebPaymentGoesOutThroughExternalCall()
 	{
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try
-		{
-			Valbezo.Game.JavaScriptBridge.DoPayment("coins_100", 199, "EUR", "100 coins", "A bag of coins");
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Contains("ExternalCall doPayment coins_100 199 EUR 100 coins A bag of coins", output.ToString());
+		string log = Logged(() => Valbezo.Game.JavaScriptBridge.DoPayment("coins_100", 199, "EUR", "100 coins", "A bag of coins"));
+		Assert.Contains("ExternalCall doPayment coins_100 199 EUR 100 coins A bag of coins", log);
 	}
 }

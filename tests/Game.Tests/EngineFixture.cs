@@ -57,6 +57,17 @@ public abstract class EngineTest
 		return field.FieldType == type && field.Name.IndexOf("instance", StringComparison.OrdinalIgnoreCase) >= 0;
 	}
 
+	/// <summary>What the run writes to standard output (the engine's log).</summary>
+	protected static string Logged(Action run)
+	{
+		TextWriter output = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { run(); }
+		finally { Console.SetOut(output); }
+		return log.ToString();
+	}
+
 	protected static void Frames(int count)
 	{
 		for(int i = 0; i < count; ++i)

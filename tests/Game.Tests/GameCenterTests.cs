@@ -40,16 +40,6 @@ public class GameCenterTests : MenuTest, IDisposable
 		Assert.True(Center.IsSignedIn());
 	}
 
-	static string Logged(Action run)
-	{
-		TextWriter output = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { run(); }
-		finally { Console.SetOut(output); }
-		return log.ToString();
-	}
-
 	static int Count(string log, string text)
 	{
 		return Regex.Matches(log, Regex.Escape(text)).Count;

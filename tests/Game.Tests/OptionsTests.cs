@@ -138,21 +138,14 @@ public class OptionsTests : MenuTest, IDisposable
 	public void PrivacyAndSupportOpenTheirAddresses()
 	{
 		EnterOptions();
-		TextWriter output = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try
+		string log = Logged(() =>
 		{
 			Click("PrivacyButton");
 			Click("SupportButton");
-		}
-		finally
-		{
-			Console.SetOut(output);
-		}
+		});
 
-		Assert.Contains("OpenURL " + LegalTermsSystem.Instance.UrlPrivacyPolicy, log.ToString());
-		Assert.Contains("OpenURL mailto:" + BuildConfigVariables.Instance.GetVariable("valbezo.game.mailsupport") + "?subject=", log.ToString());
+		Assert.Contains("OpenURL " + LegalTermsSystem.Instance.UrlPrivacyPolicy, log);
+		Assert.Contains("OpenURL mailto:" + BuildConfigVariables.Instance.GetVariable("valbezo.game.mailsupport") + "?subject=", log);
 	}
 
 	[Theory]

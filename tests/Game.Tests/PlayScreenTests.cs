@@ -279,12 +279,7 @@ public class PlayScreenTests : MenuTest, IDisposable
 		Save.SetStoredValue(EEnvDict.E_PRODUCTION, "episode1ConfirmedUnlocked", true);
 		ReopenLevelList();
 		Assert.IsType<YesNoPopup>(NotificationsManager.CurrentPopup);
-		System.IO.TextWriter output = Console.Out;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		Console.SetOut(log);
-		try { Click("RateThisAppPopupYesButton"); }
-		finally { Console.SetOut(output); }
-		Assert.Contains("[Application] OpenURL market://details?id=com.studio.example.game", log.ToString());
+		Assert.Contains("[Application] OpenURL market://details?id=com.studio.example.game", Logged(() => Click("RateThisAppPopupYesButton")));
 		bool yes;
 		Assert.True(Save.GetStoredValue(EEnvDict.E_SCORE, "HasClickedYesInRateThisAppPopup", out yes) && yes);
 
