@@ -5,8 +5,8 @@
  * (PopupWithFbPicts: picture, placeholder, name). The play screen takes FbValidateSendHelpPrefab and
  * FbHelpSentPrefab, and builds the slots of EpisodePopup and CongratulationsPopup with FbFriendSlots.
  *
- * DebugConsoleSocial (host only) joins the debug console once it exists and gives the scripts the
- * play screen's part of the help flow: FbAskForHelp E, FbCheckRequests, FbAnswerRequests, FbEpisode E.
+ * DebugConsoleSocial (host only) joins the debug console once it exists and gives the scripts
+ * FbAskForHelp E (the episode popup's request) and FbEpisode E (the answers counted).
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -120,8 +120,8 @@ public static partial class GameScene
 }
 
 /// <summary>
-/// Host debug console module: the play screen's part of the friends' help flow, for scripts. It
-/// moves under the debug console once the console exists.
+/// Host debug console module: the episode popup's help request and the answers counted, for
+/// scripts. It moves under the debug console once the console exists.
 /// </summary>
 public class DebugConsoleSocial : HostConsoleModule
 {
@@ -131,39 +131,6 @@ public class DebugConsoleSocial : HostConsoleModule
 	public void FbAskForHelp(object[] args)
 	{
 		EpisodeUnlockAppRequests.Instance.MakeAnHelpRequest(System.Convert.ToInt32(args[0]));
-	}
-
-	/// <summary>The play screen's entry: reads the friends' requests and answers.</summary>
-	public void FbCheckRequests(object[] args)
-	{
-		EpisodeUnlockAppRequests.Instance.CheckOtherPlayersHelpRequests();
-	}
-
-	/// <summary>The play screen's next entry: offers to answer the friends' help requests, then rewards.</summary>
-	public void FbAnswerRequests(object[] args)
-	{
-		List<string> ids;
-		if (!EpisodeUnlockAppRequests.Instance.CheckHelpResponseDialog(out ids))
-		{
-			ValbezoDebug.Log("[DebugConsoleSocial] No help request to answer");
-			return;
-		}
-		FbValidateSendHelpArgs popupArgs = new FbValidateSendHelpArgs();
-		popupArgs.IdsFb = ids;
-		popupArgs.CallBack = (bool ok) =>
-		{
-			if (!ok)
-			{
-				EpisodeUnlockAppRequests.Instance.DiscardHelpResponseDialog(ids);
-				return;
-			}
-			EpisodeUnlockAppRequests.Instance.OpenHelpResponseDialog(ids, (List<string> friends) =>
-			{
-				if (friends != null && friends.Count > 0)
-					NotificationsManager.AskForPopup(GameScene.FbHelpSentPrefab, new object[] { friends });
-			});
-		};
-		NotificationsManager.AskForPopup(GameScene.FbValidateSendHelpPrefab, popupArgs);
 	}
 
 	/// <summary>FbEpisode E: the friends' answers counted for episode E and its lock state.</summary>

@@ -61,9 +61,11 @@ public class ScriptRunner
 				return Frames(1);
 			case "pause":
 				EngineHost.SendApplicationPause(true);
+				EngineHost.SendApplicationFocus(false);
 				return Frames(1);
 			case "resume":
 				EngineHost.SendApplicationPause(false);
+				EngineHost.SendApplicationFocus(true);
 				return Frames(1);
 			case "console":
 				DebugConsole console = UnityEngine.Object.FindObjectOfType<DebugConsole>();

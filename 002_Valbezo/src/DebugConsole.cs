@@ -1,10 +1,9 @@
 /*
  * The debug console prefab. Its modules are the IDebugConsoleModule components on its object and
  * children, each listed under its NameAsCategory. A module's commands are those GetCommands names,
- * or else every public method taking object[]; a command "XParams" (List<string>) offers the
- * values its next argument can take. A line "Command arg1 arg2" runs the first module's command
- * of that name; "Category.Command" picks the module. Numbers are passed as long (or double),
- * other words as strings.
+ * or else every public method taking object[]. A line "Command arg1 arg2" runs the first
+ * module's command of that name; "Category.Command" picks the module. Numbers are passed as long
+ * (or double), other words as strings.
  */
 using System;
 using System.Collections.Generic;
@@ -79,13 +78,6 @@ public class DebugConsole : MonoBehaviour
 		}
 		ValbezoDebug.LogWarning("[DebugConsole] Unknown command " + line);
 		return false;
-	}
-
-	/// <summary>The values offered for the next argument of a command, or null.</summary>
-	public List<string> GetParams(IDebugConsoleModule module, string command, List<string> chosenArguments)
-	{
-		MethodInfo method = module.GetType().GetMethod(command + "Params", new[] { typeof(List<string>) });
-		return method == null ? null : (List<string>)method.Invoke(module, new object[] { chosenArguments });
 	}
 
 	static object ParseArgument(string word)

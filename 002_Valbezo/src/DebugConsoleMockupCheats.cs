@@ -67,7 +67,7 @@ public class DebugConsoleMockupCheats : MonoBehaviour, IDebugConsoleModule
 
   #region General
 
-  public List<string> DoNothingParams(List<string> chosenArguments) {
+  public List<object> DoNothingParams(List<object> chosenArguments) {
     return null;
   }
 

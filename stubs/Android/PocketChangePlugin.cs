@@ -1,7 +1,6 @@
 /*
  * Stand-in for the phone's Java plug-in com.valbezo.pocketchange.PocketChangePlugin: a reward shop
- * that holds no reward and no purchase; tokens, events and acknowledged transactions are kept in
- * memory.
+ * that holds no reward and no purchase; rewarded tokens and events are kept in memory.
  */
 using System.Collections.Generic;
 
@@ -13,7 +12,6 @@ namespace StubsAndroid
 		static readonly PocketChangePlugin s_instance = new PocketChangePlugin();
 
 		readonly List<string> _events = new List<string>();
-		readonly List<string> _acknowledgedTransactions = new List<string>();
 
 		public static PocketChangePlugin instance()
 		{
@@ -25,11 +23,6 @@ namespace StubsAndroid
 		public List<string> Events
 		{
 			get { return _events; }
-		}
-
-		public List<string> AcknowledgedTransactions
-		{
-			get { return _acknowledgedTransactions; }
 		}
 
 		public void openShop()
@@ -81,7 +74,6 @@ namespace StubsAndroid
 		public void acknowledgeProductTransactions(string[] transactionIds)
 		{
 			PluginLog.Call("PocketChange", "acknowledgeProductTransactions", string.Join(", ", transactionIds));
-			_acknowledgedTransactions.AddRange(transactionIds);
 		}
 	}
 }

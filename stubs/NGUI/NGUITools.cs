@@ -96,16 +96,6 @@ public static class NGUITools
 			Activate(child);
 		}
 	}
-
-	public static bool GetActive(GameObject go)
-	{
-		return go != null && go.activeInHierarchy;
-	}
-
-	public static bool GetActive(Behaviour mb)
-	{
-		return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
-	}
 	#endregion
 
 	#region Hierarchy

@@ -1,4 +1,4 @@
-// Stands in for NGUI 3.x UIPanel, UIDrawCall (for its Clipping enum), UIRoot, UIAnchor and UIStretch (value holders, nothing is drawn).
+// Stands in for NGUI 3.x UIPanel, UIDrawCall (for its Clipping enum), UIRoot and UIAnchor (value holders, nothing is drawn).
 using UnityEngine;
 
 /// <summary>Groups widgets: an alpha, a draw depth and a clip region.</summary>
@@ -129,27 +129,4 @@ public class UIAnchor : MonoBehaviour
 	public GameObject container = null;
 	public Side side = Side.Center;
 	public bool runOnlyOnce = true;
-	public Vector2 relativeOffset = Vector2.zero;
-	public Vector2 pixelOffset = Vector2.zero;
-}
-
-/// <summary>Stretches a widget to the screen or a container (the size is left as set).</summary>
-public class UIStretch : MonoBehaviour
-{
-	public enum Style
-	{
-		None,
-		Horizontal,
-		Vertical,
-		Both,
-		BasedOnHeight,
-		FillKeepingRatio,
-		FitInternalKeepingRatio,
-	}
-
-	public Camera uiCamera = null;
-	public GameObject container = null;
-	public Style style = Style.None;
-	public bool runOnlyOnce = true;
-	public Vector2 relativeSize = Vector2.one;
 }

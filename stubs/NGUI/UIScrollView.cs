@@ -93,13 +93,6 @@ public class UIDragScrollView : MonoBehaviour
 /// <summary>Moves the scroll view above it so that a child sits in the middle of the clip window.</summary>
 public class UICenterOnChild : MonoBehaviour
 {
-	GameObject mCenteredObject;
-
-	public GameObject centeredObject
-	{
-		get { return mCenteredObject; }
-	}
-
 	public void CenterOn(Transform target)
 	{
 		UIScrollView scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
@@ -107,7 +100,6 @@ public class UICenterOnChild : MonoBehaviour
 		{
 			return;
 		}
-		mCenteredObject = target.gameObject;
 		UIPanel panel = scrollView.panel;
 		Transform st = scrollView.transform;
 		Vector4 clip = panel != null ? panel.finalClipRegion : Vector4.zero;

@@ -38,7 +38,6 @@ public abstract class UITweener : MonoBehaviour
 	public float delay = 0f;
 	public float duration = 1f;
 	public bool steeperCurves = false;
-	public int tweenGroup = 0;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	/// <summary>Legacy finish notification: SendMessage(callWhenFinished, this) on this object.</summary>
@@ -240,11 +239,6 @@ public abstract class UITweener : MonoBehaviour
 	public void PlayForward()
 	{
 		Play(true);
-	}
-
-	public void PlayReverse()
-	{
-		Play(false);
 	}
 
 	/// <summary>Reverses the direction and enables the tween.</summary>

@@ -179,10 +179,8 @@ public class UILabel : UIWidget
 
 	#region Serialized values
 	[SerializeField] protected string mText = "";
-	[SerializeField] protected UIFont mFont;
 	[SerializeField] protected Font mTrueTypeFont;
 	[SerializeField] protected int mFontSize = 16;
-	[SerializeField] protected bool mEncoding = true;
 	[SerializeField] protected Effect mEffectStyle = Effect.None;
 	[SerializeField] protected Color mEffectColor = Color.black;
 	[SerializeField] protected Vector2 mEffectDistance = Vector2.one;
@@ -201,12 +199,6 @@ public class UILabel : UIWidget
 		}
 	}
 
-	public UIFont bitmapFont
-	{
-		get { return mFont; }
-		set { mFont = value; }
-	}
-
 	public Font trueTypeFont
 	{
 		get { return mTrueTypeFont; }
@@ -217,13 +209,6 @@ public class UILabel : UIWidget
 	{
 		get { return mFontSize; }
 		set { mFontSize = value; }
-	}
-
-	/// <summary>Whether [colour] codes in the text are read.</summary>
-	public bool supportEncoding
-	{
-		get { return mEncoding; }
-		set { mEncoding = value; }
 	}
 
 	public Effect effectStyle
@@ -254,10 +239,5 @@ public class UILabel : UIWidget
 
 /// <summary>A sprite atlas asset (no sprites are kept).</summary>
 public class UIAtlas : MonoBehaviour
-{
-}
-
-/// <summary>A bitmap font asset (no glyphs are kept).</summary>
-public class UIFont : MonoBehaviour
 {
 }

@@ -78,12 +78,6 @@ namespace UnityEngine
 			set { _time = value; }
 		}
 
-		public float normalizedTime
-		{
-			get { return length > 0f ? _time / length : 0f; }
-			set { _time = value * length; }
-		}
-
 		public float speed
 		{
 			get { return _speed; }
@@ -121,10 +115,6 @@ namespace UnityEngine
 		{
 		}
 
-		public void RemoveMixingTransform(Transform mix)
-		{
-		}
-
 		/// <summary>Advances the clock; a clip that does not loop stops at its end.</summary>
 		internal void Advance(float deltaTime, WrapMode defaultMode)
 		{
@@ -144,7 +134,6 @@ namespace UnityEngine
 	{
 		#region Fields
 		AnimationClip _clip;
-		bool _playAutomatically = true;
 		WrapMode _wrapMode;
 		List<AnimationState> _states = new List<AnimationState>();
 		List<AnimationState> _queued = new List<AnimationState>();
@@ -161,12 +150,6 @@ namespace UnityEngine
 				if(value != null && this[value.name] == null)
 					AddClip(value, value.name);
 			}
-		}
-
-		public bool playAutomatically
-		{
-			get { return _playAutomatically; }
-			set { _playAutomatically = value; }
 		}
 
 		/// <summary>Setting it sets the wrap mode of every state.</summary>
@@ -195,27 +178,6 @@ namespace UnityEngine
 			_states.Add(state);
 		}
 
-		public void RemoveClip(string clipName)
-		{
-			_states.RemoveAll(s => s.name == clipName);
-		}
-
-		public void RemoveClip(AnimationClip clip)
-		{
-			_states.RemoveAll(s => s.clip == clip);
-		}
-
-		public AnimationClip GetClip(string name)
-		{
-			AnimationState state = this[name];
-			return state != null ? state.clip : null;
-		}
-
-		public int GetClipCount()
-		{
-			return _states.Count;
-		}
-
 		/// <summary>The state of that clip name, or null.</summary>
 		public AnimationState this[string name]
 		{
@@ -232,12 +194,6 @@ namespace UnityEngine
 		public bool isPlaying
 		{
 			get { return _states.Exists(s => s._enabled); }
-		}
-
-		public bool IsPlaying(string name)
-		{
-			AnimationState state = this[name];
-			return state != null && state._enabled;
 		}
 
 		public bool Play()
@@ -377,19 +333,6 @@ namespace UnityEngine
 			state._time = 0f;
 		}
 
-		public void Rewind()
-		{
-			foreach(AnimationState state in _states)
-				state._time = 0f;
-		}
-
-		public void Rewind(string name)
-		{
-			AnimationState state = this[name];
-			if(state != null)
-				state._time = 0f;
-		}
-
 		public void Sample()
 		{
 		}
@@ -406,7 +349,7 @@ namespace UnityEngine
 
 		internal override void OnEngineEnable()
 		{
-			if(_playAutomatically && _clip != null)
+			if(_clip != null)
 				Play(_clip.name);
 		}
 

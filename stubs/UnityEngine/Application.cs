@@ -40,7 +40,6 @@ namespace UnityEngine
 		#region State
 		internal static bool s_quitRequested;
 		static string s_loadedLevelName = "";
-		static int s_loadedLevel = -1;
 		static int s_pendingLevel = -1;
 		static AsyncOperation s_pendingOperation;
 
@@ -48,7 +47,6 @@ namespace UnityEngine
 		{
 			s_quitRequested = false;
 			s_loadedLevelName = "";
-			s_loadedLevel = -1;
 			s_pendingLevel = -1;
 			s_pendingOperation = null;
 			targetFrameRate = -1;
@@ -60,11 +58,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform
 		{
 			get { return RuntimePlatform.Android; }
-		}
-
-		public static bool isEditor
-		{
-			get { return false; }
 		}
 
 		public static bool isPlaying
@@ -100,24 +93,9 @@ namespace UnityEngine
 			get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); }
 		}
 
-		public static NetworkReachability internetReachability
-		{
-			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
-		}
-
-		public static SystemLanguage systemLanguage
-		{
-			get { return SystemLanguage.English; }
-		}
-
 		public static string version
 		{
 			get { return "1.0"; }
-		}
-
-		public static string bundleIdentifier
-		{
-			get { return "com.valbezo.game"; }
 		}
 
 		public static int targetFrameRate { get; set; } = -1;
@@ -146,16 +124,6 @@ namespace UnityEngine
 		public static string loadedLevelName
 		{
 			get { return s_loadedLevelName; }
-		}
-
-		public static int loadedLevel
-		{
-			get { return s_loadedLevel; }
-		}
-
-		public static int levelCount
-		{
-			get { return EngineHost.SceneCount; }
 		}
 
 		public static bool isLoadingLevel
@@ -224,7 +192,6 @@ namespace UnityEngine
 			int index = s_pendingLevel;
 			s_pendingLevel = -1;
 			s_pendingOperation = null;
-			s_loadedLevel = index;
 			s_loadedLevelName = EngineHost.SceneName(index);
 			EngineHost.LoadScene(index);
 			operation.Complete();

@@ -18,8 +18,6 @@ namespace UnityEngine
 
 		public float nearClipPlane { get; set; } = 0.3f;
 
-		public float farClipPlane { get; set; } = 1000f;
-
 		public bool orthographic { get; set; }
 
 		public float orthographicSize { get; set; } = 5f;
@@ -58,11 +56,6 @@ namespace UnityEngine
 			get { return _aspect > 0f ? _aspect : (pixelHeight > 0f ? pixelWidth / pixelHeight : 1f); }
 			set { _aspect = value; }
 		}
-
-		public void ResetAspect()
-		{
-			_aspect = -1f;
-		}
 		#endregion
 
 		#region Cameras
@@ -96,11 +89,6 @@ namespace UnityEngine
 		{
 			get { return new List<Camera>(Enabled()).ToArray(); }
 		}
-
-		public static int allCamerasCount
-		{
-			get { return allCameras.Length; }
-		}
 		#endregion
 
 		#region Projection
@@ -118,35 +106,10 @@ namespace UnityEngine
 			return transform.position + transform.rotation * local;
 		}
 
-		public Vector3 WorldToViewportPoint(Vector3 position)
-		{
-			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			Vector2 half = HalfExtents(local.z);
-			float x = half.x != 0f ? local.x / half.x : 0f;
-			float y = half.y != 0f ? local.y / half.y : 0f;
-			return new Vector3((x + 1f) * 0.5f, (y + 1f) * 0.5f, local.z);
-		}
-
 		public Vector3 ScreenToViewportPoint(Vector3 position)
 		{
 			Rect r = pixelRect;
 			return new Vector3(r.width != 0f ? (position.x - r.x) / r.width : 0f, r.height != 0f ? (position.y - r.y) / r.height : 0f, position.z);
-		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			Rect r = pixelRect;
-			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			return ViewportToScreenPoint(WorldToViewportPoint(position));
 		}
 
 		public Ray ViewportPointToRay(Vector3 position)

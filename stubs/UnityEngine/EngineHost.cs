@@ -113,10 +113,7 @@ namespace UnityEngine
 			{
 				if(invocation.Due > now || !World.Invocations.Contains(invocation))
 					continue;
-				if(invocation.RepeatRate > 0f)
-					invocation.Due += invocation.RepeatRate;
-				else
-					World.Invocations.Remove(invocation);
+				World.Invocations.Remove(invocation);
 				if(!invocation.Owner._destroyed && !Messages.Call(invocation.Owner, invocation.MethodName))
 					Debug.LogError("Trying to Invoke method: " + invocation.Owner.GetType().Name + "." + invocation.MethodName + " couldn't be called.");
 			}
@@ -158,11 +155,6 @@ namespace UnityEngine
 			s_scenes.Add(new SceneEntry { Name = name, Build = build });
 		}
 
-		internal static int SceneCount
-		{
-			get { return s_scenes.Count; }
-		}
-
 		internal static int SceneIndex(string name)
 		{
 			return s_scenes.FindIndex(s => s.Name == name);
@@ -181,7 +173,6 @@ namespace UnityEngine
 				if(!go._destroyed && (object)go._transform._parent == null && !go._dontDestroyOnLoad)
 					World.DestroyNow(go);
 			}
-			Time.s_levelLoadTime = Time.time;
 			s_scenes[index].Build();
 		}
 		#endregion

@@ -363,25 +363,6 @@ namespace UnityEngine
 		Additive = 1,
 	}
 
-	public enum ForceMode
-	{
-		Force = 0,
-		Impulse = 1,
-		VelocityChange = 2,
-		Acceleration = 5,
-	}
-
-	public enum DeviceOrientation
-	{
-		Unknown = 0,
-		Portrait = 1,
-		PortraitUpsideDown = 2,
-		LandscapeLeft = 3,
-		LandscapeRight = 4,
-		FaceUp = 5,
-		FaceDown = 6,
-	}
-
 	public enum ScreenOrientation
 	{
 		Unknown = 0,
@@ -391,36 +372,6 @@ namespace UnityEngine
 		Landscape = 3,
 		LandscapeRight = 4,
 		AutoRotation = 5,
-	}
-
-	public enum NetworkReachability
-	{
-		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
-		ReachableViaLocalAreaNetwork = 2,
-	}
-
-	[System.Flags]
-	public enum HideFlags
-	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61,
-	}
-
-	public enum TouchPhase
-	{
-		Began = 0,
-		Moved = 1,
-		Stationary = 2,
-		Ended = 3,
-		Canceled = 4,
 	}
 
 	public enum FontStyle
@@ -451,14 +402,5 @@ namespace UnityEngine
 		Lines = 3,
 		LineStrip = 4,
 		Points = 5,
-	}
-
-	public enum LogType
-	{
-		Error = 0,
-		Assert = 1,
-		Warning = 2,
-		Log = 3,
-		Exception = 4,
 	}
 }

@@ -391,32 +391,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach(GameObject go in World.Objects.ToArray())
-			{
-				if(!go._destroyed && go._tag == tag && go.activeInHierarchy)
-					return go;
-			}
-			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach(GameObject go in World.Objects.ToArray())
-			{
-				if(!go._destroyed && go._tag == tag && go.activeInHierarchy)
-					found.Add(go);
-			}
-			return found.ToArray();
-		}
 		#endregion
 	}
 }

@@ -102,74 +102,15 @@ namespace UnityEngine
 		{
 			return s_down.Contains(key);
 		}
-
-		public static bool GetKeyUp(KeyCode key)
-		{
-			return s_up.Contains(key);
-		}
-
-		public static bool anyKey
-		{
-			get { return s_held.Count > 0; }
-		}
-
-		public static bool anyKeyDown
-		{
-			get { return s_down.Count > 0; }
-		}
 		#endregion
 
-		#region Buttons and axes
-		static KeyCode[] ButtonKeys(string buttonName)
-		{
-			switch(buttonName)
-			{
-				case "Fire1": return new[] { KeyCode.LeftControl, KeyCode.Mouse0, KeyCode.JoystickButton0 };
-				case "Fire2": return new[] { KeyCode.LeftAlt, KeyCode.Mouse1, KeyCode.JoystickButton1 };
-				case "Fire3": return new[] { KeyCode.LeftCommand, KeyCode.Mouse2, KeyCode.JoystickButton2 };
-				case "Jump": return new[] { KeyCode.Space, KeyCode.JoystickButton3 };
-				case "Submit": return new[] { KeyCode.Return, KeyCode.KeypadEnter, KeyCode.Space, KeyCode.JoystickButton0 };
-				case "Cancel": return new[] { KeyCode.Escape, KeyCode.JoystickButton1 };
-				default: throw new ArgumentException("Input Button " + buttonName + " is not setup.\n To change the input settings use: Edit -> Project Settings -> Input");
-			}
-		}
-
-		static bool AnyOf(HashSet<KeyCode> set, string buttonName)
-		{
-			foreach(KeyCode key in ButtonKeys(buttonName))
-			{
-				if(set.Contains(key))
-					return true;
-			}
-			return false;
-		}
-
-		public static bool GetButton(string buttonName)
-		{
-			return AnyOf(s_held, buttonName);
-		}
-
-		public static bool GetButtonDown(string buttonName)
-		{
-			return AnyOf(s_down, buttonName);
-		}
-
-		public static bool GetButtonUp(string buttonName)
-		{
-			return AnyOf(s_up, buttonName);
-		}
-
+		#region Axes
 		public static float GetAxis(string axisName)
 		{
 			float value;
 			if(!s_axes.TryGetValue(axisName, out value))
 				throw new ArgumentException("Input Axis " + axisName + " is not setup.\n To change the input settings use: Edit -> Project Settings -> Input");
 			return Mathf.Clamp(value, -1f, 1f);
-		}
-
-		public static float GetAxisRaw(string axisName)
-		{
-			return GetAxis(axisName);
 		}
 
 		/// <summary>No pad is connected.</summary>

@@ -1,7 +1,7 @@
 /*
  * Stand-in for UnityEngine.MonoBehaviour, YieldInstruction and Coroutine of the Unity 4 engine:
  * coroutines run at once up to their first yield and are resumed by the frame loop (EngineHost);
- * Invoke/InvokeRepeating run on the virtual clock. A coroutine ends when its owner object is
+ * Invoke runs on the virtual clock. A coroutine ends when its owner object is
  * deactivated or destroyed.
  */
 using System;
@@ -18,18 +18,14 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour _owner;
-		internal readonly IEnumerator _routine;
-		internal readonly string _methodName;
 		internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
 		internal object _waitingFor;
 		internal int _yieldFrame;
 		internal bool _done;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			_owner = owner;
-			_routine = routine;
-			_methodName = methodName;
 			_stack.Push(routine);
 		}
 
@@ -93,7 +89,7 @@ namespace UnityEngine
 		#region Coroutines
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			return StartRoutine(routine, null);
+			return StartRoutine(routine);
 		}
 
 		public Coroutine StartCoroutine(string methodName)
@@ -111,10 +107,10 @@ namespace UnityEngine
 			}
 			object[] args = method.GetParameters().Length == 1 ? new[] { value } : null;
 			IEnumerator routine = method.Invoke(this, args) as IEnumerator;
-			return StartRoutine(routine, methodName);
+			return StartRoutine(routine);
 		}
 
-		Coroutine StartRoutine(IEnumerator routine, string methodName)
+		Coroutine StartRoutine(IEnumerator routine)
 		{
 			if(routine == null)
 				throw new NullReferenceException("routine is null");
@@ -123,71 +119,17 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			Coroutine coroutine = new Coroutine(this, routine, methodName);
+			Coroutine coroutine = new Coroutine(this, routine);
 			World.Coroutines.Add(coroutine);
 			coroutine.Step();
 			return coroutine;
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach(Coroutine coroutine in World.Coroutines)
-			{
-				if(coroutine._owner == (object)this && coroutine._methodName == methodName)
-					coroutine._done = true;
-			}
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach(Coroutine coroutine in World.Coroutines)
-			{
-				if(coroutine._owner == (object)this && coroutine._routine == routine)
-					coroutine._done = true;
-			}
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if(routine != null && routine._owner == (object)this)
-				routine._done = true;
-		}
-
-		public void StopAllCoroutines()
-		{
-			World.StopCoroutines(this);
 		}
 		#endregion
 
 		#region Invoke
 		public void Invoke(string methodName, float time)
 		{
-			World.Invocations.Add(new World.Invocation(this, methodName, Time.time + time, -1f));
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			World.Invocations.Add(new World.Invocation(this, methodName, Time.time + time, repeatRate));
-		}
-
-		public void CancelInvoke()
-		{
-			World.Invocations.RemoveAll(i => i.Owner == (object)this);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			World.Invocations.RemoveAll(i => i.Owner == (object)this && i.MethodName == methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return World.Invocations.Exists(i => i.Owner == (object)this);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return World.Invocations.Exists(i => i.Owner == (object)this && i.MethodName == methodName);
+			World.Invocations.Add(new World.Invocation(this, methodName, Time.time + time));
 		}
 		#endregion
 

@@ -36,8 +36,6 @@ namespace UnityEngine
 			set { _name = value ?? ""; }
 		}
 
-		public HideFlags hideFlags { get; set; }
-
 		internal bool IsAlive
 		{
 			get { return !_destroyed; }

@@ -484,11 +484,6 @@ namespace UnityEngine
 		{
 			return Array.IndexOf(s_names, layerName);
 		}
-
-		public static string LayerToName(int layer)
-		{
-			return layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
-		}
 	}
 
 	public static class Physics

@@ -146,11 +146,6 @@ namespace UnityEngine
 		{
 			Values.Remove(key);
 		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
-		}
 		#endregion
 	}
 }

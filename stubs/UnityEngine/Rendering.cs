@@ -1,6 +1,6 @@
 /*
  * Stand-in for the rendering types of the Unity 4 engine (UnityEngine): Renderer, MeshRenderer,
- * SkinnedMeshRenderer, Material, Shader, Texture, Texture2D, Font, Mesh, MeshFilter, Light,
+ * Material, Shader, Texture, Texture2D, Font, Mesh, MeshFilter, Light,
  * RenderSettings and QualitySettings. Nothing is drawn: they hold their values. Renderer.bounds
  * is the world box of the mesh (or of a unit cube) through the transform.
  */
@@ -22,12 +22,6 @@ namespace UnityEngine
 		public Material material
 		{
 			get { return _materials.Length > 0 ? _materials[0] : null; }
-			set { SetFirst(value); }
-		}
-
-		public Material sharedMaterial
-		{
-			get { return material; }
 			set { SetFirst(value); }
 		}
 
@@ -83,16 +77,6 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer
 	{
-	}
-
-	public class SkinnedMeshRenderer : Renderer
-	{
-		public Mesh sharedMesh { get; set; }
-
-		internal override Mesh BoundsMesh
-		{
-			get { return sharedMesh; }
-		}
 	}
 
 	public sealed class Shader : Object
@@ -185,12 +169,6 @@ namespace UnityEngine
 		public void SetVector(string propertyName, Vector4 vector)
 		{
 			_vectors[propertyName] = vector;
-		}
-
-		public Vector4 GetVector(string propertyName)
-		{
-			Vector4 vector;
-			return _vectors.TryGetValue(propertyName, out vector) ? vector : Vector4.zero;
 		}
 	}
 
@@ -343,8 +321,6 @@ namespace UnityEngine
 	public sealed class Light : Behaviour
 	{
 		public Color color { get; set; } = Color.white;
-
-		public float intensity { get; set; } = 1f;
 
 		public float range { get; set; } = 10f;
 	}

@@ -48,10 +48,6 @@ namespace UnityEngine
 
 	public sealed class AssetBundle : Object
 	{
-		public void Unload(bool unloadAllLoadedObjects)
-		{
-			_destroyed = true;
-		}
 	}
 
 	public sealed class Resources
@@ -90,17 +86,6 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object
 		{
 			return Load(path, typeof(T)) as T;
-		}
-
-		public static AsyncOperation UnloadUnusedAssets()
-		{
-			AsyncOperation operation = new AsyncOperation();
-			operation.Complete();
-			return operation;
-		}
-
-		public static void UnloadAsset(Object assetToUnload)
-		{
 		}
 	}
 }

@@ -8,18 +8,11 @@ namespace UnityEngine
 	public sealed class Rigidbody : Component
 	{
 		bool _isKinematic;
-		bool _useGravity = true;
 
 		public bool isKinematic
 		{
 			get { return _isKinematic; }
 			set { _isKinematic = value; }
-		}
-
-		public bool useGravity
-		{
-			get { return _useGravity; }
-			set { _useGravity = value; }
 		}
 	}
 }

@@ -16,19 +16,9 @@ namespace UnityEngine
 			get { return "00000000000000000000000000000000"; }
 		}
 
-		public static string operatingSystem
-		{
-			get { return "Android OS (headless)"; }
-		}
-
 		public static int processorCount
 		{
 			get { return 4; }
-		}
-
-		public static int systemMemorySize
-		{
-			get { return 2048; }
 		}
 
 		public static string graphicsDeviceName

@@ -12,14 +12,13 @@ namespace UnityEngine
 		internal static float s_unscaledTime;
 		internal static float s_unscaledDeltaTime;
 		internal static float s_fixedTime;
-		internal static float s_levelLoadTime;
 		internal static bool s_inFixedTimeStep;
 		static float s_timeScale = 1f;
 		static float s_fixedDeltaTime = 0.02f;
 
 		internal static void Reset()
 		{
-			s_time = s_deltaTime = s_unscaledTime = s_unscaledDeltaTime = s_fixedTime = s_levelLoadTime = 0f;
+			s_time = s_deltaTime = s_unscaledTime = s_unscaledDeltaTime = s_fixedTime = 0f;
 			s_inFixedTimeStep = false;
 			s_timeScale = 1f;
 			s_fixedDeltaTime = 0.02f;
@@ -37,19 +36,9 @@ namespace UnityEngine
 			get { return s_inFixedTimeStep ? s_fixedDeltaTime : s_deltaTime; }
 		}
 
-		public static float unscaledTime
-		{
-			get { return s_unscaledTime; }
-		}
-
 		public static float unscaledDeltaTime
 		{
 			get { return s_unscaledDeltaTime; }
-		}
-
-		public static float fixedTime
-		{
-			get { return s_fixedTime; }
 		}
 
 		public static float fixedDeltaTime
@@ -67,11 +56,6 @@ namespace UnityEngine
 		public static float realtimeSinceStartup
 		{
 			get { return s_unscaledTime; }
-		}
-
-		public static float timeSinceLevelLoad
-		{
-			get { return time - s_levelLoadTime; }
 		}
 
 		public static int frameCount

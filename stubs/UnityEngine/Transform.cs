@@ -41,12 +41,6 @@ namespace UnityEngine
 			get { return _localScale; }
 			set { _localScale = value; }
 		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return _localRotation.eulerAngles; }
-			set { _localRotation = Quaternion.Euler(value); }
-		}
 		#endregion
 
 		#region World pose
@@ -291,16 +285,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int childCount
-		{
-			get { return _children.Count; }
-		}
-
-		public Transform GetChild(int index)
-		{
-			return _children[index];
-		}
-
 		public bool IsChildOf(Transform parent)
 		{
 			for(Transform t = this; (object)t != null; t = t._parent)
@@ -309,12 +293,6 @@ namespace UnityEngine
 					return true;
 			}
 			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach(Transform child in _children.ToArray())
-				child.parent = null;
 		}
 
 		/// <summary>A child by name, or by a path of names separated by '/', inactive ones included.</summary>
@@ -339,11 +317,6 @@ namespace UnityEngine
 				current = next;
 			}
 			return current;
-		}
-
-		public Transform FindChild(string name)
-		{
-			return Find(name);
 		}
 
 		public IEnumerator GetEnumerator()

@@ -225,11 +225,6 @@ namespace UnityEngine
 			get { return _isDone ? 1f : 0f; }
 		}
 
-		public float uploadProgress
-		{
-			get { return _isDone ? 1f : 0f; }
-		}
-
 		/// <summary>null on success.</summary>
 		public string error
 		{
@@ -290,11 +285,6 @@ namespace UnityEngine
 		public static string EscapeURL(string s)
 		{
 			return WebUtility.UrlEncode(s);
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return WebUtility.UrlDecode(s);
 		}
 		#endregion
 	}

@@ -15,14 +15,12 @@ namespace UnityEngine
 			public readonly MonoBehaviour Owner;
 			public readonly string MethodName;
 			public float Due;
-			public readonly float RepeatRate;
 
-			public Invocation(MonoBehaviour owner, string methodName, float due, float repeatRate)
+			public Invocation(MonoBehaviour owner, string methodName, float due)
 			{
 				Owner = owner;
 				MethodName = methodName;
 				Due = due;
-				RepeatRate = repeatRate;
 			}
 		}
 

@@ -12,7 +12,6 @@ namespace Valbezo
         E_PRODUCTION,
         E_SCORE,
         Global,
-        LOCAL,
-        User
+        LOCAL
     }
 }

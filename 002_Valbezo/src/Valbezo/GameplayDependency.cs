@@ -14,11 +14,6 @@ namespace Valbezo
 			_conditionName = conditionName;
 		}
 
-		public string ConditionName
-		{
-			get { return _conditionName; }
-		}
-
 		public override bool IsDependencySatisfied()
 		{
 			bool met;

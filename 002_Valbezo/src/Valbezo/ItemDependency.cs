@@ -12,11 +12,6 @@ namespace Valbezo
 			_itemName = itemName;
 		}
 
-		public string ItemName
-		{
-			get { return _itemName; }
-		}
-
 		/// <summary>
 		/// Looked up on each check, so the dependency follows the current shop after a reload.
 		/// </summary>

@@ -34,15 +34,6 @@ namespace Valbezo
             }
         }
 
-        public static SystemLanguage CurrentLanguage
-        {
-            get
-            {
-                Load();
-                return _currentLanguage;
-            }
-        }
-
         /// <summary>
         /// The text of key in the current language, or null when the key is unknown.
         /// </summary>

@@ -91,19 +91,6 @@ namespace UnityEngine
 			return index;
 		}
 
-		public int MoveKey(int index, Keyframe key)
-		{
-			RemoveKey(index);
-			return AddKey(key);
-		}
-
-		public void RemoveKey(int index)
-		{
-			List<Keyframe> list = new List<Keyframe>(Curve);
-			list.RemoveAt(index);
-			m_Curve = list.ToArray();
-		}
-
 		/// <summary>Both tangents of the key = slope between its neighbours (or toward the one neighbour), scaled by 1 - weight.</summary>
 		public void SmoothTangents(int index, float weight)
 		{

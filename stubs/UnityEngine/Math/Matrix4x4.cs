@@ -51,20 +51,6 @@ namespace UnityEngine
 			Vector3 forward = q * new Vector3(0f, 0f, s.z);
 			return new Matrix4x4(new Vector4(right.x, right.y, right.z, 0f), new Vector4(up.x, up.y, up.z, 0f), new Vector4(forward.x, forward.y, forward.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
 		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-		{
-			this = TRS(pos, q, s);
-		}
-
-		public static Matrix4x4 Scale(Vector3 v)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = v.x;
-			m.m11 = v.y;
-			m.m22 = v.z;
-			return m;
-		}
 		#endregion
 
 		#region Element access
@@ -134,27 +120,9 @@ namespace UnityEngine
 		{
 			return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
 		}
-
-		public void SetColumn(int i, Vector4 v)
-		{
-			this[0, i] = v.x;
-			this[1, i] = v.y;
-			this[2, i] = v.z;
-			this[3, i] = v.w;
-		}
-
-		public void SetRow(int i, Vector4 v)
-		{
-			this[i, 0] = v.x;
-			this[i, 1] = v.y;
-			this[i, 2] = v.z;
-			this[i, 3] = v.w;
-		}
 		#endregion
 
 		#region Derived matrices
-		public bool isIdentity { get { return this == identity; } }
-
 		public Matrix4x4 transpose
 		{
 			get
@@ -236,54 +204,15 @@ namespace UnityEngine
 				return m;
 			}
 		}
-
-		public float determinant
-		{
-			get
-			{
-				float a = m00, b = m01, c = m02, d = m03;
-				float e = m10, f = m11, g = m12, h = m13;
-				float i = m20, j = m21, k = m22, l = m23;
-				float m = m30, n = m31, o = m32, p = m33;
-				float kp_lo = k * p - l * o;
-				float jp_ln = j * p - l * n;
-				float jo_kn = j * o - k * n;
-				float ip_lm = i * p - l * m;
-				float io_km = i * o - k * m;
-				float in_jm = i * n - j * m;
-				return a * (f * kp_lo - g * jp_ln + h * jo_kn)
-					- b * (e * kp_lo - g * ip_lm + h * io_km)
-					+ c * (e * jp_ln - f * ip_lm + h * in_jm)
-					- d * (e * jo_kn - f * io_km + g * in_jm);
-			}
-		}
 		#endregion
 
 		#region Transforming points and vectors
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			float x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-			float y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-			float z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-			float w = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			w = 1f / w;
-			return new Vector3(x * w, y * w, z * w);
-		}
-
 		public Vector3 MultiplyPoint3x4(Vector3 v)
 		{
 			return new Vector3(
 				m00 * v.x + m01 * v.y + m02 * v.z + m03,
 				m10 * v.x + m11 * v.y + m12 * v.z + m13,
 				m20 * v.x + m21 * v.y + m22 * v.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
 		}
 		#endregion
 

@@ -87,14 +87,6 @@ namespace UnityEngine
 			this = Normalize(this);
 		}
 
-		public void Scale(Vector4 scale)
-		{
-			x *= scale.x;
-			y *= scale.y;
-			z *= scale.z;
-			w *= scale.w;
-		}
-
 		public static Vector4 Normalize(Vector4 a)
 		{
 			float mag = a.magnitude;
@@ -109,7 +101,6 @@ namespace UnityEngine
 		#region Static functions
 		public static float Dot(Vector4 a, Vector4 b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 		public static float Distance(Vector4 a, Vector4 b) { return (a - b).magnitude; }
-		public static Vector4 Scale(Vector4 a, Vector4 b) { return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w); }
 		public static Vector4 Min(Vector4 a, Vector4 b) { return new Vector4(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z), Mathf.Min(a.w, b.w)); }
 		public static Vector4 Max(Vector4 a, Vector4 b) { return new Vector4(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z), Mathf.Max(a.w, b.w)); }
 
@@ -117,17 +108,6 @@ namespace UnityEngine
 		{
 			t = Mathf.Clamp01(t);
 			return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-		}
-
-		public static Vector4 MoveTowards(Vector4 current, Vector4 target, float maxDistanceDelta)
-		{
-			Vector4 delta = target - current;
-			float mag = delta.magnitude;
-			if (mag <= maxDistanceDelta || mag == 0f)
-			{
-				return target;
-			}
-			return current + delta / mag * maxDistanceDelta;
 		}
 		#endregion
 
