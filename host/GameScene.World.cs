@@ -3,7 +3,7 @@
  * InGameStageOceanRun and its four pool components, the camera, the light, the sound and music
  * managers, the swipe input, and the prefab templates (character, boss fish, items, patterns,
  * backgrounds, effects) kept inactive. The level assets (LevelData, TutoLevel, Sequence,
- * EnvironmentMood) are made in code: twelve levels (two episodes of six), the test level and the
+ * EnvironmentMood) are made in code: thirty levels (five episodes of six), the test level and the
  * three tutorial levels. Art is blank (no meshes); the colliders sit on the layers the code checks.
  * The character and the boss fish carry kinematic rigidbodies, so items meet them but not each
  * other; the layer collision matrix lets the magnet field meet only the pick-ups' sensor boxes.
@@ -546,7 +546,8 @@ public static partial class GameScene
 			Pattern.EPatternElementType.OBSTACLE_URCHIN, Pattern.EPatternElementType.OBSTACLE_SWORDFISH,
 		};
 		List<LevelData> levels = new List<LevelData>();
-		for(int i = 0; i < 12; ++i)
+		// Five episodes of six levels, as the episode table and the leaderboards have them.
+		for(int i = 0; i < 30; ++i)
 		{
 			bool secondEpisode = i >= 6;
 			float speed = 1f + 0.05f * i;

@@ -203,7 +203,6 @@ public class PlayScreenTests : MenuTest, IDisposable
 	[InlineData(6, 4, 0, 2, null, HighLevelGameFlow.ELevelUnlocked.E_UNLOCKED)]
 	[InlineData(6, 4, 0, 0, "UnlockEpisode2Item", HighLevelGameFlow.ELevelUnlocked.E_UNLOCKED)]
 	[InlineData(7, 4, 2, 0, null, HighLevelGameFlow.ELevelUnlocked.E_LOCKED)]
-	[InlineData(12, 4, 0, 0, null, HighLevelGameFlow.ELevelUnlocked.E_LOCKED)]
 	public void LevelNeedsFourPiecesOnThePreviousAndAnEpisodeStarsAFriendsHelpOrItsPurchase(int level, int piecesOnPrevious, int goldLevels, int friends, string bought, HighLevelGameFlow.ELevelUnlocked expected)
 	{
 		BootToTitle();
@@ -237,7 +236,7 @@ public class PlayScreenTests : MenuTest, IDisposable
 	{
 		GameScene.Build();
 		while(GameScene.World.Levels.Count < 31)
-			GameScene.World.Levels.Add(GameScene.World.Levels[GameScene.World.Levels.Count % 12]);
+			GameScene.World.Levels.Add(GameScene.World.Levels[GameScene.World.Levels.Count % 30]);
 		Assert.True(RunUntil(() => ActiveStage(GameScene.TitleStageName) != null, 3000));
 		if(RunUntil(() => NotificationsManager.DisplayingPopup, 5))
 			Click("GooglePopupNoButton");

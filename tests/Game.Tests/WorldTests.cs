@@ -359,7 +359,7 @@ public class WorldTests : EngineTest
 	public void SecondEpisodeOpensWithThreeGoldStars()
 	{
 		BootUntil("TitleMenu");
-		Assert.Equal(12, Stage.TotalNumberOfLevels);
+		Assert.Equal(30, Stage.TotalNumberOfLevels);
 		for(int level = 0; level < 6; ++level)
 		{
 			for(int piece = 0; piece < 4; ++piece)
