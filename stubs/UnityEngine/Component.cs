@@ -43,32 +43,32 @@ namespace UnityEngine
 
 		public Collider collider
 		{
-			get { return GetComponent<Collider>(); }
+			get { return _gameObject.collider; }
 		}
 
 		public Camera camera
 		{
-			get { return GetComponent<Camera>(); }
+			get { return _gameObject.camera; }
 		}
 
 		public Animation animation
 		{
-			get { return GetComponent<Animation>(); }
+			get { return _gameObject.animation; }
 		}
 
 		public Renderer renderer
 		{
-			get { return GetComponent<Renderer>(); }
+			get { return _gameObject.renderer; }
 		}
 
 		public AudioSource audio
 		{
-			get { return GetComponent<AudioSource>(); }
+			get { return _gameObject.audio; }
 		}
 
 		public ParticleSystem particleSystem
 		{
-			get { return GetComponent<ParticleSystem>(); }
+			get { return _gameObject.particleSystem; }
 		}
 		#endregion
 
