@@ -99,7 +99,7 @@ public static partial class GameScene
 		Scene.Set(hud, "_tutorialSkipButton", MessageButton("SkipTutorialButton", t, 800f, -450f, null, root, "OnSkipTutorialClick"));
 		Scene.Set(hud, "_tutorialSkipPopup", YesNoPopupTemplate("SkipTutorialPopup"));
 
-		MessageButton("PauseButton", t, -850f, 480f, null, root, "OnPauseClick");
+		MessageButton("PauseButton", t, -850f, 480f, null, root, "OnPauseClick").AddComponent<BackNavigationButton>();
 		return hud;
 	}
 	#endregion
@@ -263,8 +263,8 @@ public static partial class GameScene
 	}
 
 	/// <summary>
-	/// The continue offer after a death: the "Continue" in-app (price, buy, status) or, once a run,
-	/// a rewarded video; the filled sprite shows the time left.
+	/// The continue offer after a death: the "Continue" in-app (title, description, price, buy,
+	/// status) or, once a run, a rewarded video; the filled sprite shows the time left.
 	/// </summary>
 	static HUDContinueStage BuildContinue()
 	{
@@ -273,6 +273,7 @@ public static partial class GameScene
 		root.AddComponent<UIPanel>();
 		Transform t = stage.transform;
 		PurchaseDisplayer purchase = root.AddComponent<PurchaseDisplayer>();
+		BuyItemInfoDisplayer info = root.AddComponent<BuyItemInfoDisplayer>();
 		InAppPriceDisplayer price = root.AddComponent<InAppPriceDisplayer>();
 
 		UISprite timer = Widget<UISprite>("ContinueTimerSprite", t, 0f, 200f);
@@ -283,8 +284,12 @@ public static partial class GameScene
 		GameObject buyButton = MessageButton("ContinueBuyButton", buy.transform, 0f, 0f, "Shop_BuyInApp", root, "OnBuy");
 		UILabel priceLabel = Widget<UILabel>("ContinuePriceLabel", buy.transform, 0f, -80f);
 		Scene.Set(price, "_labelPrice", priceLabel);
-		Scene.Set(purchase, "_titleLabel", Label("ContinueTitleLabel", t, 0f, 350f, null));
-		Scene.Set(purchase, "_descLabel", Label("ContinueDescLabel", t, 0f, 300f, null));
+		UILabelValbezo title = Label("ContinueTitleLabel", t, 0f, 350f, null);
+		UILabelValbezo desc = Label("ContinueDescLabel", t, 0f, 300f, null);
+		Scene.Set(info, "_title", title);
+		Scene.Set(info, "_desc", desc);
+		Scene.Set(purchase, "_titleLabel", title);
+		Scene.Set(purchase, "_descLabel", desc);
 		Scene.Set(purchase, "_buttonLabel", buyButton.GetComponentInChildren<UILabelValbezo>());
 		Scene.Set(purchase, "_priceLabel", priceLabel);
 		Scene.Set(purchase, "_buyButton", buyButton);

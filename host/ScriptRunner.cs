@@ -184,7 +184,7 @@ public class ScriptRunner
 		return false;
 	}
 
-	/// <summary>print stages | print NAME (the labels, slider values and playing sounds under the object, its stages).</summary>
+	/// <summary>print stages | print NAME (the labels, hidden ones marked, slider values and playing sounds under the object, its stages).</summary>
 	void Print(string name)
 	{
 		if(name == "stages")
@@ -204,7 +204,7 @@ public class ScriptRunner
 		foreach(AbstractStage stage in target.GetComponents<AbstractStage>())
 			_out.WriteLine("  stage " + stage.GetType().Name + (stage.StageIsActive ? " active" : " inactive"));
 		foreach(UILabel label in target.GetComponentsInChildren<UILabel>(true))
-			_out.WriteLine("  label " + label.name + ": " + label.text);
+			_out.WriteLine("  label " + label.name + ": " + label.text + (label.gameObject.activeInHierarchy ? "" : " (hidden)"));
 		foreach(UISprite sprite in target.GetComponentsInChildren<UISprite>())
 			_out.WriteLine("  shown " + sprite.name);
 		foreach(UIProgressBar bar in target.GetComponentsInChildren<UIProgressBar>(true))

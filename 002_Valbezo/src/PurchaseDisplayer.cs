@@ -37,6 +37,7 @@ public class PurchaseDisplayer : AbstractShopDisplayer
 	#endregion
 
 	private Valbezo.ShopEntry _shopEntry;
+	private Valbezo.ShopEntry _buyingEntry;
 	private System.Action<bool> _onPurchaseComplete;
 	private System.Action _onRestoreComplete;
 	private System.Action _onBuyClick;
@@ -64,10 +65,12 @@ public class PurchaseDisplayer : AbstractShopDisplayer
 
 	/// <summary>
 	/// Init reads this entry without a null check, so the entry must be set before Init is called.
+	/// A list reuses its rows: each entry set starts with its buy button and price and no status.
 	/// </summary>
 	protected override void OnSetShopEntry(Valbezo.ShopEntry shopEntry)
 	{
 		_shopEntry = shopEntry;
+		Init(_onPurchaseComplete, _onRestoreComplete, _onBuyClick, _displayRestore);
 	}
 
 
@@ -160,6 +163,7 @@ public class PurchaseDisplayer : AbstractShopDisplayer
 		_purchasingLabel.KeyLoc = _purchasingKeyLoc;
 		
 		// Abonnement à la fin de l'achat
+		_buyingEntry = _shopEntry;
 		_shopEntry.PurchaseCompleted += OnPurchaseCompleted;
 		// Runs before Buy so the caller acts before the store result can arrive.
 		if(_onBuyClick != null)
@@ -174,7 +178,12 @@ public class PurchaseDisplayer : AbstractShopDisplayer
 	{
 		// Unsubscribe first so each OnBuy gets exactly one result, and a later buy does not fire
 		// this handler twice.
-		_shopEntry.PurchaseCompleted -= OnPurchaseCompleted;
+		_buyingEntry.PurchaseCompleted -= OnPurchaseCompleted;
+		// A list refreshed by this purchase may show another entry on this row now: not its result.
+		if (_buyingEntry != _shopEntry)
+		{
+			return;
+		}
 
 		// Mise à jour du statut d'aprèas résultat d'achat
 		SafeSetActive(_processingPurchase, false);

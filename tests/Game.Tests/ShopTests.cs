@@ -97,12 +97,17 @@ public class ShopTests : MenuTest, IDisposable
 		Assert.Equal("3", RowLabel(row, "ShopRowOwned").text);
 		Assert.Equal("104", Find("PearlsOwnedLabel").GetComponent<UILabel>().text);
 
+		// The same row buys again.
+		ClickIn(row, "ShopRowBuyButton");
+		Assert.Equal(8, Pearls);
+		Assert.Equal(6, Item("StarterX2Item").OwnedCount);
+
 		// A restart without a quit: only what was saved comes back.
 		EngineHost.ResetWorld();
 		ResetSingletons();
 		BootToTitle();
-		Assert.Equal(104, Pearls);
-		Assert.Equal(3, Item("StarterX2Item").OwnedCount);
+		Assert.Equal(8, Pearls);
+		Assert.Equal(6, Item("StarterX2Item").OwnedCount);
 	}
 
 	[Fact]
