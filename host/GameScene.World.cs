@@ -5,6 +5,8 @@
  * backgrounds, effects) kept inactive. The level assets (LevelData, TutoLevel, Sequence,
  * EnvironmentMood) are made in code: thirty levels (five episodes of six), the test level and the
  * three tutorial levels. Art is blank (no meshes); the colliders sit on the layers the code checks.
+ * The sea surface (QualityConfigurable), the backgrounds and the effects hold blank level-of-detail
+ * children that the graphics quality tier shows and hides.
  * The character and the boss fish carry kinematic rigidbodies, so items meet them but not each
  * other; the layer collision matrix lets the magnet field meet only the pick-ups' sensor boxes.
  */
@@ -129,7 +131,9 @@ public static partial class GameScene
 		shaft.AddComponent<LightShaft>().lightShaftRenderer = shaftRenderer;
 		Scene.Set(light, "_lightShaftsPool", MakePool(shaft, 10));
 		Scene.Set(light, "_alphaByDistance", AnimationCurve.Linear(0f, 1f, 1f, 0f));
-		Scene.Set(light, "_seaSurfaceTransform", Child("SeaSurface", world, new Vector3(0f, 17f, 0f)).transform);
+		GameObject seaSurface = Child("SeaSurface", world, new Vector3(0f, 17f, 0f));
+		Scene.Set(seaSurface.AddComponent<QualityConfigurable>(), "_levelQualities", LevelsOfDetail("SeaSurface", seaSurface.transform));
+		Scene.Set(light, "_seaSurfaceTransform", seaSurface.transform);
 		return light;
 	}
 
@@ -385,7 +389,9 @@ public static partial class GameScene
 	static GameObject FxTemplate(string name)
 	{
 		GameObject fx = Scene.Object(name);
-		fx.AddComponent<SimpleFx>();
+		// A detail kept from the NormalPlus tier up: below it the effect destroys it when it wakes.
+		Scene.Set(fx.AddComponent<SimpleFx>(), "_staticElementAtStart", new[] { Scene.Nested(typeof(SimpleFx), "StaticFxElement", "_go", Child(name + "Detail", fx.transform, Vector3.zero),
+			"_minimumConfigRequirement", Valbezo.QualityConfig.NormalPlusConfig, "_notGoodBehavior", "DESTROY_GAME_OBJECT") });
 		return fx;
 	}
 	#endregion
@@ -519,7 +525,9 @@ public static partial class GameScene
 	static GameObject BackgroundTemplate(string name, float length)
 	{
 		GameObject root = Scene.Object(name);
-		Scene.Set(root.AddComponent<Background>(), "_length", length);
+		Background background = root.AddComponent<Background>();
+		Scene.Set(background, "_length", length);
+		Scene.Set(background, "_levelQualities", LevelsOfDetail(name, root.transform));
 		Child("RocksLeft", root.transform, new Vector3(-8f, 0f, length / 2f)).AddComponent<MeshRenderer>();
 		Child("RocksRight", root.transform, new Vector3(8f, 0f, length / 2f)).AddComponent<MeshRenderer>();
 		return root;
@@ -658,6 +666,15 @@ public static partial class GameScene
 		go.layer = layer;
 		go.SetActive(true);
 		return go;
+	}
+
+	/// <summary>Blank level-of-detail children NAMEDetail1 to 5: the one numbered n shows from quality tier n up.</summary>
+	static List<GameObject> LevelsOfDetail(string name, Transform parent)
+	{
+		List<GameObject> levels = new List<GameObject>();
+		for(int i = 1; i <= 5; ++i)
+			levels.Add(Child(name + "Detail" + i, parent, Vector3.zero));
+		return levels;
 	}
 
 	static Pool MakePool(GameObject prefab, int size)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Valbezo;
@@ -62,6 +63,24 @@ class TableReader : IBuildConfigVariablesReader
 	}
 }
 
+/// <summary>Names this build's types in Assembly-CSharp, the phone engine's script assembly, also inside generic arguments.</summary>
+class PhoneAssemblyBinder : SerializationBinder
+{
+	const string Phone = "Assembly-CSharp, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null";
+
+	public override void BindToName(Type type, out string assemblyName, out string typeName)
+	{
+		string game = typeof(Valbezo.Game.SaveData).Assembly.FullName;
+		assemblyName = type.Assembly.FullName == game ? Phone : null;
+		typeName = type.FullName.Contains(game) ? type.FullName.Replace(game, Phone) : null;
+	}
+
+	public override Type BindToType(string assemblyName, string typeName)
+	{
+		return null;
+	}
+}
+
 public class ConfigSaveTests : ConfigTest
 {
 	const string LocalFile = "valbezo.usersettings.saveToFile=true";
@@ -110,10 +129,11 @@ public class ConfigSaveTests : ConfigTest
 		using(MemoryStream stream = new MemoryStream())
 		{
 #pragma warning disable SYSLIB0011
-			new BinaryFormatter().Serialize(stream, legacy);
+			new BinaryFormatter { Binder = new PhoneAssemblyBinder() }.Serialize(stream, legacy);
 #pragma warning restore SYSLIB0011
 			bytes = stream.ToArray();
 		}
+		Assert.Contains("Valbezo.Game.EEnvDict, Assembly-CSharp", System.Text.Encoding.UTF8.GetString(bytes));
 		// Two chunks, as the legacy writer split them.
 		PlayerPrefs.SetString("MainSave", Convert.ToBase64String(bytes, 0, 100));
 		PlayerPrefs.SetString("MainSave1", Convert.ToBase64String(bytes, 100, bytes.Length - 100));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Valbezo;
 using Xunit;
@@ -46,6 +47,20 @@ public class QualityTests : ConfigTest
 		Restart();
 		BootSystems();
 		Assert.Equal(QualityConfig.HighConfig, Current);
+	}
+
+	[Fact]
+	public void AChangeInARunHidesTheSceneDetailsAboveTheTier()
+	{
+		BootUntil("TitleMenu");
+		((SubStageInterface)GameScene.Menus).GoToStage("InGameStageDelayed");
+		Assert.True(RunUntil(() => GameScene.InGameHud.StageIsActive, 3000), "the run never started");
+		GameObject detail = EngineHost.AllObjects.First(go => go.name == "SeaSurfaceDetail2");
+		Assert.True(detail.activeInHierarchy);
+
+		QualityConfigSystem.Instance.CurrentConfig = QualityConfig.LowConfig;
+
+		Assert.False(detail.activeInHierarchy);
 	}
 
 	[Theory]

@@ -148,8 +148,8 @@ namespace Valbezo
 
 
     /// <summary>
-    /// A SerilizationBinder used to ignore assembly versions in deserialization
-    /// Used when changing versions of assemblies
+    /// A SerilizationBinder that reads the types the phone build named in its script assembly,
+    /// Assembly-CSharp (also inside generic arguments), from this build's assembly
     /// </summary>
     public sealed class VersionDeserializationBinder : SerializationBinder
     {
@@ -159,7 +159,9 @@ namespace Valbezo
             {
                 Type typeToDeserialize = null;
  
-                assemblyName = Assembly.GetExecutingAssembly().FullName;
+                string thisAssembly = Assembly.GetExecutingAssembly().GetName().Name;
+                assemblyName = assemblyName.Replace("Assembly-CSharp", thisAssembly);
+                typeName = typeName.Replace("Assembly-CSharp", thisAssembly);
  
                 // The following line of code returns the type.
                 typeToDeserialize = Type.GetType(String.Format("{0}, {1}", 
