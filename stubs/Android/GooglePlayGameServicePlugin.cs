@@ -3,8 +3,10 @@
  * com.valbezo.googleplaygameservice.GooglePlayGameServicePlugin (a singleton reached through the
  * static instance()). It signs the player in (name from GAME_PLAYER_NAME, default "Player"),
  * unlocks achievements, keeps the best submitted score per leaderboard, and reads leaderboard
- * pages that mix the player's scores with a few made-up players: friends, and players of the
- * same country who show in the world populations. Scores and unlocked achievements are kept in
+ * pages that mix the player's scores with the other players of the JSON file named by
+ * GAME_LEADERBOARD_PLAYERS, [{"name", "friend", "scores": {"<board id>": score}}] (none when
+ * unset): friends, and players of the same country who show in the world populations. A player
+ * shows on the boards of its scores. Scores and unlocked achievements are kept in
  * googleplaygames.json in the data folder (GAME_DATA_DIR, default ./gamedata). The platform's own
  * screens are only logged. It answers the game as the phone does, with a message to the
  * GameObject "ValbezoGooglePlayServiceAndroidManager": OnSignIn(status), OnSubmitRanking(status)
@@ -25,15 +27,11 @@ namespace StubsAndroid
 		private const string _managerName = "ValbezoGooglePlayServiceAndroidManager";
 		private const string _fileName = "googleplaygames.json";
 
-		private class FakePlayer
+		private class OtherPlayer
 		{
-			public string name;
-			public bool friend;
-			public FakePlayer(string name, bool friend)
-			{
-				this.name = name;
-				this.friend = friend;
-			}
+			public string name { get; set; }
+			public bool friend { get; set; }
+			public Dictionary<string, long> scores { get; set; } = new Dictionary<string, long>();
 		}
 
 		private class Row
@@ -55,20 +53,6 @@ namespace StubsAndroid
 			public Dictionary<string, long> scores { get; set; } = new Dictionary<string, long>();
 			public List<string> achievements { get; set; } = new List<string>();
 		}
-
-		private static readonly FakePlayer[] _fakePlayers =
-		{
-			new FakePlayer("Alice", true),
-			new FakePlayer("Bruno", true),
-			new FakePlayer("Chloe", true),
-			new FakePlayer("Damien", false),
-			new FakePlayer("Elodie", false),
-			new FakePlayer("Fabien", false),
-			new FakePlayer("Gaelle", false),
-			new FakePlayer("Hugo", false),
-			new FakePlayer("Ines", false),
-			new FakePlayer("Jules", false),
-		};
 
 		private static GooglePlayGameServicePlugin _instance = null;
 
@@ -160,7 +144,7 @@ namespace StubsAndroid
 		}
 
 		/// <summary>
-		/// span: All, Day, Week or Month (the fake scores have no date, so every span gives the same
+		/// span: All, Day, Week or Month (the scores have no date, so every span gives the same
 		/// rows); collection: FriendsAroundMe, FriendsTop, WorldAroundMe or WorldTop.
 		/// </summary>
 		public void readRanking(int requestId, string leaderboardId, string span, string collection, int maxResults, bool forceReload)
@@ -229,29 +213,18 @@ namespace StubsAndroid
 			{
 				rows.Add(new Row { name = getPlayerName(), score = myScore, linkType = "me" });
 			}
-			// The made-up scores depend on the board id only, so they are the same in every run.
-			Random random = new Random(StableHash(leaderboardId));
-			long scale = leaderboardId == "totalBestScore" ? 20 : 1;
-			foreach (FakePlayer player in _fakePlayers)
+			string playersPath = Environment.GetEnvironmentVariable("GAME_LEADERBOARD_PLAYERS");
+			List<OtherPlayer> players = string.IsNullOrEmpty(playersPath) ? new List<OtherPlayer>() : JsonSerializer.Deserialize<List<OtherPlayer>>(File.ReadAllText(playersPath));
+			foreach (OtherPlayer player in players)
 			{
-				long score = random.Next(100, 5000) * scale;
-				if (!friendsOnly || player.friend)
+				long score;
+				if (player.scores.TryGetValue(leaderboardId, out score) && (!friendsOnly || player.friend))
 				{
 					rows.Add(new Row { name = player.name, score = score, linkType = player.friend ? "friend" : "other" });
 				}
 			}
-			// Stable sort: the player stays before made-up players of the same score.
+			// Stable sort: the player stays before other players of the same score.
 			return rows.OrderByDescending(r => r.score).ToList();
-		}
-
-		private static int StableHash(string text)
-		{
-			int hash = 17;
-			foreach (char c in text)
-			{
-				hash = unchecked(hash * 31 + c);
-			}
-			return hash;
 		}
 		#endregion
 

@@ -10,9 +10,13 @@
  * read from its facebook_sent.json files, wait for the player too (id "<request>_<this id>"). It answers the Graph paths the game asks (me/permissions
  * in the v1.0 shape, me/apprequests, <id>/picture, <id> with fields=name, DELETE of a request, the
  * page_fan FQL query); app requests sent are kept in SentRequests and appended, one JSON object a
- * line, to GAME_DATA_DIR/facebook_sent.json. Callbacks are called at once.
+ * line, to GAME_DATA_DIR/facebook_sent.json. The next request id and the deleted requests are kept in
+ * GAME_DATA_DIR/facebook_state.json, so ids stay unique and deleted requests stay deleted across
+ * runs. AppRequest and API answer on the next frame, by a coroutine of the GameObject
+ * "UnityFacebookSDKPlugin"; the other callbacks are called at once.
  */
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -27,7 +31,8 @@ public sealed class FB
 	static readonly List<JsonObject> s_sentRequests = new List<JsonObject>();
 	static readonly List<string> s_granted = new List<string>();
 	static bool s_loggedIn;
-	static int s_nextId = 1000000001;
+	static JsonObject s_state = new JsonObject();
+	static MonoBehaviour s_plugin;
 	#endregion
 
 	#region Properties
@@ -113,11 +118,7 @@ public sealed class FB
 	public static void API(string query, Facebook.HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)
 	{
 		Debug.Log("[FB] API " + method + " " + query);
-		FBResult result = Answer(query ?? string.Empty, method, formData);
-		if (callback != null)
-		{
-			callback(result);
-		}
+		AnswerNextFrame(callback, Answer(query ?? string.Empty, method, formData));
 	}
 
 	public static void AppRequest(string message, string[] to = null, List<object> filters = null, string[] excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate callback = null)
@@ -169,7 +170,7 @@ public sealed class FB
 					toArray.Add(id);
 				}
 				// Unique across the runs of several accounts, whose requests may meet in one account.
-				string requestId = UserId + (s_nextId++);
+				string requestId = UserId + NextId();
 				JsonObject from = new JsonObject { ["id"] = UserId, ["name"] = NameOf(UserId) };
 				JsonObject sent = new JsonObject { ["request"] = requestId, ["from"] = from, ["to"] = toArray, ["data"] = data, ["message"] = message, ["title"] = title };
 				s_sentRequests.Add(sent);
@@ -177,10 +178,7 @@ public sealed class FB
 				result = new FBResult(new JsonObject { ["request"] = requestId, ["to"] = toArray.DeepClone() }.ToJsonString());
 			}
 		}
-		if (callback != null)
-		{
-			callback(result);
-		}
+		AnswerNextFrame(callback, result);
 	}
 
 	public static void Feed(string toId = "", string link = "", string linkName = "", string linkCaption = "", string linkDescription = "", string picture = "", string mediaSource = "", string actionName = "", string actionLink = "", string reference = "", Dictionary<string, string[]> properties = null, FacebookDelegate callback = null)
@@ -188,7 +186,7 @@ public sealed class FB
 		Debug.Log("[FB] Feed " + link + " " + linkName);
 		if (callback != null)
 		{
-			callback(new FBResult(new JsonObject { ["id"] = UserId + "_" + (s_nextId++) }.ToJsonString()));
+			callback(new FBResult(new JsonObject { ["id"] = UserId + "_" + NextId() }.ToJsonString()));
 		}
 	}
 	#endregion
@@ -221,6 +219,8 @@ public sealed class FB
 				return new FBResult(null, "GraphMethodException: Unsupported delete request " + path);
 			}
 			s_waitingRequests.Remove(request);
+			s_state["deletedRequests"].AsArray().Add(path);
+			SaveState();
 			return new FBResult("true");
 		}
 		if (method != Facebook.HttpMethod.GET)
@@ -330,6 +330,8 @@ public sealed class FB
 				Debug.LogWarning("[FB] No account file " + path + ": an account without friends");
 			}
 		}
+		string statePath = Path.Combine(Application.persistentDataPath, "facebook_state.json");
+		s_state = File.Exists(statePath) ? (JsonObject)JsonNode.Parse(File.ReadAllText(statePath)) : new JsonObject { ["nextId"] = 1000000001L, ["deletedRequests"] = new JsonArray() };
 		s_waitingRequests = new List<JsonObject>(Items(s_account, "appRequests"));
 		s_sentRequests.Clear();
 		JsonArray sentFiles = s_account["sentRequestFiles"] as JsonArray;
@@ -340,6 +342,7 @@ public sealed class FB
 				ReadRequestsSentToMe(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), file.GetValue<string>()));
 			}
 		}
+		s_waitingRequests.RemoveAll(r => Contains(s_state["deletedRequests"].AsArray(), Text(r, "id")));
 		s_loggedIn = false;
 		s_granted.Clear();
 	}
@@ -366,6 +369,41 @@ public sealed class FB
 	static void AppendSent(JsonObject sent)
 	{
 		File.AppendAllText(Path.Combine(Application.persistentDataPath, "facebook_sent.json"), sent.ToJsonString() + "\n");
+	}
+
+	static long NextId()
+	{
+		long id = s_state["nextId"].GetValue<long>();
+		s_state["nextId"] = id + 1;
+		SaveState();
+		return id;
+	}
+
+	static void SaveState()
+	{
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, "facebook_state.json"), s_state.ToJsonString());
+	}
+
+	/// <summary>The SDK's answer comes back on a later frame, through its own GameObject.</summary>
+	static void AnswerNextFrame(FacebookDelegate callback, FBResult result)
+	{
+		if (callback == null)
+		{
+			return;
+		}
+		if (s_plugin == null)
+		{
+			GameObject plugin = new GameObject("UnityFacebookSDKPlugin");
+			GameObject.DontDestroyOnLoad(plugin);
+			s_plugin = plugin.AddComponent<MonoBehaviour>();
+		}
+		s_plugin.StartCoroutine(AfterOneFrame(callback, result));
+	}
+
+	static IEnumerator AfterOneFrame(FacebookDelegate callback, FBResult result)
+	{
+		yield return null;
+		callback(result);
 	}
 
 	static void Grant(string permission)

@@ -47,18 +47,21 @@ public class FacebookTests : MenuTest, IDisposable
 		return "\"appRequests\": [" + string.Join(", ", rows) + "]";
 	}
 
-	/// <summary>The requests still waiting for the player on the service.</summary>
+	/// <summary>The requests still waiting for the player on the service (the SDK answers on the next frame).</summary>
 	static int Waiting()
 	{
 		int count = -1;
 		FB.API("me/apprequests", Facebook.HttpMethod.GET, r => count = ((List<object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(r.Text))["data"]).Count);
+		Frames(1);
 		return count;
 	}
 
+	/// <summary>Logs in, reads the requests and runs the frames that bring the SDK's answers.</summary>
 	static void LoginAndCheckRequests()
 	{
 		FacebookSystem.Instance.Login();
 		EpisodeUnlockAppRequests.Instance.CheckOtherPlayersHelpRequests();
+		Frames(5);
 	}
 
 	/// <summary>The first episode's levels done (four pieces each), so episode 1 waits on its unlock.</summary>
@@ -123,6 +126,7 @@ public class FacebookTests : MenuTest, IDisposable
 		Click("FbConnectButton");
 		FacebookSystem.Instance.Logout();
 		FacebookSystem.Instance.Login();
+		Frames(5);
 
 		Assert.Equal(50, Owned(Shop.Instance.MoneyName));
 		Assert.False(Find("ValbezoLikeGift").GetComponent<UISprite>().enabled);
@@ -135,6 +139,7 @@ public class FacebookTests : MenuTest, IDisposable
 		Boot();
 
 		EpisodeUnlockAppRequests.Instance.MakeAnHelpRequest(1);
+		Frames(2);
 
 		Assert.True(FacebookSystem.Instance.IsLoggedIn);
 		var sent = Assert.Single(FB.SentRequests);
@@ -187,6 +192,7 @@ public class FacebookTests : MenuTest, IDisposable
 		FacebookSystem.Instance.Login();
 
 		ShowHelpValidation(new List<string> { Bob, Carol, "3", "4", "5", "6", "7" });
+		Frames(1);
 
 		Assert.Equal("Bob", Text("FbName0"));
 		Assert.Equal("Carol", Text("FbName1"));
@@ -282,6 +288,7 @@ public class FacebookTests : MenuTest, IDisposable
 		List<string> answered = null;
 
 		EpisodeUnlockAppRequests.Instance.OpenHelpResponseDialog(ids, friends => answered = friends);
+		Frames(1);
 
 		Assert.Empty(answered);
 		Assert.False(HighLevelGameFlow.HasAlreasyFbHelpSentForEpisode(1, Bob));

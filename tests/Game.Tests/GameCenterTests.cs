@@ -22,6 +22,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void Dispose()
 	{
 		Environment.SetEnvironmentVariable("GAME_PLUGINS", null);
+		Environment.SetEnvironmentVariable("GAME_LEADERBOARD_PLAYERS", null);
 	}
 
 	#region Helpers
@@ -147,10 +148,15 @@ public class GameCenterTests : MenuTest, IDisposable
 	}
 
 	[Theory]
-	[InlineData(true, 3, 7)]
+	[InlineData(true, 2, 1)]
 	[InlineData(false, 10, 18)]
 	public void TheRunsLeaderboardShowsFriendsThenTheCountryOnSwitch(bool google, int friends, int others)
 	{
+		// The plug-in's other players, one of them on another board only; the debug back end has its own.
+		string players = Path.Combine(DataDir, "players.json");
+		File.WriteAllText(players, "[{\"name\": \"Alice\", \"friend\": true, \"scores\": {\"level000BestScore\": 3000}}, {\"name\": \"Bruno\", \"friend\": true, \"scores\": {\"level000BestScore\": 100}},"
+			+ " {\"name\": \"Chloe\", \"friend\": true, \"scores\": {\"level001BestScore\": 900}}, {\"name\": \"Damien\", \"friend\": false, \"scores\": {\"level000BestScore\": 2000}}]");
+		Environment.SetEnvironmentVariable("GAME_LEADERBOARD_PLAYERS", players);
 		Boot(google);
 		SignIn(google);
 		HighLevelGameFlow.SetBestScoreIfActuallyBetter(0, 2500);

@@ -23,8 +23,7 @@ namespace Valbezo
 		#region public
 
 		/// <summary>
-		/// A cached texture is returned at once; otherwise each call starts a download, so
-		/// concurrent calls for the same id can both reach Add.
+		/// A cached texture is returned at once; otherwise each call starts a download.
 		/// </summary>
 		public void RegisterAndDownloadPicture(string fbId, Action<bool, string, Texture2D> completionHandler)
 		{			
@@ -52,8 +51,7 @@ namespace Valbezo
 					}
 					else
 					{
-						// Add throws if another download for the same id finished first.
-						_friendsPictures.Add(fbId, FbResult.Texture);
+						_friendsPictures[fbId] = FbResult.Texture;
 
                         if (completionHandler != null)
                             completionHandler(true, fbId, FbResult.Texture);
