@@ -17,9 +17,12 @@ public static class Program
 		bool serve = !string.IsNullOrEmpty(serverUrl) && !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_LIVEVARIABLES_PATCH"));
 		if(serve)
 			LiveVariablesServer.Start(serverUrl);
-		// GAME_START_SCENE=Loader starts with the loader scene, as the phone build does.
+		// GAME_START_SCENE=Loader starts with the loader scene, as the phone build does; Downloader
+		// with the expansion downloader scene, as the phone build that ships an expansion file does.
 		if(Environment.GetEnvironmentVariable("GAME_START_SCENE") == LoaderScene.Name)
 			LoaderScene.Start();
+		else if(Environment.GetEnvironmentVariable("GAME_START_SCENE") == DownloaderScene.Name)
+			DownloaderScene.Start();
 		else
 			GameScene.Build();
 		int result = new ScriptRunner(Console.Out).Run(script);

@@ -1,8 +1,9 @@
 /*
  * Stand-in for UnityEngine.Application and AsyncOperation of the Unity 4 engine. The player runs
  * as the phone build (platform Android); persistentDataPath is the data folder (env GAME_DATA_DIR,
- * default ./gamedata). LoadLevel asks EngineHost to build a registered scene after the frame;
- * Quit raises a flag the host reads; OpenURL and ExternalCall are logged.
+ * default ./gamedata); dataPath is the program's folder, or the main expansion file once the
+ * downloader stand-in has fetched it. LoadLevel asks EngineHost to build a registered scene after
+ * the frame; Quit raises a flag the host reads; OpenURL and ExternalCall are logged.
  */
 using System;
 using System.IO;
@@ -39,6 +40,7 @@ namespace UnityEngine
 	{
 		#region State
 		internal static bool s_quitRequested;
+		internal static string s_mountedExpansion;
 		static string s_loadedLevelName = "";
 		static int s_pendingLevel = -1;
 		static AsyncOperation s_pendingOperation;
@@ -46,6 +48,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			s_quitRequested = false;
+			s_mountedExpansion = null;
 			s_loadedLevelName = "";
 			s_pendingLevel = -1;
 			s_pendingOperation = null;
@@ -87,10 +90,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The program's folder.</summary>
+		/// <summary>The program's folder, or the mounted main expansion file.</summary>
 		public static string dataPath
 		{
-			get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); }
+			get { return s_mountedExpansion ?? AppContext.BaseDirectory.TrimEnd('/', '\\'); }
 		}
 
 		public static string version

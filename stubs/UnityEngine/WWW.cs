@@ -3,7 +3,7 @@
  * jar:file://<folder>!/<path> read local files at once; http(s) requests run through
  * System.Net.Http on a background task, so isDone turns true off the main thread. Web requests go
  * to this machine: the scheme, host and port of an http(s) URL to another host are replaced by
- * env GAME_SERVER_URL (default http://127.0.0.1:9, where nothing answers). A download holds an
+ * env GAME_SERVER_URL (unset: the request fails without a connection). A download holds an
  * asset bundle when its bytes begin with a Unity 4 bundle signature ("UnityRaw" or "UnityWeb"); the
  * bundle's assets are not read. Caching keeps a file per cached URL and version under
  * <data folder>/Caching.
@@ -204,7 +204,7 @@ namespace UnityEngine
 				return url;
 			string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 			if(string.IsNullOrEmpty(server))
-				server = "http://127.0.0.1:9";
+				throw new InvalidOperationException("Cannot connect to " + uri.Host + " (no GAME_SERVER_URL)");
 			return server.TrimEnd('/') + uri.PathAndQuery;
 		}
 		#endregion

@@ -13,6 +13,7 @@ public class CloudLoaderTests : EngineTest, IDisposable
 	{
 		Environment.SetEnvironmentVariable("GAME_CLOUD_SAVE", null);
 		Environment.SetEnvironmentVariable("GAME_BUILDCONFIG", null);
+		Environment.SetEnvironmentVariable("GAME_EXPANSION_SOURCE", null);
 	}
 
 	string WriteOtherDeviceCopy()
@@ -199,6 +200,38 @@ public class CloudLoaderTests : EngineTest, IDisposable
 		UICamera.SimulateClick(GameObject.Find("RetryButton"));
 
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Game", 10), "the first scene was not loaded after the retry");
+	}
+	#endregion
+
+	#region Expansion downloader
+	static void PauseAndResume()
+	{
+		EngineHost.SendApplicationPause(true);
+		EngineHost.SendApplicationPause(false);
+		Frames(1);
+	}
+
+	[Fact]
+	public void TheDownloaderFetchesUntilTheExpansionIsThereAndThenGoesOnAtOnce()
+	{
+		DownloaderScene.Start();
+		PauseAndResume();
+		Assert.NotNull(GameObject.Find("Downloader"));
+
+		string source = Path.Combine(DataDir, "expansion");
+		Directory.CreateDirectory(source);
+		File.WriteAllText(Path.Combine(source, "main.1.com.studio.example.game.obb"), "expansion");
+		Environment.SetEnvironmentVariable("GAME_EXPANSION_SOURCE", source);
+		PauseAndResume();
+		PauseAndResume();
+		Assert.Equal("Game", Application.loadedLevelName);
+
+		// The next start finds the expansion in its folder.
+		EngineHost.ResetWorld();
+		ResetSingletons();
+		DownloaderScene.Start();
+		Frames(1);
+		Assert.Equal("Game", Application.loadedLevelName);
 	}
 	#endregion
 

@@ -1,6 +1,6 @@
 /*
  * Asks the live-variables server for a patch newer than the version the game holds:
- * GET <GAME_SERVER_URL>/livevariables?gameid=<id>&version=<version>&prod=<0|1>, answered with
+ * GET <valbezo.livevariables.url>/livevariables?gameid=<id>&version=<version>&prod=<0|1>, answered with
  * {"version": n, "patch": {...}} when a newer patch exists and {"version": n} otherwise. The
  * callback gets the patch as JSON text (empty when there is none) and the version; a failed or
  * unreadable answer, or no server address, calls back with an empty patch and the version sent.
@@ -36,7 +36,7 @@ namespace Valbezo
 			string serverUrl = ValbezoWebService.ServerUrl;
 			if (string.IsNullOrEmpty(serverUrl))
 			{
-				ValbezoDebug.LogWarning("[LiveVariablesWebRequest] No server address (GAME_SERVER_URL); the server is not asked.");
+				ValbezoDebug.LogWarning("[LiveVariablesWebRequest] No server address (valbezo.livevariables.url); the server is not asked.");
 				AnswerFailure();
 				return;
 			}

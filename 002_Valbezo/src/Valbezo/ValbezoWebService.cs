@@ -1,8 +1,7 @@
 /*
  * Runs the framework's web requests. ExecuteRequest queues a request and the next frame starts
  * it, so a request still waiting can be withdrawn by type. The server's address comes from the
- * setting GAME_SERVER_URL (for example http://127.0.0.1:8765); without it requests answer with
- * an error.
+ * build configuration (valbezo.livevariables.url); without it requests answer with an error.
  */
 using System;
 using System.Collections.Generic;
@@ -42,11 +41,11 @@ namespace Valbezo
 		private GameObject _serviceObject = null;
 
 		/// <summary>
-		/// The server's base address, or null when the run sets none.
+		/// The server's base address, or null when the build configuration gives none.
 		/// </summary>
 		public static string ServerUrl
 		{
-			get { return Environment.GetEnvironmentVariable("GAME_SERVER_URL"); }
+			get { return BuildConfigVariables.Instance.GetVariable("valbezo.livevariables.url"); }
 		}
 
 		public void ExecuteRequest(IWebRequest request)
