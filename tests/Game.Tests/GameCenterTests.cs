@@ -10,8 +10,8 @@ using Xunit;
 /// <summary>
 /// The game center from the title and the run, on each back end: the Google Play Games plug-in
 /// stand-in (google = true) or the debug back end (its plug-in turned off by GAME_PLUGINS). The
-/// scene's title has game-center buttons for Google Play Games only: on the debug back end the
-/// title's handlers are called by name, as its buttons would.
+/// title's game-center buttons take both back ends; on the debug back end the tests call the
+/// title's handlers by name, as its buttons do.
 /// </summary>
 public class GameCenterTests : MenuTest, IDisposable
 {
