@@ -14,11 +14,7 @@ public static class DownloaderScene
 	/// <summary>Registers the build's scenes, then builds the downloader scene as the first one.</summary>
 	public static void Start()
 	{
-		// The scene name comes from the build configuration; the bridge initialises only once.
-		Valbezo.PlatformBridge.Instance.Initialize(null);
-		EngineHost.RegisterScene(Name, Build);
-		EngineHost.RegisterScene(BuildConfigVariables.Instance.GetVariable("valbezo.game.firstScene"), GameScene.Build);
-		Build();
+		LoaderScene.StartAt(Name, Build);
 	}
 
 	public static void Build()

@@ -13,11 +13,17 @@ public static class LoaderScene
 	/// <summary>Registers the build's scenes, then builds the loader scene as the first one.</summary>
 	public static void Start()
 	{
-		// The loader reads the same values when it wakes; the bridge initialises only once.
+		StartAt(Name, Build);
+	}
+
+	/// <summary>Registers the build's scenes, 0 the named first scene and 1 the game scene, then builds the first.</summary>
+	public static void StartAt(string name, System.Action build)
+	{
+		// The first scene reads the same values when it wakes; the bridge initialises only once.
 		Valbezo.PlatformBridge.Instance.Initialize(null);
-		EngineHost.RegisterScene(Name, Build);
+		EngineHost.RegisterScene(name, build);
 		EngineHost.RegisterScene(BuildConfigVariables.Instance.GetVariable("valbezo.game.firstScene"), GameScene.Build);
-		Build();
+		build();
 	}
 
 	public static void Build()
