@@ -330,8 +330,7 @@ public sealed class FB
 				Debug.LogWarning("[FB] No account file " + path + ": an account without friends");
 			}
 		}
-		string statePath = Path.Combine(Application.persistentDataPath, "facebook_state.json");
-		s_state = File.Exists(statePath) ? (JsonObject)JsonNode.Parse(File.ReadAllText(statePath)) : new JsonObject { ["nextId"] = 1000000001L, ["deletedRequests"] = new JsonArray() };
+		s_state = File.Exists(StatePath) ? (JsonObject)JsonNode.Parse(File.ReadAllText(StatePath)) : new JsonObject { ["nextId"] = 1000000001L, ["deletedRequests"] = new JsonArray() };
 		s_waitingRequests = new List<JsonObject>(Items(s_account, "appRequests"));
 		s_sentRequests.Clear();
 		JsonArray sentFiles = s_account["sentRequestFiles"] as JsonArray;
@@ -379,9 +378,14 @@ public sealed class FB
 		return id;
 	}
 
+	static string StatePath
+	{
+		get { return Path.Combine(Application.persistentDataPath, "facebook_state.json"); }
+	}
+
 	static void SaveState()
 	{
-		File.WriteAllText(Path.Combine(Application.persistentDataPath, "facebook_state.json"), s_state.ToJsonString());
+		File.WriteAllText(StatePath, s_state.ToJsonString());
 	}
 
 	/// <summary>The SDK's answer comes back on a later frame, through its own GameObject.</summary>
