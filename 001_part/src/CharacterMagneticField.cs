@@ -117,7 +117,7 @@ public class CharacterMagneticField : MonoBehaviour
 		ValbezoDebug.Log("[CharacterMagneticField] pick up " + abstractItem.name + " has been stopped before it has reached the character.");
 		
 		PickUpItem item = abstractItem as PickUpItem;
-		HasBeenPicked(item);
+		UnRegister(item);
 	}
 	
 	#endregion 
