@@ -483,6 +483,7 @@ public class HUDPauseStage : SlidableMenuStage
         {
             if (_switchFilterButton != null)
             {
+                SafeActivate(_switchFilterButton.gameObject, true);
                 _switchFilterButton.isEnabled = true;
             }
 
