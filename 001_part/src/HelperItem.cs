@@ -57,7 +57,8 @@ public class HelperItem : AbstractCollisionItem
 		// Jump target is the helper's world position plus a local offset, which is added
 		// unrotated.
 		mainCharacter.ForceJump(_helperType, _helperLocalPosition + transform.position);
-		_animation.Play(_collisionAnimationName);
+		if (_animation != null)
+			_animation.Play(_collisionAnimationName);
 	}
 	
 	protected override void PlayCollisionSound(Collider otherCollider)
