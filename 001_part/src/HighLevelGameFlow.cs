@@ -304,6 +304,8 @@ public static class HighLevelGameFlow
 		patternName = string.Empty;
 		obstacleName = string.Empty;
 		nbObjectivesCollected = 0;
+		lifeCollected = false;
+		nbUsedContinues = 0;
 		nbDeathInTutorial = 0;
 	}
 
