@@ -68,6 +68,7 @@ public class InputController : MonoBehaviour
 
         stateMachine.updatingStateMachine -= OnStateMachineUpdate;
         stateMachine[InputStateMachine.EInputState.DRAG].enteringState -= OnEnteringDrag;
+        stateMachine[InputStateMachine.EInputState.DRAG].leavingState -= OnLeavingDrag;
     }
 
     #endregion
