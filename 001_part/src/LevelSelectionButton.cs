@@ -185,8 +185,11 @@ public class LevelSelectionButton : MonoBehaviour
 
         if (_episodeLocked)
         {
-            // _promoButton is used here before the null check on it below.
-            NGUITools.SetActive(_promoButton.gameObject, true);
+            // _promoButton is optional, so it is checked before each use.
+            if (_promoButton != null)
+            {
+                NGUITools.SetActive(_promoButton.gameObject, true);
+            }
             // Shop entries are named by the one-based episode number, for example UnlockEpisode2
             // for index 1.
             ShopEntry shopEntry = Shop.Instance.GetShopEntry("UnlockEpisode"+(_episodeIndex + 1));
@@ -195,12 +198,12 @@ public class LevelSelectionButton : MonoBehaviour
                 _promoButton.ShopEntryName = shopEntry.Name;
                 _promoButton.OnPromoUpdated();
             }
-            else
+            else if (_promoButton != null)
             {
                 NGUITools.SetActive(_promoButton.gameObject, false);
             }
         }
-        else
+        else if (_promoButton != null)
         {
             NGUITools.SetActive(_promoButton.gameObject, false);
         }
