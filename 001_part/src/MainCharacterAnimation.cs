@@ -141,7 +141,7 @@ public class MainCharacterAnimation : MonoBehaviour {
         _successiveIdleAnimation++;
         _nextAnimationIdle = true;
         if (BossFishAmbiance) {
-            if (_successiveIdleAnimation == 0)
+            if (_successiveIdleAnimation == 1)
                 PlayAnimationDirectly(_animName_Idle3, 0.2f);
             else
                 PlayAnimationDirectly(_animName_Idle4, 0.2f);
@@ -245,6 +245,8 @@ public class MainCharacterAnimation : MonoBehaviour {
 
         UpdateTransition();
         UpdateDeathAnimation();
+        if (_hitAnimationTimer >= 0)
+            UpdateHitAnimation(Time.deltaTime);
     }
 
     void Start() {
