@@ -259,8 +259,9 @@ public class MusicManager : MonoBehaviour
 
     public void OnResume()
     {
+        // Loading music behind the current music was fading out when the pause replaced its fade.
         if (_loadingMusic.Source.isPlaying)
-            FadeMusic(_loadingMusic, _loadingMusic.Ratio, 1.0f, 2.0f);
+            FadeMusic(_loadingMusic, _loadingMusic.Ratio, 0.0f, 2.0f);
         FadeMusic(_currentMusic, _currentMusic.Ratio, 1.0f, 2.0f);
     }
 
