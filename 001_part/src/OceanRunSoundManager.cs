@@ -18,6 +18,8 @@ public class OceanRunSoundManager : MonoBehaviour
 
     private bool _torpedoAmbiancePause;
 
+    private bool _soundsPaused;
+
     private bool _soundEffectEnabled = true;
     [SerializeField] private float _allSoundVolumeRatio = 0.5f;
 
@@ -246,6 +248,7 @@ public class OceanRunSoundManager : MonoBehaviour
         {
             audioSource.Pause();
         }
+        _soundsPaused = true;
         PauseAmbiance();
     }
 
@@ -257,11 +260,14 @@ public class OceanRunSoundManager : MonoBehaviour
             // paused.
             audioSource.Play();
         }
+        _soundsPaused = false;
         ResumeAmbiance();
     }
 
     public void StartLevel()
     {
+        // A run quit from the pause menu never resumed its sounds.
+        _soundsPaused = false;
         PlayAmbianceNormal();
     }
 
@@ -270,6 +276,7 @@ public class OceanRunSoundManager : MonoBehaviour
         foreach (AudioSource audioSource in _activesSound)
         {
             audioSource.Stop();
+            audioSource.transform.parent = this.transform;
             _audioSourcePool.DisposeInstance(audioSource.gameObject);
         }
 
@@ -281,7 +288,7 @@ public class OceanRunSoundManager : MonoBehaviour
     {
         // The volumes follow the user's setting, like the music's.
         UpdateAllSoundsVolume();
-        if (_activesSound.Count > 0)
+        if (!_soundsPaused && _activesSound.Count > 0)
         {
             CheckActiveSound();
         }

@@ -179,6 +179,28 @@ public class InGameFlowTests : EngineTest
 	}
 
 	[Fact]
+	public void SoundsPausedWithTheGameGoOnAfterTheResumeAndAfterAQuit()
+	{
+		StartRun();
+		AudioClip clip = new AudioClip();
+		clip.length = 10f;
+		AudioSource sound = OceanRunSoundManager.Instance.PlaySound(clip);
+		Click("PauseButton");
+		Frames(30);
+		Click("PauseResumeButton");
+		Assert.True(sound.isPlaying, "the sound was lost in the pause");
+
+		Click("PauseButton");
+		Click("PauseQuitButton");
+		Click("QuitRunPopupYesButton");
+		Click("LevelButton(Clone)000");
+		Assert.True(RunUntil(() => GameScene.InGameHud.StageIsActive && !Stage.Paused, 2000), "the next run never started");
+		clip.length = 0.1f;
+		for(int i = 0; i < 20; ++i, Frames(5))
+			Assert.NotNull(OceanRunSoundManager.Instance.PlaySound(clip));
+	}
+
+	[Fact]
 	public void SoundPlaysAtItsClipVolumeAndFollowsTheSoundSetting()
 	{
 		StartRun();
