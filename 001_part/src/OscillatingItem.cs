@@ -72,9 +72,9 @@ public class OscillatingItem : AbstractItemComponent
         }
 
         Gizmos.color = Color.red;
-        // The runner's relative z has transform.position.z subtracted once more here, so the
-        // preview height can differ from what Update produces.
-        float yPosition = _amplitude * Mathf.Sin((relativeValbezoZPosition - transform.position.z) * speed + phase);
+        // The runner's z relative to the item gives the same preview height as Update
+        // produces.
+        float yPosition = _amplitude * Mathf.Sin(relativeValbezoZPosition * speed + phase);
         Gizmos.DrawWireSphere(position + Vector3.up * yPosition, 0.5f);
     }
 }
