@@ -47,8 +47,8 @@ public class PromoButton : MenuStageComponent
 
         if (_shopTag == "AppearsInShopMenu")
         {
-            // Entries are appended without clearing the list, so repeated updates can hold the
-            // same entry more than once.
+            // The list is rebuilt on each update so it holds only the currently tagged entries.
+            _availableShopEntries.Clear();
             _availableShopEntries.AddRange(Shop.Instance.GetShopEntriesWithTag(_shopTag));
             // Drops entries whose dependencies fail, and owned non-consumables unless also tagged
             // with the shop tag plus "EvenIfOwned".
