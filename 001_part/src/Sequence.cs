@@ -217,8 +217,8 @@ public class Sequence : ScriptableObject
 		_orderedByRandomWeightPools.Remove( weight );
 		_currentTotalRandomWeight -= weight;
 		// Keeps at most _patternAvoidRepetitionLength pools out of the draw. The oldest is
-		// returned to the candidates once that number is exceeded.
-		if ( _alreadyPickedPools.Count > _patternAvoidRepetitionLength )
+		// returned to the candidates once that number is exceeded or no candidate is left.
+		if ( _alreadyPickedPools.Count > _patternAvoidRepetitionLength || _orderedByRandomWeightPools.Count == 0 )
 		{
 			MakeOldestPoolAvailableAgain();
 		}

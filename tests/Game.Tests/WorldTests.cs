@@ -435,6 +435,20 @@ public class WorldTests : EngineTest
 	}
 
 	[Fact]
+	public void SequenceWithNoMorePatternsThanItsRepetitionGapKeepsGivingThem()
+	{
+		GameObject prefab = Scene.Object("OnlyPattern");
+		prefab.AddComponent<Pattern>();
+		Pool pool = new Pool();
+		Scene.Set(pool, "_prefab", prefab);
+		Sequence sequence = ScriptableObject.CreateInstance<Sequence>();
+		sequence.InitAllowedPools(new List<Pool> { pool });
+		sequence.StartSequence(0f);
+		Assert.Same(pool, sequence.PickAuthorizedPool());
+		Assert.Same(pool, sequence.PickAuthorizedPool());
+	}
+
+	[Fact]
 	public void MovingItemTakenBackDoesNotStartOnItsOldCues()
 	{
 		StartRun(0);
