@@ -30,10 +30,10 @@ public class Background : MonoBehaviour
         for (int i = 0, max = renderers.Length; i < max; ++i)
         {
             // Keys are stored relative to this object's z, but bounds are in world space, so the
-            // key includes the world position at init time; _zPosition is added again during
+            // world position at init time is subtracted from the key; _zPosition is added during
             // Update.
-            _renderersFront.Add(new KeyValuePair<float, GameObject>(transform.position.z + renderers[i].bounds.min.z, renderers[i].gameObject));
-            _renderersBack.Add(new KeyValuePair<float, GameObject>(transform.position.z + renderers[i].bounds.max.z, renderers[i].gameObject));
+            _renderersFront.Add(new KeyValuePair<float, GameObject>(renderers[i].bounds.min.z - transform.position.z, renderers[i].gameObject));
+            _renderersBack.Add(new KeyValuePair<float, GameObject>(renderers[i].bounds.max.z - transform.position.z, renderers[i].gameObject));
             // Everything starts hidden; Update turns each renderer on when it comes into range.
             renderers[i].gameObject.SetActive(false);
         }
