@@ -128,7 +128,7 @@ public class BackgroundPools : MonoBehaviour
             int poolsModulator = _pools.Count >= 2 ? (_pools.Count >= 4 ? 2 : 1) : 0;
             foreach (var pool in _pools)
             {
-                pool.PoolSize =  Mathf.Min(3, Mathf.CeilToInt(pool.Prefab.GetComponent<Background>().Length / 100.0f) + 1 - poolsModulator);
+                pool.PoolSize =  Mathf.Max(1, Mathf.Min(3, Mathf.CeilToInt(pool.Prefab.GetComponent<Background>().Length / 100.0f) + 1 - poolsModulator));
             }
         }
 
