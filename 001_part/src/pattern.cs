@@ -159,10 +159,12 @@ public class Pattern : MonoBehaviour
     public void FullyPopulate(float speedScale, float speed)
     {
         Init();
+        _scaleFactor                    = _scaleWithSpeed? speedScale : 1.0f;
+        _speed                          = speed;
         ItemPlaceholder[] childrenFound = GetComponentsInChildren<ItemPlaceholder>();
         for (int i = 0, max = childrenFound.Length; i < max; ++i)
         {
-            if (childrenFound[i].Populate(speedScale, speed, gameObject.name))
+            if (childrenFound[i].Populate(_scaleFactor, _speed, gameObject.name))
             {
                 // Length + 10 is past every placeholder's range, so progressive content finishes
                 // at once.
