@@ -130,7 +130,17 @@ public static class Abstract2DFunctionExtensions
             uv[iUV] = new Vector2(v.x / endArrowWidth + 0.5f, uvScaleHead * v.z - uvScaleHead);
         }
         arrowMesh.uv = uv;
+        // Normals come from one winding of each triangle pair only, the one facing local up, as
+        // opposite windings on shared vertices would cancel out.
+        List<int> frontTriangles = new List<int>();
+        for (int iTri = 0; iTri < triangles.Count; iTri += 6)
+        {
+            Vector3 faceNormal = Vector3.Cross(points[triangles[iTri + 1]] - points[triangles[iTri]], points[triangles[iTri + 2]] - points[triangles[iTri]]);
+            frontTriangles.AddRange(triangles.GetRange(faceNormal.y >= 0 ? iTri : iTri + 3, 3));
+        }
+        arrowMesh.triangles = frontTriangles.ToArray();
         arrowMesh.RecalculateNormals();
+        arrowMesh.triangles = triangles.ToArray();
         // Averages normals where the body end meets the head base so the seam shades smoothly.
         Vector3[] normals = arrowMesh.normals;
         Vector3 normalMinus = normals[index2Minus];
