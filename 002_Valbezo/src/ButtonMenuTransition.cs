@@ -31,7 +31,7 @@ public class ButtonMenuTransition : MonoBehaviour
 		
 		AbstractStage parentStage = _currentStage;
 		int parentAncestryOrder = _parentAncestryOrder;
-		while (parentAncestryOrder > 0)
+		while (parentAncestryOrder > 0 && parentStage != null)
 		{
 			--parentAncestryOrder;
 			parentStage = parentStage.ParentStage;
