@@ -119,8 +119,13 @@ public class DebugConsoleShop : MonoBehaviour, IDebugConsoleModule
   /// </summary>
   public void ShopGiveItem(object[] args)
   {
-    string itemId = args[0] as string;
-    GameItem item = Shop.Instance.GetGameItem(itemId) as GameItem;
-    item.Give(1);
+    if (args.Length > 0)
+    {
+      string itemId = args[0] as string;
+      GameItem item = Shop.Instance.GetGameItem(itemId) as GameItem;
+      item.Give(1);
+    }
+    else
+      ValbezoDebug.LogError("Not enough args");
   }
 }
