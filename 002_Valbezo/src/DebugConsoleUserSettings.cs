@@ -92,10 +92,10 @@ public class DebugConsoleUserSettings : MonoBehaviour, IDebugConsoleModule
 
     public void SendSaveDataViaEmail(object[] args)
     {
-        // Only spaces are percent-encoded and double quotes backslash-escaped; other characters in
-        // the save JSON go into the mailto URL unchanged.
+        // Double quotes are backslash-escaped, then the whole save JSON is percent-encoded for the
+        // mailto URL.
         Application.OpenURL("mailto:devs@studio.example?subject=SaveData&body=" +
-            UserSettingsSystem.CurrentSave.ToJson().Replace(" ", "%20").Replace("\"", "\\\""));
+            System.Uri.EscapeDataString(UserSettingsSystem.CurrentSave.ToJson().Replace("\"", "\\\"")));
     }
 
     public void TestConflict(object[] args)
