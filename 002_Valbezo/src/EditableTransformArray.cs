@@ -68,6 +68,7 @@ public class EditableTransformArray : MonoBehaviour, IEnumerable
 	#region PrivatesAttributes
 	
 	// Flag to check points are relative to the Game Object
+	[SerializeField]
 	private bool m_bGameObjectChildren = true;
 	
 	#endregion
