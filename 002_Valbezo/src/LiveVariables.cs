@@ -56,6 +56,10 @@ public class LiveVariables : IEnumerable<KeyValuePair<string, object>>
 		_categoriesNameByCategory   = new Dictionary<string, List<string>>(copy._categoriesNameByCategory);
 		_variablesNameByCategory    = new Dictionary<string, List<string>>(copy._variablesNameByCategory);
 		_variableDictionary         = new Dictionary<string, object>(copy._variableDictionary);
+		foreach (var pair in copy._categoriesNameByCategory)
+			_categoriesNameByCategory[pair.Key] = new List<string>(pair.Value);
+		foreach (var pair in copy._variablesNameByCategory)
+			_variablesNameByCategory[pair.Key] = new List<string>(pair.Value);
 	}
 
 	/// <summary>
@@ -229,7 +233,7 @@ public class LiveVariables : IEnumerable<KeyValuePair<string, object>>
 				Dictionary<string, object> subCategoryDict = GetCategoryContent(categoryName, true);
 				string[] path = GetPathFromKey(categoryName);
 				string keyInCategory = path[path.Length - 1];
-				dict.Add(keyInCategory, subCategoryDict);
+				dict[keyInCategory] = subCategoryDict;
 			}
         }
         return dict;
