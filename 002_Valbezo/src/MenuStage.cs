@@ -82,7 +82,7 @@ public class MenuStage : AbstractStage
         NGUITools.SetActive(gameObject, false);
         OnLeaveStageAfterTransition();
 
-        foreach (MenuStageComponent component in GetComponentsInChildren<MenuStageComponent>())
+        foreach (MenuStageComponent component in GetComponentsInChildren<MenuStageComponent>(true))
         {
             component.OnLeaveStageAfterTransition();
         }
