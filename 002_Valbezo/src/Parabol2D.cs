@@ -32,19 +32,19 @@ public class Parabol2D : Abstract2DFunction
         float rx0;
         float dS;
         float rx0b;
-        // When the start lies too far below the target for that height, the arc is clamped to
-        // begin at its peak.
-        if (hb2 <= -1)
+        // When the start lies too far below the target for that height, the arc is raised to peak
+        // as far above the target as the start lies below it.
+        if (hb2 <= -1 || hb2 > 1)
         {
             k = vAim.y - vFrom.y;
             hb2 = -1;
-            rx0b = -0.5f;
+            rx0b = getFirstRoot(hb2);
         }
         else
         {
-            // rx0b is the negative unit x where the parabola reaches the start height, so the
-            // arc's start sits before the origin.
-            rx0b = (Mathf.Sqrt((1 + hb2)) - 1) * 0.5f;
+            // rx0b is the unit x where the rising side reaches the start height; it is negative,
+            // so the start sits before the origin, when the start is below the target.
+            rx0b = getFirstRoot(hb2);
         }
         Vector3 vFlat = vFrom;
         vFlat.y = vAim.y;
