@@ -1,7 +1,7 @@
 /*
  * Builds sub-stages from a list of prefabs. Each prefab is instantiated once while the
  * initialization list is gathered, parked inactive, renamed to the prefab's name and registered in
- * _subStagesByName under its index in the prefab list. The stages inside it are appended to the
+ * _subStagesByName under its index in the instance list. The stages inside it are appended to the
  * shared initialization list. Entering activates the instance at _firstStageIndex, and GoToStage
  * leaves the current instance and enters the named one.
  */
@@ -60,7 +60,7 @@ public class PrefabSubStageStage : SubStageInterface
 			// parent.
 			subStageInstantiated.GatherInitializationList(this, ref gatheredStageToInit);
 
-			_subStagesByName.Add(subStagePrefab.name, i);
+			_subStagesByName.Add(subStagePrefab.name, _subStagesInstantiated.Count);
 			_subStagesInstantiated.Add(subStageInstantiated);
 		}
 	}
