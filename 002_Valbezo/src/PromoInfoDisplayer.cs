@@ -46,7 +46,7 @@ public class PromoInfoDisplayer : AbstractShopDisplayer
 				// is shown as text.
 				if(locText != null)
 				{
-					_promoLabel.KeyLoc = locText;
+					_promoLabel.KeyLoc = promoText;
 				}
 				else
 				{
