@@ -525,7 +525,7 @@ public class SimpleFx : AbstractStoppableFx
 				// clip ratio from the next frame on.
 				_audioSource.volume = _fadeIn ? 0 : _baseVolume;
 				_audioSource.clip = clip;
-				_audioSource.loop = loop;
+				_audioSource.loop = loop && _inheritLooping;
 				_audioSource.Play();
 			}
 
@@ -615,13 +615,13 @@ public class SimpleFx : AbstractStoppableFx
 		{
 			if (_audioSource != null)
 			{
+				_paused = _paused || _audioSource.isPlaying;
 				_audioSource.Pause();
-				_paused = true;
 			}
 		} // Coute rien de relancer la piste
 		public override void Resume() 
 		{
-			if (_audioSource != null)
+			if (_audioSource != null && _paused)
 			{
 				_audioSource.Play();
 				_paused = false;
@@ -736,7 +736,7 @@ public class SimpleFx : AbstractStoppableFx
 		#region SimpleRandomFx Override
         protected override Component GetInternalComponent()
         {
-            return _go.transform;
+            return _go != null ? _go.transform : null;
         }
 		protected override bool IsGoodInternal( string sGameObjectName )
 		{
@@ -757,7 +757,7 @@ public class SimpleFx : AbstractStoppableFx
 		protected override bool IsGoodInternal( string sGameObjectName )
 		{
 			// Valid only when the referenced object carries at least one UITweener.
-			return _tweens.GetComponents<UITweener>().Length>0;
+			return _tweens != null && _tweens.GetComponents<UITweener>().Length>0;
 		}
 
 	
@@ -788,11 +788,16 @@ public class SimpleFx : AbstractStoppableFx
 		}
 		public override void Pause(){}
 		public override void Resume(){}
-		public override void Finish(){}
+		public override void Finish()
+		{
+			// Tweens cut by StopImmediate are forgotten, so a restart does not record them twice.
+			_tweensPlaying.Clear();
+		}
 
 		void OnFinishedTween()
 		{
-			ValbezoDebug.Log("A tween was playing and wasn't in _tweensPlaying list. ");
+			if( !_tweensPlaying.Remove( UITweener.current ) )
+				ValbezoDebug.Log("A tween was playing and wasn't in _tweensPlaying list. ");
 		}
 		#endregion
 	}

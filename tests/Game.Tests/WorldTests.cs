@@ -449,6 +449,26 @@ public class WorldTests : EngineTest
 	}
 
 	[Fact]
+	public void EffectWithATweenEndsWhenTheTweenEnds()
+	{
+		GameObject go = Scene.Object("TweenFx");
+		TweenPosition tween = go.AddComponent<TweenPosition>();
+		tween.duration = 0.1f;
+		tween.enabled = false;
+		SimpleFx fx = go.AddComponent<SimpleFx>();
+		Scene.Set(fx, "_tweenElementAtStart", new[] { Scene.Nested(typeof(SimpleFx), "TweenFxElement", "_tweens", tween) });
+		go.SetActive(true);
+
+		// As the HUD's score-gain effects do: cut the running effect and start it again.
+		fx.StartFx();
+		Frames(1);
+		fx.StopImmediate();
+		fx.StartFx();
+
+		Assert.True(RunUntil(() => !fx.Playing, 60), "the effect never ended");
+	}
+
+	[Fact]
 	public void MovingItemTakenBackDoesNotStartOnItsOldCues()
 	{
 		StartRun(0);
