@@ -47,6 +47,7 @@ public abstract class SlidableMenuStage : MenuStage
             if (_contentPrefab != null && _uiGrid != null && _draggablePanel != null && _contentPrefab.GetComponent<UIDragScrollView>() != null)
             {
                 _isCorrect = true;
+                _firstInit = false;
             }
             else
             {
