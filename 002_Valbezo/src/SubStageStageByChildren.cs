@@ -32,8 +32,8 @@ public class SubStageStageByChildren : SubStageInterface
 					child.GatherInitializationList(this, ref gatheredStageToInit);
 					_subStagesByName.Add(child.name, stageIndex);
 					_stageList.Add(child);
+					++stageIndex;
 				}
-				++stageIndex;
 			}
 		}
 	}
@@ -77,7 +77,10 @@ public class SubStageStageByChildren : SubStageInterface
 			return;			
 		}   
 		
-		_currentStage.LeaveStage();
+		if(_currentStage != null)
+		{
+			_currentStage.LeaveStage();
+		}
 		_currentStage = _stageList[_subStagesByName[name]];
 		_currentStage.EnterStage ();
 	}

@@ -108,4 +108,23 @@ public class StageSystemTests : EngineTest
 		named.GoToStage("Nowhere");
 		Assert.True(b.StageIsActive);
 	}
+
+	[Fact]
+	public void ChildrenStageSkipsADuplicateNameAndStillReachesTheNextChild()
+	{
+		SubStageStageByChildren byChildren = Make<SubStageStageByChildren>("ByChildren");
+		CountingStage first = Make<CountingStage>("A", byChildren.transform);
+		CountingStage duplicate = Make<CountingStage>("A", byChildren.transform);
+		CountingStage last = Make<CountingStage>("B", byChildren.transform);
+		foreach(Component part in new Component[] { byChildren, first, duplicate, last })
+			part.gameObject.SetActive(true);
+		List<AbstractStage> gathered = new List<AbstractStage>();
+		byChildren.GatherInitializationList(null, ref gathered);
+		byChildren.EnterStage();
+
+		byChildren.GoToStage("B");
+
+		Assert.True(last.StageIsActive);
+		Assert.False(first.StageIsActive);
+	}
 }
