@@ -29,6 +29,7 @@ public class TextCounter : MonoBehaviour {
     private float _speed;
     private int _threshold;
     private IIntegerFormatter _formatter;
+    private Color? _preThresholdColor;
 
     /// <summary>
     /// Rescales speed so the remaining range from the original start takes the new time; zero time
@@ -54,7 +55,7 @@ public class TextCounter : MonoBehaviour {
 
     /// <summary>
     /// Speed is (iTo - iFrom) / time per second; for example 0 to 100 over 2 seconds counts 50 per
-    /// second. Zero time gives an infinite or NaN speed.
+    /// second. Zero time gives an infinite speed, so counting ends on the first frame.
     /// </summary>
     public void StartCounting(int iFrom, int iTo, float time, int threshold, IIntegerFormatter formatter) {
         _formatter = formatter;
@@ -64,7 +65,11 @@ public class TextCounter : MonoBehaviour {
         _roll = true;
         _counterLabel.text = (_formatter == null) ? iFrom.ToString() : _formatter.Format(iFrom);
         _threshold = threshold;
-        _speed = (iTo - iFrom) / time;
+        if (_preThresholdColor.HasValue) {
+            _counterLabel.color = _preThresholdColor.Value;
+            _preThresholdColor = null;
+        }
+        _speed = (time != 0) ? (iTo - iFrom) / time : float.PositiveInfinity;
     }
 
     /// <summary>
@@ -77,6 +82,9 @@ public class TextCounter : MonoBehaviour {
             _counterLabel.text = (_formatter == null) ? Mathf.RoundToInt(_current).ToString() : _formatter.Format(Mathf.RoundToInt(_current));
             // With the default threshold of Int32.MaxValue the label never turns green.
             if (_current > _threshold) {
+                if (!_preThresholdColor.HasValue) {
+                    _preThresholdColor = _counterLabel.color;
+                }
                 _counterLabel.color = Color.green;
             }
             // The final text is set to exactly _to so rounding or overshoot of the last frame
