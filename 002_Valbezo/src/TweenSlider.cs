@@ -28,8 +28,9 @@ public class TweenSlider : UITweener
 	
     static public TweenSlider Begin(GameObject go, float duration, float sliderVal)
 	{
-		// sliderVal is not stored; from and to keep whatever values they had.
+		// sliderVal is stored in to; from keeps whatever value it had.
 		TweenSlider comp = UITweener.Begin<TweenSlider>(go, duration);		
+		comp.to = sliderVal;
 		
 		
 		if (duration <= 0f)
