@@ -877,6 +877,7 @@ namespace Valbezo
 
                 if (bFoundProvider)
                 {
+                    int shownInterstitialIndice = _currentShowInterstitialIndice;
                     _interstitialProviders[_currentShowInterstitialIndice].ShowInterstitial(sLocation, delegate(bool result)
                     {
                         if (completionAction != null)
@@ -889,7 +890,7 @@ namespace Valbezo
                         if (result && _bAutoCache)
                         {
                             ValbezoDebug.Log("[Ads] ShowInterstitial - auto caching for next time");
-                            _interstitialProviders[_currentShowInterstitialIndice].CacheInterstitial(sLocation, delegate (bool res) { });
+                            _interstitialProviders[shownInterstitialIndice].CacheInterstitial(sLocation, delegate (bool res) { });
                         }
                     });
                 }
