@@ -165,10 +165,10 @@ namespace Valbezo
                     ValbezoDebug.LogError("[Shop] Trying to assign a price that change the integrity of the entry");
                 }
 
-				// This runs even when the assignment was rejected, so each set of a VirtualPrice
-				// multiplies the stored price by the ratio again. For example, setting twice with
-				// a ratio of 0.5 halves it twice.
-				if(_price is VirtualPrice)
+				// This runs only when the assignment was accepted, so each VirtualPrice that is
+				// stored is multiplied by the ratio once. For example, with a ratio of 0.5 the
+				// assigned price is halved once.
+				if(object.ReferenceEquals(_price, value) && _price is VirtualPrice)
 					_price = (_price as VirtualPrice) * PriceRatio;
 
 			}
