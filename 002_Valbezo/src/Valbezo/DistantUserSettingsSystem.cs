@@ -24,8 +24,9 @@ namespace Valbezo
 
 
 		/// <summary>
-		/// Set by a successful fetch, by a conflicting upload or by the provider's external-change
-		/// callback. Cleared by a non-conflicting upload and at the end of every LoadFromCache.
+		/// Set by a successful or conflicting fetch, by a conflicting upload or by the provider's
+		/// external-change callback. Cleared by a non-conflicting upload and at the end of every
+		/// LoadFromCache.
 		/// </summary>
 		private DistantUserSettingsResult _latestDistantSaveResult;
 		private bool _isConflicting = false;
@@ -344,8 +345,8 @@ namespace Valbezo
 
 				var result = cloudResult.result;
 
-				// Only a successful fetch replaces the cache; any other result is passed on and
-				// the previous cache is kept.
+				// A successful or conflicting fetch replaces the cache; any other result is passed
+				// on and the previous cache is kept.
 				if( result == EUserSettingsResult.Success)
 				{
 					// Caching cloud variables to manage later
@@ -368,6 +369,11 @@ namespace Valbezo
 						result = EUserSettingsResult.Conflicting;
 					}
 
+				}
+				else if( result == EUserSettingsResult.Conflicting)
+				{
+					// Kept so that LoadFromCache can use its distant copy and token later.
+					_latestDistantSaveResult = cloudResult;
 				}
 				onCompleteCheckForConflict(result);
 			});
