@@ -24,8 +24,8 @@ namespace Valbezo
 		};
 
 		/// <summary>
-		/// One received request as parsed from "me/apprequests"; any field can be null when its key
-		/// is absent or not a string.
+		/// One received request as parsed from "me/apprequests"; a field is null when its value is
+		/// not a string, or when "from" is absent; data is empty when its key is absent.
 		/// </summary>
 		public class AppRequestData
 		{
@@ -235,18 +235,18 @@ namespace Valbezo
 					continue;
 				}
 
-				// The "id" and "data" lookups throw when a row lacks the key; "from" is the only
-				// optional part.
+				// The "id" lookup throws when a row lacks the key; "from" is optional and a missing
+				// "data" reads as empty.
 				appRequestData.id = row_dict["id"] as string;
 
-				var from = row_dict["from"] as IDictionary<string, object>;
+				var from = row_dict.ContainsKey("from") ? row_dict["from"] as IDictionary<string, object> : null;
 				if (from != null)
 				{
 					appRequestData.fromName = from["name"] as string;
 					appRequestData.fromId = from["id"] as string;
 				}
 
-				appRequestData.data = row_dict["data"] as string;
+				appRequestData.data = row_dict.ContainsKey("data") ? row_dict["data"] as string : string.Empty;
 
 				requests.Add(appRequestData);
 			}
