@@ -333,7 +333,10 @@ namespace Valbezo
 				} 
 				else 
 				{
-					ValbezoDebug.LogWarning("[HandleReward] Problem with reward): success=" + result["success"] + " and error=" + result["error"]);
+					if (result == null)
+						ValbezoDebug.LogWarning("[HandleReward] Problem with reward): result is null");
+					else
+						ValbezoDebug.LogWarning("[HandleReward] Problem with reward): success=" + result["success"] + " and error=" + result["error"]);
 				}
 			} 
 			else 
@@ -446,7 +449,7 @@ namespace Valbezo
 				return;
 			}
 				
-			if (data.ContainsKey("ackReward"))
+			if (true.Equals(data["ackReward"]))
 				ValbezoDebug.Log("[WaitForACKResponse] ACK successfully transmitted to the server");
 			else
 				ValbezoDebug.LogWarning("[WaitForACKResponse] ACK was not received by the server");
