@@ -357,21 +357,21 @@ public class Loader : MonoBehaviour
 
 				data._info = data._driver.GetAssetBundleInfo(data._name, data._version);
 
-				// Each bundle overwrites this flag, so after the loop it reflects only the last
-				// bundle read.
-				_isAssetBundleDistant = data._info.isDistant;
+				// The flag is set when any bundle is distant and not already cached.
+				bool isBundleDistant = data._info.isDistant;
 
 				// Detect if asset bundle is already in cache
 				if (Caching.IsVersionCached(data._info.sUrl, data._version))
 				{
 					ValbezoDebug.Log("[Downloader] The asset bundle is already cached. "+data._name);
-					_isAssetBundleDistant = false;
+					isBundleDistant = false;
 				}
 				else
 				{
 					ValbezoDebug.Log("[Downloader] The asset bundle is distant. "+data._name);
 				}
 
+				_isAssetBundleDistant = _isAssetBundleDistant || isBundleDistant;
 				_bundles.Add(data);
 			}
 
@@ -439,6 +439,7 @@ public class Loader : MonoBehaviour
 
 			foreach(AssetBundleData data in _bundles)
 			{
+				if (data._assetBundle != null) continue;
 				_lastAssetBundle = data;
 
 				AssetBundleInfo info = data._info;
@@ -466,7 +467,7 @@ public class Loader : MonoBehaviour
 					ValbezoDebug.LogError("Could not load the asset bundle!");
 					_cachingAssetBundle = false;				
 					// The coroutine stops here; a successful driver retry calls OnRetryCompleted,
-					// which starts LoadGame again from the first bundle.
+					// which starts LoadGame again from the first bundle not yet loaded.
 					SetState(ELoaderState.E_LOADER_STATE_RETRY_POPUP);
 					yield break;
 				}
@@ -478,6 +479,16 @@ public class Loader : MonoBehaviour
 		else
 		{
 			ValbezoDebug.Log("[Downloader] Asset bundle load has been disabled");
+		}
+
+		// Release download handles; the loaded asset bundles stay in memory.
+		foreach(AssetBundleData bundle in _bundles)
+		{
+			if (bundle._download != null)
+			{
+				bundle._download.Dispose();
+				bundle._download = null;
+			}
 		}
 
 		SetState(ELoaderState.E_LOADER_STATE_LOADING_MAIN_SCENE);
@@ -746,7 +757,6 @@ namespace Valbezo
 }
 
 public class AndroidGooglePlayDownloaderInitializer : MonoBehaviour {
-	string _dataPath;
 	bool _obbDownloadLaunched;
 	
 	void Awake()
@@ -762,7 +772,6 @@ public class AndroidGooglePlayDownloaderInitializer : MonoBehaviour {
 	
 	void ManageObbDownloading() 
 	{
-		_dataPath = Application.dataPath;
 		string sMainFileName = GooglePlayDownloader.GetExpansionFilePath();
 		
 		if (sMainFileName != null) 
@@ -791,9 +800,9 @@ public class AndroidGooglePlayDownloaderInitializer : MonoBehaviour {
 		Debug.Log("OBBTEST OnApplicationPause "+paused);
 		if (!paused && _obbDownloadLaunched)
 		{
-			// The loop assumes Application.dataPath changes once the expansion file is mounted; an
-			// unchanged path means the download has not finished yet.
-			if (_dataPath != Application.dataPath)
+			// The main expansion file path is found once the download has finished; a null path
+			// means the download has not finished yet.
+			if (GooglePlayDownloader.GetMainOBBPath(GooglePlayDownloader.GetExpansionFilePath()) != null)
 			{
 				Next();
 			}
