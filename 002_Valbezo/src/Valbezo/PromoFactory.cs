@@ -16,10 +16,10 @@ namespace Valbezo
         /// Represents the regular expression for either the percentage promo, the replacing price promo, as wall
         /// as the two for one quantity promo. It reads
         ///
-        /// ^(?<twoForOne>2For1$)|(?<replacingPrice>(([0-9]+(:[a-zA-Z]+)?)|([0-9]+(:[a-zA-Z]+)(,[0-9]+:[a-zA-Z]+)*))$)|((?<percentageNumber>[0-9]+(\.[0-9]+)?)\%$)
+        /// ^(?:(?<twoForOne>2For1$)|(?<replacingPrice>(([0-9]+(:[a-zA-Z]+)?)|([0-9]+(:[a-zA-Z]+)(,[0-9]+:[a-zA-Z]+)*))$)|((?<percentageNumber>[0-9]+(\.[0-9]+)?)\%$))
         /// </summary>
         private static Regex _promoTypeExpression
-            = new Regex(@"^(?<twoForOne>2For1$)|(?<replacingPrice>(([0-9]+(:[a-zA-Z]+)?)|([0-9]+(:[a-zA-Z]+)(,[0-9]+:[a-zA-Z]+)*))$)|((?<percentageNumber>[0-9]+(\.[0-9]+)?)\%$)");
+            = new Regex(@"^(?:(?<twoForOne>2For1$)|(?<replacingPrice>(([0-9]+(:[a-zA-Z]+)?)|([0-9]+(:[a-zA-Z]+)(,[0-9]+:[a-zA-Z]+)*))$)|((?<percentageNumber>[0-9]+(\.[0-9]+)?)\%$))");
 
         /// <summary>
         /// Creates the promo with type, date and in-app entry.
