@@ -594,7 +594,7 @@ namespace Valbezo
                     
                     if(shopElement != null && shopElement.IsShopItem)
                         //assume that VirtualPrice as no promo
-                        original += (GetShopItem(item.Name).Price as VirtualPrice) * (float)items[item].Quantity;
+                        original += (shopElement.Price as VirtualPrice) * (float)items[item].Quantity;
                 }
 
 				ShopEntry entry = new ConcreteShopEntry(packName, items);
