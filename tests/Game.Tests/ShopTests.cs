@@ -305,6 +305,13 @@ public class ShopTests : MenuTest, IDisposable
 		Assert.Equal(met, Shop.Instance.GetShopEntry(entry).DependenciesAreSatisfied(false));
 	}
 
+	[Fact]
+	public void AnEmptyTagIsRefusedWithoutThrowing()
+	{
+		BootToTitle();
+		Assert.False(Shop.Instance.GetShopEntry("Continue").AddTag(""));
+	}
+
 	[Theory]
 	[InlineData("StarterX2", "96", "96")]
 	[InlineData("StarterSpeed", "96", "77")]

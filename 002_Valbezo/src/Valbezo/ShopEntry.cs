@@ -99,8 +99,8 @@ namespace Valbezo
         public bool AddTag(string unparsedTag)
         {
             // The search starts at index 1, so a leading '@' belongs to the name: "@a@b" stores
-            // name "@a" with value "b". An empty string makes IndexOf throw.
-            int separatorPosition = unparsedTag.IndexOf('@', 1); //Taking into account that first character could be the separatorToken "@".
+            // name "@a" with value "b". An empty string has no separator.
+            int separatorPosition = unparsedTag.Length > 0 ? unparsedTag.IndexOf('@', 1) : -1; //Taking into account that first character could be the separatorToken "@".
 
             if (separatorPosition < 0)
             {
