@@ -50,16 +50,15 @@ namespace Valbezo
         }
 
         /// <summary>
-        /// Returns true when either side passes, not both.
+        /// Checks both sides, and returns true when either dropped a dependency.
         /// </summary>
         public override bool CheckDependencyIntegrity()
         {
-            return base.CheckDependencyIntegrity() || _shopEntry.CheckDependencyIntegrity();
+            return base.CheckDependencyIntegrity() | _shopEntry.CheckDependencyIntegrity();
         }
 
         /// <summary>
-        /// Unlike the integrity check, both the proxy's and the wrapped entry's dependencies must
-        /// be satisfied.
+        /// Both the proxy's and the wrapped entry's dependencies must be satisfied.
         /// </summary>
         public override bool DependenciesAreSatisfied(bool ignoreGameplayDependencies)
         {
