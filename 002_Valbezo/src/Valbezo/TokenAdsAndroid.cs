@@ -72,7 +72,7 @@ namespace Valbezo
 						return _javaInstance.Call<bool> ("isOfferAvailable");
 				}
 				
-				return true;
+				return false;
 		}	
 		
 		public void CacheOffer (Action<bool> completionAction)
