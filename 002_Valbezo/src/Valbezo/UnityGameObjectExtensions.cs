@@ -39,7 +39,7 @@ namespace Valbezo {
                 MeshRenderer foundRenderer = meshFilters[i].GetComponent<MeshRenderer>();
                 if (foundRenderer != null) {
                     Material[] rendererMaterials = foundRenderer.sharedMaterials;
-                    for (int iMaterial = 0; iMaterial < rendererMaterials.Length; ++iMaterial) {
+                    for (int iMaterial = 0; iMaterial < rendererMaterials.Length && iMaterial < cis[i].mesh.subMeshCount; ++iMaterial) {
                         // Each source material slot maps to the shared material's index, so
                         // identical materials merge into one submesh.
                         if (materials.Contains(rendererMaterials[iMaterial])) {
