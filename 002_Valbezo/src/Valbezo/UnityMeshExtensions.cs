@@ -82,7 +82,8 @@ namespace Valbezo {
                 for (int iVertex = 0; iVertex < sourceVertices.Length; iVertex++) {
                     sourceVertices[iVertex] = sourceTransform.MultiplyPoint3x4(sourceVertices[iVertex]);
                     sourceNormals[iVertex] = sourceNormalsTransform.MultiplyPoint3x4(sourceNormals[iVertex]).normalized;
-                    sourceTangents[iVertex] = (sourceNormalsTransform * sourceTangents[iVertex]).normalized;
+                    Vector3 tangentDirection = sourceTransform.MultiplyVector(sourceTangents[iVertex]).normalized;
+                    sourceTangents[iVertex] = new Vector4(tangentDirection.x, tangentDirection.y, tangentDirection.z, sourceTangents[iVertex].w);
                     if (separateUv2) {
                         sourceUv2s[iVertex] = new Vector2((i % separateUv2GridOrder) * separateUv2GridStep, (i / separateUv2GridOrder) * separateUv2GridStep) + sourceUv2s[iVertex] * separateUv2GridStep;
                     }
@@ -129,7 +130,8 @@ namespace Valbezo {
             // since positions change as it goes. UVs are not averaged.
             if (weldVertices) {
                 float sqrWeldDistance = weldDistance * weldDistance;
-                foreach (Vector3 vertex in vertices) {
+                for (int vertexIndex = 0; vertexIndex < vertices.Count; vertexIndex++) {
+                    Vector3 vertex = vertices[vertexIndex];
                     Vector3 meanNormal = Vector3.zero;
                     Vector3 meanPosition = Vector3.zero;
                     Vector4 meanTangent = Vector4.zero;
@@ -148,7 +150,8 @@ namespace Valbezo {
                     float count = indexes.Count;
                     Vector3 newVertex = meanPosition / count;
                     Vector3 newNormal = (meanNormal / count).normalized;
-                    Vector3 newTangent = (meanTangent / count).normalized;
+                    Vector3 newTangentDirection = ((Vector3)(meanTangent / count)).normalized;
+                    Vector4 newTangent = new Vector4(newTangentDirection.x, newTangentDirection.y, newTangentDirection.z, Mathf.Sign(meanTangent.w));
                     Color newColor = (meanColor / count).ToColor();
                     foreach (int replacedIndex in indexes) {
                         vertices[replacedIndex] = newVertex;
