@@ -138,13 +138,20 @@ namespace Valbezo
 		public void SignIn( Action<EUserGameCenterResult> completionCallback )
 		{
 			// The callback is stored before the JNI call because the result comes back later
-			// through the manager; when there is no plugin it stays stored and never fires.
+			// through the manager; when there is no plugin it is called at once with ErrorAborted.
 			ValbezoGooglePlayServiceAndroidManager._callbackOnSignIn = completionCallback;
 			ValbezoDebug.Log("[UserGameCenterGooglePlayServiceAndroid] Calling Java SignIn method ...");
 			if(_javaInstance != null)
 			{
 				ValbezoDebug.Log("[UserGameCenterGooglePlay] JNI call signIn");
 				_javaInstance.Call("signIn");
+			}
+			else
+			{
+				if( completionCallback != null )
+				{
+					completionCallback( EUserGameCenterResult.ErrorAborted );
+				}
 			}
 		}
 
