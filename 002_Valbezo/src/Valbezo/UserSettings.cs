@@ -23,6 +23,10 @@ namespace Valbezo
         public UserSettings(string jsonSave)
         {
             Dictionary<string, object> dict = Json.Deserialize(jsonSave) as Dictionary<string, object>;
+            if (dict == null)
+            {
+                return;
+            }
             foreach (KeyValuePair<string, object> item in dict)
             {
                 _userData[item.Key] = item.Value as Dictionary<string, object>;
@@ -31,7 +35,11 @@ namespace Valbezo
 
         public UserSettings(UserSettings saveDataToClone)
         {
-            _userData = new Dictionary<string, Dictionary<string, object>>(saveDataToClone.Data);
+            _userData = new Dictionary<string, Dictionary<string, object>>();
+            foreach (KeyValuePair<string, Dictionary<string, object>> item in saveDataToClone.Data)
+            {
+                _userData[item.Key] = item.Value != null ? new Dictionary<string, object>(item.Value) : null;
+            }
         }
 
         public Dictionary<string, Dictionary<string, object>> Data { get { return _userData; } }
@@ -79,7 +87,7 @@ namespace Valbezo
 	    {
 	#if UNITY_EDITOR	
 	        string logThing;
-            if (key.Contains(":"))
+            if (!key.Contains(":"))
             {
                 logThing = "[Save] Key syntax warning! Keys try to respect '[scope]RrtfgPpiu'. Missing ':':" + key;
                 UnityEngine.Debug.Log(logThing);
