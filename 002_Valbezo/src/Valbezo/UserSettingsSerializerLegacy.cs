@@ -113,8 +113,14 @@ namespace Valbezo
                 // Convert to Json
                 BinaryFormatter bFormatter = new BinaryFormatter();
                 bFormatter.Binder = new VersionDeserializationBinder();
-                loadedDataBase = (Valbezo.Game.SaveData)bFormatter.Deserialize(loadStream);
-                loadStream.Close();
+                try
+                {
+                    loadedDataBase = (Valbezo.Game.SaveData)bFormatter.Deserialize(loadStream);
+                }
+                finally
+                {
+                    loadStream.Close();
+                }
                 jsonRead = MiniJSON.Json.Serialize(loadedDataBase.Data);
             }
             catch(Exception e)
