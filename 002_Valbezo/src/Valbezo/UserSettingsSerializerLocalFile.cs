@@ -25,11 +25,13 @@ namespace Valbezo
                 string directory = Path.GetDirectoryName(path);
                 if (!string.IsNullOrEmpty(directory))
                     Directory.CreateDirectory(directory);
-                Stream out_stream = System.IO.File.Open(path,FileMode.Create);
-                StreamWriter streamWriter = new StreamWriter(out_stream);        
-                streamWriter.Write(json);
-                streamWriter.Flush();
-                out_stream.Close();
+                using (Stream out_stream = System.IO.File.Open(path,FileMode.Create))
+                {
+                    StreamWriter streamWriter = new StreamWriter(out_stream);        
+                    streamWriter.Write(json);
+                    streamWriter.Flush();
+                    out_stream.Close();
+                }
             }
             catch(Exception e)
             {
@@ -79,7 +81,7 @@ namespace Valbezo
             {
                 ValbezoDebug.LogError("[Save] Could not load data.");
                 saveData = new UserSettings();
-                return EUserSettingsResult.FileNotExist;
+                return EUserSettingsResult.UnknowError;
             }
         }
         
