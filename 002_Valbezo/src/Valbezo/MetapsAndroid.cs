@@ -91,7 +91,7 @@ namespace Valbezo
 				ValbezoDebug.Log("[Metaps] JNI call IsOfferAvailable");
 				return _javaInstance.Call<bool>("isOfferAvailable");
 			}
-			return true;
+			return false;
 		}
 		
 		/// <summary>
