@@ -150,7 +150,7 @@ namespace Valbezo
             {
                 ValbezoDebug.LogError("[Save] Could not load data.");
                 saveData = new UserSettings();
-                return EUserSettingsResult.FileNotExist;
+                return EUserSettingsResult.UnknowError;
             }
         }
         
