@@ -403,7 +403,7 @@ public static partial class GameScene
 		public Pattern.EPatternElementType[] AllTypes;
 	}
 
-	static Patterns BuildPatterns(PatternPools pools, Items i)
+	static Patterns BuildPatterns(PatternPools pools, Items items)
 	{
 		const float L = -3f, C = 0f, R = 3f;
 		Pattern.EPatternElementType horse = Pattern.EPatternElementType.PICKUP_SEAHORSE;
@@ -423,32 +423,32 @@ public static partial class GameScene
 
 		pools.patternPools = new List<Pool>
 		{
-			MakePool(PatternTemplate("SeaHorsesCenter", 30f, 1, new[] { horse }, Row(i.SeaHorse, C, 2f, 6), i.GoldenSeaHorse, At(C, 0f, 26f)), 6),
-			MakePool(PatternTemplate("SeaHorsesLeft", 30f, 1, new[] { horse }, Row(i.SeaHorse, L, 2f, 6), i.GoldenSeaHorse, At(L, 0f, 26f)), 4),
-			MakePool(PatternTemplate("SeaHorsesRight", 30f, 1, new[] { horse }, Row(i.SeaHorse, R, 2f, 6), i.GoldenSeaHorse, At(R, 0f, 26f)), 4),
-			MakePool(PatternTemplate("BlockCenter", 30f, 1, new[] { block, horse }, i.StoneBlock, At(C, 0f, 20f), Row(i.SeaHorse, L, 10f, 4)), 4),
-			MakePool(PatternTemplate("LowWall", 30f, 1, new[] { wall, horse }, Across(i.StoneWallLow, 20f), Row(i.SeaHorse, C, 2f, 3)), 4),
-			MakePool(PatternTemplate("Archway", 30f, 1, new[] { arch, horse }, Across(i.StoneArchway, 20f), Row(i.SeaHorse, R, 2f, 3)), 4),
-			MakePool(PatternTemplate("Urchins", 30f, 1, new[] { urchin, horse }, i.Urchin, At(C, 0f, 10f), i.Urchin, At(L, 0f, 22f), Row(i.SeaHorse, R, 6f, 4)), 4),
-			MakePool(PatternTemplate("ClamJump", 30f, 1, new[] { clam, horse }, i.Clam, At(C, 0f, 8f), Row(i.SeaHorse, C, 14f, 3, 4f)), 4),
+			MakePool(PatternTemplate("SeaHorsesCenter", 30f, 1, new[] { horse }, Row(items.SeaHorse, C, 2f, 6), items.GoldenSeaHorse, At(C, 0f, 26f)), 6),
+			MakePool(PatternTemplate("SeaHorsesLeft", 30f, 1, new[] { horse }, Row(items.SeaHorse, L, 2f, 6), items.GoldenSeaHorse, At(L, 0f, 26f)), 4),
+			MakePool(PatternTemplate("SeaHorsesRight", 30f, 1, new[] { horse }, Row(items.SeaHorse, R, 2f, 6), items.GoldenSeaHorse, At(R, 0f, 26f)), 4),
+			MakePool(PatternTemplate("BlockCenter", 30f, 1, new[] { block, horse }, items.StoneBlock, At(C, 0f, 20f), Row(items.SeaHorse, L, 10f, 4)), 4),
+			MakePool(PatternTemplate("LowWall", 30f, 1, new[] { wall, horse }, Across(items.StoneWallLow, 20f), Row(items.SeaHorse, C, 2f, 3)), 4),
+			MakePool(PatternTemplate("Archway", 30f, 1, new[] { arch, horse }, Across(items.StoneArchway, 20f), Row(items.SeaHorse, R, 2f, 3)), 4),
+			MakePool(PatternTemplate("Urchins", 30f, 1, new[] { urchin, horse }, items.Urchin, At(C, 0f, 10f), items.Urchin, At(L, 0f, 22f), Row(items.SeaHorse, R, 6f, 4)), 4),
+			MakePool(PatternTemplate("ClamJump", 30f, 1, new[] { clam, horse }, items.Clam, At(C, 0f, 8f), Row(items.SeaHorse, C, 14f, 3, 4f)), 4),
 			MakePool(PatternTemplate("PowerUp", 30f, 1, new[] { magnet, boost, shield, horse },
-				new[] { i.Magnet, i.Boost, i.Shield }, At(C, 0f, 5f), Row(i.SeaHorse, L, 10f, 5), Row(i.SeaHorse, R, 10f, 5)), 3),
-			MakePool(PatternTemplate("PuzzlePiece", 30f, 1, new[] { objective, horse }, i.PuzzlePiece, At(C, 0f, 15f), Row(i.SeaHorse, L, 6f, 4)), 3),
-			MakePool(PatternTemplate("Life", 30f, 1, new[] { life, horse }, i.Life, At(R, 0f, 15f), Row(i.SeaHorse, C, 6f, 4)), 3),
-			MakePool(PatternTemplate("BlockSides", 30f, 2, new[] { block, horse }, i.StoneBlock, At(L, 0f, 20f), i.StoneBlock, At(R, 0f, 20f), Row(i.SeaHorse, C, 6f, 5)), 4),
-			MakePool(PatternTemplate("SwordFish", 40f, 2, new[] { sword, horse }, i.SwordFish, At(R, 0f, 35f), Row(i.SeaHorse, C, 6f, 6)), 3),
+				new[] { items.Magnet, items.Boost, items.Shield }, At(C, 0f, 5f), Row(items.SeaHorse, L, 10f, 5), Row(items.SeaHorse, R, 10f, 5)), 3),
+			MakePool(PatternTemplate("PuzzlePiece", 30f, 1, new[] { objective, horse }, items.PuzzlePiece, At(C, 0f, 15f), Row(items.SeaHorse, L, 6f, 4)), 3),
+			MakePool(PatternTemplate("Life", 30f, 1, new[] { life, horse }, items.Life, At(R, 0f, 15f), Row(items.SeaHorse, C, 6f, 4)), 3),
+			MakePool(PatternTemplate("BlockSides", 30f, 2, new[] { block, horse }, items.StoneBlock, At(L, 0f, 20f), items.StoneBlock, At(R, 0f, 20f), Row(items.SeaHorse, C, 6f, 5)), 4),
+			MakePool(PatternTemplate("SwordFish", 40f, 2, new[] { sword, horse }, items.SwordFish, At(R, 0f, 35f), Row(items.SeaHorse, C, 6f, 6)), 3),
 			// The tutorial: each lesson stops the runner 23 units after z 21 and 81 before an obstacle at 50 and 110.
-			MakePool(PatternTemplate("TutoLeftRight", 150f, 11, new[] { block, horse }, i.StoneBlock, At(C, 0f, 50f), Row(i.SeaHorse, L, 54f, 4), i.StoneBlock, At(L, 0f, 110f)), 2),
-			MakePool(PatternTemplate("TutoLeftRightFree", 60f, 12, new[] { block, horse }, i.StoneBlock, At(C, 0f, 30f), Row(i.SeaHorse, L, 34f, 3), Row(i.SeaHorse, R, 34f, 3)), 2),
-			MakePool(PatternTemplate("TutoJump", 150f, 21, new[] { wall, horse }, Across(i.StoneWallLow, 50f), Across(i.StoneWallLow, 110f), Row(i.SeaHorse, C, 58f, 4)), 2),
-			MakePool(PatternTemplate("TutoJumpFree", 60f, 22, new[] { wall }, Across(i.StoneWallLow, 30f)), 2),
-			MakePool(PatternTemplate("TutoCrouch", 150f, 31, new[] { arch, horse }, Across(i.StoneArchway, 50f), Across(i.StoneArchway, 110f), Row(i.SeaHorse, C, 58f, 4)), 2),
-			MakePool(PatternTemplate("TutoCrouchFree", 60f, 32, new[] { arch }, Across(i.StoneArchway, 30f)), 2),
-			MakePool(PatternTemplate("TutoRest", 60f, 40, new[] { horse }, Row(i.SeaHorse, C, 10f, 8)), 4),
+			MakePool(PatternTemplate("TutoLeftRight", 150f, 11, new[] { block, horse }, items.StoneBlock, At(C, 0f, 50f), Row(items.SeaHorse, L, 54f, 4), items.StoneBlock, At(L, 0f, 110f)), 2),
+			MakePool(PatternTemplate("TutoLeftRightFree", 60f, 12, new[] { block, horse }, items.StoneBlock, At(C, 0f, 30f), Row(items.SeaHorse, L, 34f, 3), Row(items.SeaHorse, R, 34f, 3)), 2),
+			MakePool(PatternTemplate("TutoJump", 150f, 21, new[] { wall, horse }, Across(items.StoneWallLow, 50f), Across(items.StoneWallLow, 110f), Row(items.SeaHorse, C, 58f, 4)), 2),
+			MakePool(PatternTemplate("TutoJumpFree", 60f, 22, new[] { wall }, Across(items.StoneWallLow, 30f)), 2),
+			MakePool(PatternTemplate("TutoCrouch", 150f, 31, new[] { arch, horse }, Across(items.StoneArchway, 50f), Across(items.StoneArchway, 110f), Row(items.SeaHorse, C, 58f, 4)), 2),
+			MakePool(PatternTemplate("TutoCrouchFree", 60f, 32, new[] { arch }, Across(items.StoneArchway, 30f)), 2),
+			MakePool(PatternTemplate("TutoRest", 60f, 40, new[] { horse }, Row(items.SeaHorse, C, 10f, 8)), 4),
 		};
-		pools.starterDoublerPatternPool = MakePool(PatternTemplate("StarterDoubler", 20f, 1, new Pattern.EPatternElementType[0], i.Doubler, At(C, 0f, 5f)), 1);
-		pools.starterTorpedoPatternPool = MakePool(PatternTemplate("StarterTorpedo", 20f, 1, new Pattern.EPatternElementType[0], i.StarterSpeed, At(C, 0f, 5f)), 1);
-		pools.tutorialFreeObjectivePatternPool = MakePool(PatternTemplate("TutorialFreePuzzlePiece", 30f, 1, new[] { objective }, i.PuzzlePiece, At(C, 0f, 15f)), 1);
+		pools.starterDoublerPatternPool = MakePool(PatternTemplate("StarterDoubler", 20f, 1, new Pattern.EPatternElementType[0], items.Doubler, At(C, 0f, 5f)), 1);
+		pools.starterTorpedoPatternPool = MakePool(PatternTemplate("StarterTorpedo", 20f, 1, new Pattern.EPatternElementType[0], items.StarterSpeed, At(C, 0f, 5f)), 1);
+		pools.tutorialFreeObjectivePatternPool = MakePool(PatternTemplate("TutorialFreePuzzlePiece", 30f, 1, new[] { objective }, items.PuzzlePiece, At(C, 0f, 15f)), 1);
 		return patterns;
 	}
 
@@ -535,7 +535,7 @@ public static partial class GameScene
 	#endregion
 
 	#region Levels
-	/// <summary>Two episodes of six levels: a warm-up of sea horses, the obstacles, the boss fish, then harder obstacles (looped).</summary>
+	/// <summary>Five episodes of six levels: a warm-up of sea horses, the obstacles, the boss fish, then harder obstacles (looped).</summary>
 	static List<LevelData> BuildLevels(EnvironmentMood moodEpisode1, EnvironmentMood moodEpisode2)
 	{
 		Pattern.EPatternElementType[] horseOnly = { Pattern.EPatternElementType.PICKUP_SEAHORSE };
@@ -557,13 +557,13 @@ public static partial class GameScene
 		// Five episodes of six levels, as the episode table and the leaderboards have them.
 		for(int i = 0; i < 30; ++i)
 		{
-			bool secondEpisode = i >= 6;
+			bool pastFirstEpisode = i >= 6;
 			float speed = 1f + 0.05f * i;
 			Sequence warmup = SequenceAsset("Warmup", 150f, speed, 1, 1, BackgroundPools.EBackgroundType.SAND, false, 10f, 5f, 10f, horseOnly);
-			Sequence obstacles = SequenceAsset(secondEpisode ? "Hard" : "Easy", 450f, speed, 1, secondEpisode ? 2 : 1, BackgroundPools.EBackgroundType.CORAL_SAND, false, 10f, 5f, 15f, secondEpisode ? hard.ToArray() : easy);
+			Sequence obstacles = SequenceAsset(pastFirstEpisode ? "Hard" : "Easy", 450f, speed, 1, pastFirstEpisode ? 2 : 1, BackgroundPools.EBackgroundType.CORAL_SAND, false, 10f, 5f, 15f, pastFirstEpisode ? hard.ToArray() : easy);
 			Sequence bossFish = SequenceAsset("BossFish", 300f, speed * 1.2f, 1, 2, BackgroundPools.EBackgroundType.ABYSS, true, 20f, 5f, 15f, boss);
 			Sequence harder = SequenceAsset("Harder", 500f, speed * 1.4f, 1, 2, BackgroundPools.EBackgroundType.CORAL_SAND, false, 10f, 5f, 15f, hard.ToArray());
-			levels.Add(Level<LevelData>("Level" + (i + 1), "Game.Levels.Level" + i, secondEpisode ? moodEpisode2 : moodEpisode1, 1, 2, 12f, 20f,
+			levels.Add(Level<LevelData>("Level" + (i + 1), "Game.Levels.Level" + i, pastFirstEpisode ? moodEpisode2 : moodEpisode1, 1, 2, 12f, 20f,
 				warmup, obstacles, bossFish, harder));
 		}
 		return levels;
