@@ -109,7 +109,7 @@ public static partial class GameScene
 	/// The pause menu (resume, quit) or the game-over screen (score counted up, stars, retry, quit,
 	/// shop), each with the level's title, puzzle pieces and leaderboard panel.
 	/// </summary>
-	static HUDPauseStage BuildPauseStage(string name, string p, bool gameOver, AudioClip scoreLoopSound)
+	static HUDPauseStage BuildPauseStage(string name, string prefix, bool gameOver, AudioClip scoreLoopSound)
 	{
 		HUDPauseStage stage = Scene.Make<HUDPauseStage>(name, UiRoot);
 		GameObject root = stage.gameObject;
@@ -118,44 +118,44 @@ public static partial class GameScene
 
 		Scene.Set(stage, "_isGameOverStage", gameOver);
 		Scene.Set(stage, "_menusStages", Menus);
-		Scene.Set(stage, "_stageLabel", Label(p + "StageLabel", t, 0f, 400f, null));
-		Scene.Set(stage, "_puzzlePieceCollectedLabel", Label(p + "PuzzlePiecesLabel", t, 300f, 300f, null));
+		Scene.Set(stage, "_stageLabel", Label(prefix + "StageLabel", t, 0f, 400f, null));
+		Scene.Set(stage, "_puzzlePieceCollectedLabel", Label(prefix + "PuzzlePiecesLabel", t, 300f, 300f, null));
 		List<GameObject> pieces = new List<GameObject>();
 		for(int i = 0; i < 4; ++i)
-			pieces.Add(Widget<UISprite>(p + "PuzzlePiece" + i, t, i * 60f - 90f, 300f).gameObject);
+			pieces.Add(Widget<UISprite>(prefix + "PuzzlePiece" + i, t, i * 60f - 90f, 300f).gameObject);
 		Scene.Set(stage, "_puzzlePieces", pieces);
 
-		UILabel score = Widget<UILabel>(p + "ScoreNumberLabel", t, 0f, 200f);
+		UILabel score = Widget<UILabel>(prefix + "ScoreNumberLabel", t, 0f, 200f);
 		Scene.Set(score.gameObject.AddComponent<TextCounter>(), "_counterLabel", score);
 		Scene.Set(stage, "_currentScoreNumberLabel", score);
-		Scene.Set(stage, "_currentScoreLabel", Label(p + "ScoreLabel", t, 0f, 250f, null));
-		Scene.Set(stage, "_bestScoreTrophySprite", new List<GameObject> { Widget<UISprite>(p + "BestScoreTrophy", t, -200f, 250f).gameObject });
-		Scene.Set(stage, "_currentScoreBronzeStarSprite", Widget<UISprite>(p + "BronzeStar", t, -100f, 150f).gameObject);
-		Scene.Set(stage, "_currentScoreSilverStarSprite", Widget<UISprite>(p + "SilverStar", t, 0f, 150f).gameObject);
-		Scene.Set(stage, "_currentScoreGoldStarSprite", Widget<UISprite>(p + "GoldStar", t, 100f, 150f).gameObject);
-		Scene.Set(stage, "_newSpriteBronzeStar", Widget<UISprite>(p + "NewBronzeStar", t, -100f, 120f).gameObject);
-		Scene.Set(stage, "_newSpriteSilverStar", Widget<UISprite>(p + "NewSilverStar", t, 0f, 120f).gameObject);
-		Scene.Set(stage, "_newSpriteGoldStar", Widget<UISprite>(p + "NewGoldStar", t, 100f, 120f).gameObject);
+		Scene.Set(stage, "_currentScoreLabel", Label(prefix + "ScoreLabel", t, 0f, 250f, null));
+		Scene.Set(stage, "_bestScoreTrophySprite", new List<GameObject> { Widget<UISprite>(prefix + "BestScoreTrophy", t, -200f, 250f).gameObject });
+		Scene.Set(stage, "_currentScoreBronzeStarSprite", Widget<UISprite>(prefix + "BronzeStar", t, -100f, 150f).gameObject);
+		Scene.Set(stage, "_currentScoreSilverStarSprite", Widget<UISprite>(prefix + "SilverStar", t, 0f, 150f).gameObject);
+		Scene.Set(stage, "_currentScoreGoldStarSprite", Widget<UISprite>(prefix + "GoldStar", t, 100f, 150f).gameObject);
+		Scene.Set(stage, "_newSpriteBronzeStar", Widget<UISprite>(prefix + "NewBronzeStar", t, -100f, 120f).gameObject);
+		Scene.Set(stage, "_newSpriteSilverStar", Widget<UISprite>(prefix + "NewSilverStar", t, 0f, 120f).gameObject);
+		Scene.Set(stage, "_newSpriteGoldStar", Widget<UISprite>(prefix + "NewGoldStar", t, 100f, 120f).gameObject);
 		if(gameOver)
 		{
 			Scene.Set(stage, "_loopScoreSound", scoreLoopSound);
 			Scene.Set(stage, "_endScoreSound", Sound("ScoreCountEnd", 1f));
 		}
 
-		BuildLeaderboardPanel(stage, p);
+		BuildLeaderboardPanel(stage, prefix);
 
 		if(gameOver)
 		{
-			Scene.Set(stage, "_retryButton", MessageButton(p + "RetryButton", t, -300f, -400f, null, root, "OnRetrySameLevel").GetComponent<UIButton>());
-			MessageButton(p + "QuitButton", t, 0f, -400f, "Menu_Quit", root, "OnQuit");
-			MessageButton(p + "ShopButton", t, 300f, -400f, "Menu_Shop", root, "OnGoToShop");
+			Scene.Set(stage, "_retryButton", MessageButton(prefix + "RetryButton", t, -300f, -400f, null, root, "OnRetrySameLevel").GetComponent<UIButton>());
+			MessageButton(prefix + "QuitButton", t, 0f, -400f, "Menu_Quit", root, "OnQuit");
+			MessageButton(prefix + "ShopButton", t, 300f, -400f, "Menu_Shop", root, "OnGoToShop");
 			if(Play != null)
 				Scene.Set(stage, "_buyMoreLivesPopup", Scene.Get(Play, "_buyMoreLivesPopup"));
 		}
 		else
 		{
-			MessageButton(p + "ResumeButton", t, -200f, -400f, null, root, "OnResume").AddComponent<DefaultNavigationButton>();
-			MessageButton(p + "QuitButton", t, 200f, -400f, "Menu_Quit", root, "OnQuit");
+			MessageButton(prefix + "ResumeButton", t, -200f, -400f, null, root, "OnResume").AddComponent<DefaultNavigationButton>();
+			MessageButton(prefix + "QuitButton", t, 200f, -400f, "Menu_Quit", root, "OnQuit");
 			Scene.Set(stage, "_confirmQuitPopup", YesNoPopupTemplate("QuitRunPopup"));
 		}
 		return stage;
@@ -165,24 +165,24 @@ public static partial class GameScene
 	/// The leaderboard panel: one container per leaderboard state (error, not signed in, no game
 	/// center with the local best score, retrieving, the ranking list with its filter switch).
 	/// </summary>
-	static void BuildLeaderboardPanel(HUDPauseStage stage, string p)
+	static void BuildLeaderboardPanel(HUDPauseStage stage, string prefix)
 	{
 		GameObject root = stage.gameObject;
 		Transform t = stage.transform;
 
-		GameObject unknown = Container(p + "LeaderboardError", t);
-		MessageButton(p + "LeaderboardRetryButton", unknown.transform, 500f, -100f, null, root, "OnRetry");
+		GameObject unknown = Container(prefix + "LeaderboardError", t);
+		MessageButton(prefix + "LeaderboardRetryButton", unknown.transform, 500f, -100f, null, root, "OnRetry");
 		Scene.Set(stage, "_errorUnknownContainer", unknown);
-		Scene.Set(stage, "_errorNoConnectionContainer", Container(p + "LeaderboardNoConnection", t));
-		GameObject noGameCenter = Container(p + "LeaderboardNoGameCenter", t);
+		Scene.Set(stage, "_errorNoConnectionContainer", Container(prefix + "LeaderboardNoConnection", t));
+		GameObject noGameCenter = Container(prefix + "LeaderboardNoGameCenter", t);
 		Scene.Set(stage, "_errorNoGameCenterContainer", noGameCenter);
-		Scene.Set(stage, "_bestScoreLabelNoGameCenter", Widget<UILabel>(p + "LocalBestScoreLabel", noGameCenter.transform, 500f, 0f));
+		Scene.Set(stage, "_bestScoreLabelNoGameCenter", Widget<UILabel>(prefix + "LocalBestScoreLabel", noGameCenter.transform, 500f, 0f));
 
-		GameObject notSignedIn = Scene.Object(p + "LeaderboardNotSignedIn", t);
+		GameObject notSignedIn = Scene.Object(prefix + "LeaderboardNotSignedIn", t);
 		LeaderboardMessage message = notSignedIn.AddComponent<LeaderboardMessage>();
-		Scene.Set(message, "_labelBestScore", Widget<UILabel>(p + "NotSignedInBestScoreLabel", notSignedIn.transform, 500f, 50f));
-		GameObject googleSignIn = Container(p + "GoogleSignIn", notSignedIn.transform);
-		MessageButton(p + "LogInButton", googleSignIn.transform, 500f, -50f, null, root, "OnLogIn");
+		Scene.Set(message, "_labelBestScore", Widget<UILabel>(prefix + "NotSignedInBestScoreLabel", notSignedIn.transform, 500f, 50f));
+		GameObject googleSignIn = Container(prefix + "GoogleSignIn", notSignedIn.transform);
+		MessageButton(prefix + "LogInButton", googleSignIn.transform, 500f, -50f, null, root, "OnLogIn");
 		Scene.Set(message, "_listLeaderboardContainer", new List<object>
 		{
 			Scene.Nested(typeof(LeaderboardMessage), "LeaderboardContainer", "_containerGameCenter", googleSignIn,
@@ -193,36 +193,36 @@ public static partial class GameScene
 		Scene.Set(stage, "_errorNotSignedInGameCenterSpecific", new List<object>
 		{
 			Scene.Nested(typeof(HUDPauseStage), "SpecificGameCenterDisplay", "eGameCenter", EGameCenter.GoogleGameServices,
-				"specificGameCenterObject", Widget<UISprite>(p + "GoogleGamesLogo", notSignedIn.transform, 500f, 100f).gameObject),
+				"specificGameCenterObject", Widget<UISprite>(prefix + "GoogleGamesLogo", notSignedIn.transform, 500f, 100f).gameObject),
 		});
-		Scene.Set(stage, "_retrievingDataContainer", Container(p + "LeaderboardRetrieving", t));
+		Scene.Set(stage, "_retrievingDataContainer", Container(prefix + "LeaderboardRetrieving", t));
 
-		GameObject list = Container(p + "Leaderboard", t);
+		GameObject list = Container(prefix + "Leaderboard", t);
 		Scene.Set(stage, "_leaderboardContainer", list);
-		Scene.Set(stage, "_currentFilterLabel", Label(p + "LeaderboardFilterLabel", list.transform, 500f, 300f, null));
-		GameObject switchFilter = MessageButton(p + "SwitchFilterButton", list.transform, 500f, -300f, null, root, "OnSwitchFilter");
+		Scene.Set(stage, "_currentFilterLabel", Label(prefix + "LeaderboardFilterLabel", list.transform, 500f, 300f, null));
+		GameObject switchFilter = MessageButton(prefix + "SwitchFilterButton", list.transform, 500f, -300f, null, root, "OnSwitchFilter");
 		Scene.Set(stage, "_switchFilterButton", switchFilter.GetComponent<UIButton>());
-		Scene.Set(stage, "_switchFilterLabel", Label(p + "SwitchFilterLabel", switchFilter.transform, 0f, 0f, null));
+		Scene.Set(stage, "_switchFilterLabel", Label(prefix + "SwitchFilterLabel", switchFilter.transform, 0f, 0f, null));
 
-		GameObject scroll = Scene.Object(p + "LeaderboardScrollView", list.transform);
+		GameObject scroll = Scene.Object(prefix + "LeaderboardScrollView", list.transform);
 		scroll.AddComponent<UIPanel>();
 		UIScrollView scrollView = scroll.AddComponent<UIScrollView>();
 		scrollView.movement = UIScrollView.Movement.Vertical;
-		UIGrid grid = Scene.Object(p + "LeaderboardGrid", scroll.transform).AddComponent<UIGrid>();
+		UIGrid grid = Scene.Object(prefix + "LeaderboardGrid", scroll.transform).AddComponent<UIGrid>();
 		grid.arrangement = UIGrid.Arrangement.Vertical;
 		grid.cellWidth = 600f;
 		grid.cellHeight = 50f;
 		grid.gameObject.SetActive(true);
 		scroll.SetActive(true);
-		Scene.Set(stage, "_contentPrefab", LeaderboardRowTemplate(p, grid));
+		Scene.Set(stage, "_contentPrefab", LeaderboardRowTemplate(prefix, grid));
 		Scene.Set(stage, "_draggablePanel", scrollView);
 		Scene.Set(stage, "_uiGrid", grid);
 	}
 
 	/// <summary>One ranking row: rank, score, name.</summary>
-	static UIDragScrollView LeaderboardRowTemplate(string p, UIGrid grid)
+	static UIDragScrollView LeaderboardRowTemplate(string prefix, UIGrid grid)
 	{
-		GameObject root = Scene.Object(p + "LeaderboardRow");
+		GameObject root = Scene.Object(prefix + "LeaderboardRow");
 		root.AddComponent<BoxCollider>().size = new Vector3(grid.cellWidth, grid.cellHeight, 1f);
 		UIDragScrollView drag = root.AddComponent<UIDragScrollView>();
 		LeaderboardItem item = root.AddComponent<LeaderboardItem>();
