@@ -55,7 +55,7 @@ public static partial class GameScene
 		noAds.SetActive(true);
 
 		// The shop button shows a badge while one of the shop's entries is in promotion.
-		GameObject shop = MenuButton("PlayShopButton", t, 700f, -450f, "Menu_Shop", Play, "ShopMenu");
+		GameObject shop = MenuButton("PlayShopButton", t, 700f, -450f, "Menu_Shop", Play, ShopStageName);
 		PromoButton shopPromo = shop.AddComponent<PromoButton>();
 		Scene.Set(shopPromo, "_promoSpriteShop", Widget<UISprite>("ShopPromoSprite", shop.transform, 100f, 30f));
 

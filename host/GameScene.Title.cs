@@ -68,14 +68,14 @@ public static partial class GameScene
 		play.AddComponent<DefaultNavigationButton>();
 		ButtonGoToPlayStage goToPlay = play.AddComponent<ButtonGoToPlayStage>();
 		Scene.Set(goToPlay, "_currentStage", Title);
-		Scene.Set(goToPlay, "_nextStageName", "PlayMenu");
+		Scene.Set(goToPlay, "_nextStageName", PlayStageName);
 		Scene.Set(goToPlay, "_parentAncestryOrder", 1);
 		Scene.Set(goToPlay, "_transition", MenuTransitionManager.EMenuTransition.FADE_IN);
 
-		GameObject shop = MenuButton("ShopButton", title.transform, 0f, 50f, "Menu_Shop", Title, "ShopMenu");
+		GameObject shop = MenuButton("ShopButton", title.transform, 0f, 50f, "Menu_Shop", Title, ShopStageName);
 		shop.AddComponent<DestroyIfNotFreemium>();
-		MenuButton("OptionsButton", title.transform, 0f, -50f, "Menu_Options", Title, "OptionsMenu");
-		MenuButton("CreditsButton", title.transform, 0f, -150f, "Menu_Credits", Title, "CreditsMenu");
+		MenuButton("OptionsButton", title.transform, 0f, -50f, "Menu_Options", Title, OptionsStageName);
+		MenuButton("CreditsButton", title.transform, 0f, -150f, "Menu_Credits", Title, CreditsStageName);
 		GameObject exit = MessageButton("ExitButton", title.transform, 0f, -250f, "Menu_Quit", title, "OnExitGame");
 
 		GameObject facebook = MenuButton("FacebookButton", title.transform, 500f, 150f, "Menu_Facebook", Title, FacebookStageName);

@@ -19,7 +19,7 @@ public class InGameFlowTests : EngineTest
 	static void StartRun(Action setup = null)
 	{
 		UnityEngine.Random.seed = 12345;
-		BootUntil("TitleMenu");
+		BootUntil(GameScene.TitleStageName);
 		if(setup != null)
 			setup();
 		HighLevelGameFlow.HasFinishedTutorialLeftAndRight = true;
@@ -111,7 +111,7 @@ public class InGameFlowTests : EngineTest
 		Click("PauseQuitButton");
 		Assert.True(GameScene.PauseMenu.StageIsActive);
 		Click("QuitRunPopupYesButton");
-		Assert.True(RunUntil(() => ActiveStage("PlayMenu") != null, 60), "the level list never showed");
+		Assert.True(RunUntil(() => ActiveStage(GameScene.PlayStageName) != null, 60), "the level list never showed");
 		Assert.False(GameScene.Compound.StageIsActive || Stage.StageIsActive);
 	}
 
@@ -139,7 +139,7 @@ public class InGameFlowTests : EngineTest
 
 	[Theory]
 	[InlineData("GameOverRetryButton", "InGameHUD", 1)]
-	[InlineData("GameOverShopButton", "ShopMenu", 0)]
+	[InlineData("GameOverShopButton", GameScene.ShopStageName, 0)]
 	public void GameOverRetriesSpendingALifeOrOpensTheShop(string button, string stage, int livesSpent)
 	{
 		StartRun();
@@ -231,7 +231,7 @@ public class InGameFlowTests : EngineTest
 	public void PauseIsRefusedOutsideARunningGame(string when)
 	{
 		if(when == "title")
-			BootUntil("TitleMenu");
+			BootUntil(GameScene.TitleStageName);
 		else
 		{
 			StartRun();

@@ -52,7 +52,7 @@ public class QualityTests : ConfigTest
 	[Fact]
 	public void AChangeInARunHidesTheSceneDetailsAboveTheTier()
 	{
-		BootUntil("TitleMenu");
+		BootUntil(GameScene.TitleStageName);
 		((SubStageInterface)GameScene.Menus).GoToStage("InGameStageDelayed");
 		Assert.True(RunUntil(() => GameScene.InGameHud.StageIsActive, 3000), "the run never started");
 		GameObject detail = EngineHost.AllObjects.First(go => go.name == "SeaSurfaceDetail2");

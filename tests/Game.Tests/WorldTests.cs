@@ -24,7 +24,7 @@ public class WorldTests : EngineTest
 	static void StartRun(int levelIndex, Action setup = null)
 	{
 		UnityEngine.Random.seed = 12345;
-		BootUntil("TitleMenu");
+		BootUntil(GameScene.TitleStageName);
 		if(setup != null)
 			setup();
 		if(levelIndex >= 0)
@@ -358,7 +358,7 @@ public class WorldTests : EngineTest
 	[Fact]
 	public void SecondEpisodeOpensWithThreeGoldStars()
 	{
-		BootUntil("TitleMenu");
+		BootUntil(GameScene.TitleStageName);
 		Assert.Equal(30, Stage.TotalNumberOfLevels);
 		for(int level = 0; level < 6; ++level)
 		{
