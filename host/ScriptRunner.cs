@@ -147,10 +147,10 @@ public class ScriptRunner
 		Vector2 delta;
 		switch(direction)
 		{
-			case "left": delta = new Vector2(-1, 0); break;
-			case "right": delta = new Vector2(1, 0); break;
-			case "up": delta = new Vector2(0, 1); break;
-			default: delta = new Vector2(0, -1); break;
+			case "left": delta = Vector2.left; break;
+			case "right": delta = Vector2.right; break;
+			case "up": delta = Vector2.up; break;
+			default: delta = Vector2.down; break;
 		}
 		float length = Screen.height / 3f;
 		EngineHost.SetMouse(start, true);

@@ -78,8 +78,7 @@ namespace UnityEngine
 			string cached = Caching.FileFor(url, version);
 			if(File.Exists(cached))
 				return new WWW(url, File.ReadAllBytes(cached), true);
-			WWW www = new WWW(url, null, null, cached);
-			return www;
+			return new WWW(url, null, null, cached);
 		}
 
 		WWW(string url, byte[] bytes, bool fromCache)

@@ -20,25 +20,19 @@ public class CountingStage : AbstractStage
 
 public class StageSystemTests : EngineTest
 {
-	static T Make<T>(string name, Transform parent = null) where T : Component
-	{
-		GameObject go = Scene.Object(name, parent);
-		return go.AddComponent<T>();
-	}
-
 	[Fact]
 	public void BootStrapInitializesTheTreeEntersTheRootAndSwitchesChildren()
 	{
 		// root: ConcurentStages [ Named {"A": a, "B": byChildren{ c }} ]
-		ConcurentStages root = Make<ConcurentStages>("Root");
-		NamedSubStageStage named = Make<NamedSubStageStage>("Named");
-		CountingStage a = Make<CountingStage>("A");
+		ConcurentStages root = Scene.Make<ConcurentStages>("Root");
+		NamedSubStageStage named = Scene.Make<NamedSubStageStage>("Named");
+		CountingStage a = Scene.Make<CountingStage>("A");
 		a.FailuresBeforeInit = 2;
-		SubStageStageByChildren byChildren = Make<SubStageStageByChildren>("B");
-		CountingStage c = Make<CountingStage>("C", byChildren.transform);
+		SubStageStageByChildren byChildren = Scene.Make<SubStageStageByChildren>("B");
+		CountingStage c = Scene.Make<CountingStage>("C", byChildren.transform);
 		Scene.Set(root, "_concurrentStages", new[] { named });
 		Scene.NamedStages(named, "A", a, "B", byChildren);
-		StageBootStrap boot = Make<StageBootStrap>("Boot");
+		StageBootStrap boot = Scene.Make<StageBootStrap>("Boot");
 		Scene.Set(boot, "_rootStage", root);
 		foreach(Component part in new Component[] { root, named, a, byChildren, c, boot })
 			part.gameObject.SetActive(true);
@@ -64,9 +58,9 @@ public class StageSystemTests : EngineTest
 	[Fact]
 	public void SecondGatherKeepsTheFirstParentAndEnterLeaveAreRefusedTwice()
 	{
-		CountingStage stage = Make<CountingStage>("S");
-		CountingStage first = Make<CountingStage>("P1");
-		CountingStage second = Make<CountingStage>("P2");
+		CountingStage stage = Scene.Make<CountingStage>("S");
+		CountingStage first = Scene.Make<CountingStage>("P1");
+		CountingStage second = Scene.Make<CountingStage>("P2");
 		List<AbstractStage> gathered = new List<AbstractStage>();
 
 		stage.GatherInitializationList(first, ref gathered);
@@ -90,9 +84,9 @@ public class StageSystemTests : EngineTest
 	[Fact]
 	public void NamedSubStageRefusesUnknownNamesAndSwitchesOnlyWhileActive()
 	{
-		NamedSubStageStage named = Make<NamedSubStageStage>("Named");
-		CountingStage a = Make<CountingStage>("A");
-		CountingStage b = Make<CountingStage>("B");
+		NamedSubStageStage named = Scene.Make<NamedSubStageStage>("Named");
+		CountingStage a = Scene.Make<CountingStage>("A");
+		CountingStage b = Scene.Make<CountingStage>("B");
 		Scene.NamedStages(named, "A", a, "B", b);
 		List<AbstractStage> gathered = new List<AbstractStage>();
 		named.GatherInitializationList(null, ref gathered);
@@ -112,10 +106,10 @@ public class StageSystemTests : EngineTest
 	[Fact]
 	public void ChildrenStageSkipsADuplicateNameAndStillReachesTheNextChild()
 	{
-		SubStageStageByChildren byChildren = Make<SubStageStageByChildren>("ByChildren");
-		CountingStage first = Make<CountingStage>("A", byChildren.transform);
-		CountingStage duplicate = Make<CountingStage>("A", byChildren.transform);
-		CountingStage last = Make<CountingStage>("B", byChildren.transform);
+		SubStageStageByChildren byChildren = Scene.Make<SubStageStageByChildren>("ByChildren");
+		CountingStage first = Scene.Make<CountingStage>("A", byChildren.transform);
+		CountingStage duplicate = Scene.Make<CountingStage>("A", byChildren.transform);
+		CountingStage last = Scene.Make<CountingStage>("B", byChildren.transform);
 		foreach(Component part in new Component[] { byChildren, first, duplicate, last })
 			part.gameObject.SetActive(true);
 		List<AbstractStage> gathered = new List<AbstractStage>();

@@ -139,8 +139,7 @@ public class TitleTests : MenuTest, IDisposable
 	[Fact]
 	public void LocalizedLabelShowsTheTextOfItsKeyAndAnUnknownKeyShowsItself()
 	{
-		GameObject go = new GameObject("Label");
-		UILabelValbezo label = go.AddComponent<UILabelValbezo>();
+		UILabelValbezo label = new GameObject("Label").AddComponent<UILabelValbezo>();
 
 		label.KeyLoc = "Menu_Play";
 		Assert.Equal("Play", label.text);
