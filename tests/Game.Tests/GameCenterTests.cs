@@ -35,7 +35,7 @@ public class GameCenterTests : MenuTest, IDisposable
 		Assert.Equal(google ? EGameCenter.GoogleGameServices : EGameCenter.DebugGameCenter, Center.Current);
 	}
 
-	static void SignIn(bool google)
+	static void SignIn()
 	{
 		Click("SignInButton");
 		Assert.True(Center.IsSignedIn());
@@ -115,7 +115,7 @@ public class GameCenterTests : MenuTest, IDisposable
 		Boot(google);
 		Assert.False(Center.IsSignedIn());
 
-		SignIn(google);
+		SignIn();
 
 		Assert.NotNull(Find("LeaderboardButton"));
 		Assert.Null(Find("SignInButton"));
@@ -127,7 +127,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void ANewBestScoreAtTheEndOfARunGoesToItsLevelsBoardAndToTheTotal(bool google)
 	{
 		Boot(google);
-		SignIn(google);
+		SignIn();
 		StartRun(2);
 		LeaderboardModelController model = GameScene.Compound.LeaderboardModel;
 		// What the game-over screen offers on each change: the filter switch, once the page is ready.
@@ -158,7 +158,7 @@ public class GameCenterTests : MenuTest, IDisposable
 			+ " {\"name\": \"Chloe\", \"friend\": true, \"scores\": {\"level001BestScore\": 900}}, {\"name\": \"Damien\", \"friend\": false, \"scores\": {\"level000BestScore\": 2000}}]");
 		Environment.SetEnvironmentVariable("GAME_LEADERBOARD_PLAYERS", players);
 		Boot(google);
-		SignIn(google);
+		SignIn();
 		HighLevelGameFlow.SetBestScoreIfActuallyBetter(0, 2500);
 		StartRun(0);
 		LeaderboardModelController model = GameScene.Compound.LeaderboardModel;
@@ -189,7 +189,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void ThePlayDaysAchievementUnlocksOnTheFifthDayInARowOnce(bool google)
 	{
 		Boot(google);
-		SignIn(google);
+		SignIn();
 		SetPlayDays(1, 4);
 
 		string log = Logged(() => StartRun(0));
@@ -212,7 +212,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void TheTitlesLeaderboardsAndAchievementsButtonsOpenThePlatformsScreens(bool google)
 	{
 		Boot(google);
-		SignIn(google);
+		SignIn();
 		string log;
 		if(google)
 		{
@@ -259,7 +259,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void AFilterTheBackEndLacksIsDropped(bool google, ERankingReaderPopulationFilter population, ERankingReaderSpanFilter span, LeaderboardModelController.EStatus expected)
 	{
 		Boot(google);
-		SignIn(google);
+		SignIn();
 		RankingReaderFilter filter = Filter(population, span);
 
 		LeaderboardModelController model = new LeaderboardModelController("level000BestScore", 20, filter);
@@ -275,7 +275,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void TheTotalIsTheSumOfTheLevelsBestScoresAndALowerScoreSubmitsNothing(bool google)
 	{
 		Boot(google);
-		SignIn(google);
+		SignIn();
 
 		HighLevelGameFlow.SetBestScoreIfActuallyBetter(0, 300);
 		HighLevelGameFlow.SetBestScoreIfActuallyBetter(1, 200);
@@ -298,7 +298,7 @@ public class GameCenterTests : MenuTest, IDisposable
 		Boot(google);
 		HighLevelGameFlow.AchievementLastingShield(50f);
 		Assert.False(Center.IsAchievementUnlocked("Achievement_09_LastingShield"));
-		SignIn(google);
+		SignIn();
 
 		string log = Logged(() =>
 		{
@@ -322,7 +322,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void PlayDaysCountOncePerDayAndRestartAfterAGap(int daysAgo, int streak, int expected)
 	{
 		Boot(true);
-		SignIn(true);
+		SignIn();
 		SetPlayDays(daysAgo, streak);
 
 		HighLevelGameFlow.AchievementPlayTheGameSeveralDaysInARow();
@@ -338,7 +338,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void AReadDuringASubmissionWaitsForItsEndWhateverItsResult(string totalReply)
 	{
 		Boot(true);
-		SignIn(true);
+		SignIn();
 		ValbezoGooglePlayServiceAndroidManager manager = HoldReplies();
 		HighLevelGameFlow.SetBestScoreIfActuallyBetter(0, 900);
 		LeaderboardModelController model = new LeaderboardModelController("level000BestScore", 20, Filter(ERankingReaderPopulationFilter.FriendsAroundMe));
@@ -364,7 +364,7 @@ public class GameCenterTests : MenuTest, IDisposable
 	public void AFailedReadTellsTheScreen(string reply, LeaderboardModelController.EStatus expected)
 	{
 		Boot(true);
-		SignIn(true);
+		SignIn();
 		ValbezoGooglePlayServiceAndroidManager manager = HoldReplies();
 		LeaderboardModelController model = new LeaderboardModelController("level000BestScore", 20, Filter(ERankingReaderPopulationFilter.FriendsAroundMe));
 		int changes = 0;

@@ -399,7 +399,7 @@ public class WorldTests : EngineTest
 	}
 	#endregion
 
-	#region Mended slips
+	#region Regressions
 	[Fact]
 	public void EffectPlayedOnTheRunnerGoesBackUnderThePoolsWhenDone()
 	{
