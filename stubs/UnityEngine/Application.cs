@@ -136,7 +136,7 @@ namespace UnityEngine
 
 		public static void LoadLevel(string name)
 		{
-			RequestLoad(LevelIndex(name, name));
+			RequestLoad(LevelIndex(name));
 		}
 
 		public static void LoadLevel(int index)
@@ -146,7 +146,7 @@ namespace UnityEngine
 
 		public static AsyncOperation LoadLevelAsync(string levelName)
 		{
-			return RequestLoad(LevelIndex(levelName, levelName));
+			return RequestLoad(LevelIndex(levelName));
 		}
 
 		public static AsyncOperation LoadLevelAsync(int index)
@@ -154,11 +154,11 @@ namespace UnityEngine
 			return RequestLoad(LevelIndex(index));
 		}
 
-		static int LevelIndex(string name, string shown)
+		static int LevelIndex(string name)
 		{
 			int index = EngineHost.SceneIndex(name);
 			if(index < 0)
-				Debug.LogError("Level '" + shown + "' (-1) couldn't be loaded because it has not been added to the build settings.");
+				Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
 			return index;
 		}
 

@@ -35,11 +35,6 @@ namespace UnityEngine
 			get { return _name; }
 			set { _name = value ?? ""; }
 		}
-
-		internal bool IsAlive
-		{
-			get { return !_destroyed; }
-		}
 		#endregion
 
 		#region Identity and null semantics

@@ -221,8 +221,5 @@ namespace UnityEngine
 			return delta;
 		}
 		#endregion
-
-		#region Comparison and powers of two
-		#endregion
 	}
 }
