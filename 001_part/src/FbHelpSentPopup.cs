@@ -61,16 +61,16 @@ public class FbHelpSentPopup : PopupWithFbPicts
 		
 		foreach (WeightsProba it in _weights) 
 		{
-			GameItem test = null;
+			GameItem rewardItem = null;
 			if (it.title == "hearts")
-				test = Shop.Instance.GetGameItem("RefillOneLifeItem");
+				rewardItem = Shop.Instance.GetGameItem("RefillOneLifeItem");
 			else if (it.title == "doubler")
-				test = Shop.Instance.GetGameItem("StarterX2Item");
+				rewardItem = Shop.Instance.GetGameItem("StarterX2Item");
 			else if (it.title == "missile")
-				test = Shop.Instance.GetGameItem("StarterSpeedItem");			
+				rewardItem = Shop.Instance.GetGameItem("StarterSpeedItem");			
 			
-			if (test!=null)
-				test.Give(it.nbGot);
+			if (rewardItem!=null)
+				rewardItem.Give(it.nbGot);
 			
 		}
 		UserSettingsSystem.Instance.Save();
@@ -105,10 +105,10 @@ public class FbHelpSentPopup : PopupWithFbPicts
 				maxReachLife = true;
 			}
 			sumProba = 0.0f;
-			foreach (WeightsProba test in _weights)
+			foreach (WeightsProba entry in _weights)
 			{
-				if ((test.title!="hearts") || (maxReachLife==false))
-					sumProba+=test.weight;
+				if ((entry.title!="hearts") || (maxReachLife==false))
+					sumProba+=entry.weight;
 			}
 			
 			float tirageReward = UnityEngine.Random.value*sumProba;

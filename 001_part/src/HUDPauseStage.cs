@@ -541,17 +541,17 @@ public class HUDPauseStage : SlidableMenuStage
 
         //Puzzle Pieces
         level = (level < 0) ? 0 : level;
-        var carry = HighLevelGameFlow.GetNumberOfObjectivesCollected(level);
+        var piecesCollected = HighLevelGameFlow.GetNumberOfObjectivesCollected(level);
 
         for (int i = 0; i < _puzzlePieces.Count; i++)
         {
-            // The first carry pieces are lit. With carry 2, pieces 0 and 1 show and the rest are
-            // hidden.
-            SafeActivate(_puzzlePieces[i], (carry >= (i + 1)));
+            // The first piecesCollected pieces are lit. With 2 collected, pieces 0 and 1 show and the
+            // rest are hidden.
+            SafeActivate(_puzzlePieces[i], (piecesCollected >= (i + 1)));
         }
 
         if(_puzzlePieceCollectedLabel != null)
-            _puzzlePieceCollectedLabel.text = carry.ToString() + "/4";
+            _puzzlePieceCollectedLabel.text = piecesCollected.ToString() + "/4";
 
 
         //Score

@@ -317,18 +317,18 @@ public class HUDPlayStage : SlidableMenuStage
 
     private void DisplayStarsCollected()
     {
-        int playerIndex = 0;
+        int lastPlayableLevelIndex = 0;
         // When the top listed level is episode-locked, the count stops one level below it.
-        // Example: _maxLevelIndex 8 locked gives playerIndex 7, so the label reads gold stars over
-        // 8.
+        // Example: _maxLevelIndex 8 locked gives lastPlayableLevelIndex 7, so the label reads gold
+        // stars over 8.
         if(HighLevelGameFlow.IsLevelUnlocked(_maxLevelIndex) == HighLevelGameFlow.ELevelUnlocked.E_UNLOCKED)
         {
-            playerIndex = _maxLevelIndex;
+            lastPlayableLevelIndex = _maxLevelIndex;
         }
         else
         {
-            playerIndex = _maxLevelIndex - 1;
+            lastPlayableLevelIndex = _maxLevelIndex - 1;
         }
-        _labelStarsColledted.text = HighLevelGameFlow.GetNumberOfGoldStars(playerIndex + 1) + " / " + (playerIndex + 1);
+        _labelStarsColledted.text = HighLevelGameFlow.GetNumberOfGoldStars(lastPlayableLevelIndex + 1) + " / " + (lastPlayableLevelIndex + 1);
     }
 }

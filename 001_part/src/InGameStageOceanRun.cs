@@ -980,10 +980,10 @@ public class InGameStageOceanRun : PausableStage {
 	}
 	
 	private Pattern GetPattern() {
-		Pool pattern1PoolToBeUsed = _currentSequence.PickAuthorizedPool();
-		if (pattern1PoolToBeUsed == null)
+		Pool patternPool = _currentSequence.PickAuthorizedPool();
+		if (patternPool == null)
 			return null;
-		GameObject newPatternGameObject = pattern1PoolToBeUsed.GetInstance();
+		GameObject newPatternGameObject = patternPool.GetInstance();
 		if (newPatternGameObject == null)
 			return null;
 		return newPatternGameObject.GetComponent<Pattern>();
@@ -1153,7 +1153,7 @@ public class InGameStageOceanRun : PausableStage {
 		}
 		
 		if (choosenTutoLevel != null) {
-			float characterZPosition = _mainCharacter.transform.position.z, localPosition;
+			float characterZPosition = _mainCharacter.transform.position.z, arrowZPosition;
 			if (_hasJustDiedInTutorial) {
 				characterZPosition = _currentPatternPosition + choosenTutoLevel.positionOfTheLastPattern;
 				_mainCharacter.transform.position = new Vector3(0.0f, 0.0f, characterZPosition);
@@ -1166,16 +1166,16 @@ public class InGameStageOceanRun : PausableStage {
 				});
 			}
 			foreach (TutoLevel.ArrowDisplay arrowDisplay in choosenTutoLevel._arrows) {
-				localPosition = _currentPatternPosition + arrowDisplay.distance;
+				arrowZPosition = _currentPatternPosition + arrowDisplay.distance;
 				// Arrows whose position is already behind the swimmer are skipped. This matters
 				// after a tutorial death, since the swimmer is placed further along.
-				if (localPosition >= characterZPosition) {
+				if (arrowZPosition >= characterZPosition) {
 					// The arrow is copied to a local so each closure keeps its own value.
 					ETutoArrow eArrow = arrowDisplay.arrow;
-					AddActionOnTheLane(localPosition, () => {
+					AddActionOnTheLane(arrowZPosition, () => {
 						HUDInGameStage.Instance.DisplayTutorialArrow(eArrow, true);
 					});
-					AddActionOnTheLane(localPosition + arrowDisplay.displayedDistance, () => {
+					AddActionOnTheLane(arrowZPosition + arrowDisplay.displayedDistance, () => {
 						HUDInGameStage.Instance.DisplayTutorialArrow(eArrow, false);
 					});
 				}

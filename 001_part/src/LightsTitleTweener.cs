@@ -62,9 +62,9 @@ public class LightsTitleTweener : MonoBehaviour
             }
             else if (tween.GetType().IsDerivedFromType<TweenAlpha>())
             {
-                TweenAlpha tween2 = (TweenAlpha)tween;
-                tween2.to = Random.Range(_alphaMin, _alphaMax);
-                tween2.duration = Random.Range(_alphaDurationMin, _alphaDurationMax);
+                TweenAlpha ta = (TweenAlpha)tween;
+                ta.to = Random.Range(_alphaMin, _alphaMax);
+                ta.duration = Random.Range(_alphaDurationMin, _alphaDurationMax);
                 tween.tweenFactor = Random.Range(0f, 1f);
             }
 
