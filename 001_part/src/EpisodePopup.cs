@@ -166,7 +166,7 @@ public class EpisodePopup : PopupWithFbPicts
 		OnFinish();
 
 		if (_episodeIndex >= 0 && _buyPopup != null) {
-			PopupArguments buyPopupArguments = (PopupArguments)new object[] { "UnlockEpisode" + (_episodeIndex + 1), new Action<bool>( (bool success) =>
+			PopupArguments buyPopupArguments = new object[] { "UnlockEpisode" + (_episodeIndex + 1), new Action<bool>( (bool success) =>
 			                                                                                                                    {
 				if (_callbackFinished != null) {
 					_callbackFinished();

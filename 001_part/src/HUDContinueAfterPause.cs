@@ -96,7 +96,7 @@ public class HUDContinueAfterPause : MenuStage
 		for (int i = 0; i < _sprites.Count; ++i) {
 			// Sprite i animates as the timer passes from i + 1 to i, so sprite 0, with the "go"
 			// curves, plays during the last second.
-			float time = 1f - (_timer - (float)i ); // From 0 to 1 (but true timer can go over 1
+			float time = 1f - (_timer - i ); // From 0 to 1 (but true timer can go over 1
 			float a = (i == 0 ? _alphaCurveGo : _alphaCurve).Evaluate(time);
 			float s = (i == 0 ? _scaleCurveGo : _scaleCurve).Evaluate(time);
 			_sprites[i].alpha = a;

@@ -231,8 +231,7 @@ public class PopulationPools : MonoBehaviour
 					// Set before spawning; DisposeLife clears it again if this life is disposed
 					// without being picked.
 					_lifeAlreadyPickedInThisGame = true;
-					GameObject life = _lifePool.GetInstance();
-					return life;
+					return _lifePool.GetInstance();
 				}
 				else
 				{

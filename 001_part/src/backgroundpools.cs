@@ -75,9 +75,7 @@ public class BackgroundPools : MonoBehaviour
 		public GameObject GetInstance()
 		{
 			// Throws if the main pool list is empty.
-			GameObject gameObject = _pools[UnityEngine.Random.Range(0, _pools.Count)].GetInstance();
-
-			return gameObject;
+			return _pools[UnityEngine.Random.Range(0, _pools.Count)].GetInstance();
 		}
 
 		public GameObject GetEndInstance()
