@@ -184,7 +184,7 @@ public class HUDInGameStage : MenuStage
 		// frozen.
 		InGameStageOceanRun.Instance.Pause();
 		NotificationsManager.AskForPopup(_tutorialSkipPopup,
-		                                 (PopupArguments)new object[]
+		                                 new object[]
 		                                 {
 		                                 	"Menu_SkipTutorial_Title",
 		                                 	"Menu_SkipTutorial_Desc",
@@ -496,10 +496,10 @@ public class HUDInGameStage : MenuStage
 					if (_currentNotification == _puzzleNotification && _puzzleLabel != null)
 					{
                         int level = InGameStageOceanRun.Instance.CurrentLevelIndex;
-                        int stopsCollected = HighLevelGameFlow.GetNumberOfObjectivesCollected(level);
+                        int objectivesCollected = HighLevelGameFlow.GetNumberOfObjectivesCollected(level);
 						// The puzzle count is read when the notification appears, not when it was
 						// queued, so it shows the latest value.
-						_puzzleLabel.text = stopsCollected + "/4";
+						_puzzleLabel.text = objectivesCollected + "/4";
 					}
 				}
 				SafeActivate(_currentNotification, true);
@@ -553,12 +553,12 @@ public class HUDInGameStage : MenuStage
 	{
 		// Every tweener on the object is rewound and replayed, so the animation restarts each time
 		// it is enabled.
-		UITweener[] _alldouzemille = go.GetComponents<UITweener>();
-		foreach (UITweener _d in _alldouzemille)
+		UITweener[] tweeners = go.GetComponents<UITweener>();
+		foreach (UITweener tweener in tweeners)
 		{
-			_d.enabled = true;
-			_d.ResetToBeginning();
-			_d.PlayForward();
+			tweener.enabled = true;
+			tweener.ResetToBeginning();
+			tweener.PlayForward();
 		}
 	}
 

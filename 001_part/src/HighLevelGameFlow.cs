@@ -173,9 +173,9 @@ public static class HighLevelGameFlow
 		{
 			DateTime lastPlayedDate = DeserializeTime(storedValue);
 
-			int achievementCompleted = LastPlayedDateIsOneDayAfterTheNow(lastPlayedDate, now);
+			int dayComparison = LastPlayedDateIsOneDayAfterTheNow(lastPlayedDate, now);
 			
-			if (achievementCompleted == 0)
+			if (dayComparison == 0)
 			{
 				UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "AchievementPlayTheGameSeveralDaysInARowLastDay", SerializeTime(now));
 				
@@ -197,7 +197,7 @@ public static class HighLevelGameFlow
 				                                              "AchievementPlayTheGameSeveralDaysInARowNumberOfDays", 
 				                                              numberOfDays + 1);
 			}
-			else if (achievementCompleted > 0)
+			else if (dayComparison > 0)
 			{
 				UserSettingsSystem.CurrentSave.SetStoredValue(EEnvDict.E_PRODUCTION, "AchievementPlayTheGameSeveralDaysInARowLastDay", SerializeTime(now));
 				
@@ -1081,9 +1081,7 @@ public static class HighLevelGameFlow
 		}
 		
 		// An empty or missing value gives an empty list, not a list holding one empty entry.
-		List<string> keysList = savedValue.Split(new char[] {'|'}).ToList();
-
-		return keysList;
+		return savedValue.Split(new char[] {'|'}).ToList();
 	}
 
 	public static int GetFbAnswerCountForEpisode(int nEpisodeIndex)
@@ -1523,7 +1521,7 @@ public static class HighLevelGameFlow
             if (ugc != null && ugc.HasFeature(EUserGameCenterFeatures.LeaderboardsWriter))
             {
                 _currentBestScoreSubmitionState = BestScoreSubmitionState.Submitting;
-                ugc.SubmitRanking("level" + levelIndex.ToString("000") + "BestScore", (long)score, BestScoreSubmitted);
+                ugc.SubmitRanking("level" + levelIndex.ToString("000") + "BestScore", score, BestScoreSubmitted);
             }
 		}
 	    

@@ -271,7 +271,7 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
                     if (mouseButtonPressed != wasPressed) {
                         if (mouseButtonUp || mouseButtonDown) {
                             // normal case, use the event for truth detection
-                            eventsToSend.Add(mouseButtonPressed ? true : false);
+                            eventsToSend.Add(mouseButtonPressed);
                         }
                         // bug recovery, happens when a tap gets too short or a button is released outside of the screen,
                         // as the event is not instant, it appears the state changed sometimes, previously that was ignored
@@ -284,7 +284,7 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
                             _wasOutOfScreen[i] = true;
                         }
                         else {
-                            eventsToSend.Add(mouseButtonPressed ? true : false);
+                            eventsToSend.Add(mouseButtonPressed);
                         }
                     }
                     else if(mouseButtonUp && mouseButtonDown) {
@@ -464,7 +464,7 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
 
 
 	private EInputState _currentState;
-    private ILowLevelInputRecognizer _currentLowLevelTransitions;
+    private ILowLevelInputRecognizer _currentRecognizer;
 	private float _currentSteadyDuration;
 	private Vector2 _beganPosition;
 	private Vector2 _currentPosition;
@@ -752,7 +752,7 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
         if (!_beganPositionChangedEventHasAlreadyBeenCalledThisFrame)
         {
             _beganPosition = position;
-            _currentLowLevelTransitions.TakeSnapshot();
+            _currentRecognizer.TakeSnapshot();
             _beganPositionChangedEventHasAlreadyBeenCalledThisFrame = true;
             if(beganPositionChanged != null)
             {
@@ -779,14 +779,14 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
         }
 
 		// Starts on the touch recognizer until Update finds a matching one.
-		_currentLowLevelTransitions = _possibleInputsrecognizers[0];
-        _currentInputType = _currentLowLevelTransitions.InputType;
+		_currentRecognizer = _possibleInputsrecognizers[0];
+        _currentInputType = _currentRecognizer.InputType;
 
         // Primes the recognizer's stored button state so presses already held at startup are not
         // reported as new events on the first Update.
-        _currentLowLevelTransitions.UpdateUpAndDown();
+        _currentRecognizer.UpdateUpAndDown();
 
-		_currentPosition = _currentLowLevelTransitions.Position;
+		_currentPosition = _currentRecognizer.Position;
 		ChangeBeganPosition(_currentPosition);
 		_currentSteadyDuration = 0;
     }
@@ -798,10 +798,10 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
         // precedence over mouse. If none matches, the current recognizer is kept.
         foreach (ILowLevelInputRecognizer recognizer in _possibleInputsrecognizers) {
             if (recognizer.ShouldBeMe(_UseTouchInputInEditor)) {
-                if (_currentLowLevelTransitions != recognizer) {
-                    EInputType oldType = _currentLowLevelTransitions.InputType;
-                    _currentLowLevelTransitions = recognizer;
-                    _currentInputType = _currentLowLevelTransitions.InputType;
+                if (_currentRecognizer != recognizer) {
+                    EInputType oldType = _currentRecognizer.InputType;
+                    _currentRecognizer = recognizer;
+                    _currentInputType = _currentRecognizer.InputType;
                     if (inputHasChanged != null) {
                         inputHasChanged(oldType, _currentInputType);
                     }
@@ -814,12 +814,12 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
         // frame moves the origin, takes the snapshot and raises beganPositionChanged. Later resets
         // in the same frame are ignored.
         _beganPositionChangedEventHasAlreadyBeenCalledThisFrame = false;
-		bool[] events = _currentLowLevelTransitions.UpdateUpAndDown();
+		bool[] events = _currentRecognizer.UpdateUpAndDown();
 
 		// The timer grows before transitions run. A resetting transition sets it back to 0, so the
 		// new state starts counting from the next frame.
 		_currentSteadyDuration += Time.deltaTime;
-		_currentPosition = _currentLowLevelTransitions.Position;
+		_currentPosition = _currentRecognizer.Position;
 
         // Listeners receive the state from before this frame's transitions, together with the new
         // position.
@@ -837,7 +837,7 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
             }
         }
 		// movement
-        else if (_currentLowLevelTransitions.MovementSinceLastSnapshot * _centimetersPerDots > CurrentState.SteadyMaxDistance) {
+        else if (_currentRecognizer.MovementSinceLastSnapshot * _centimetersPerDots > CurrentState.SteadyMaxDistance) {
 			Transit(EInputStateTransition.FINGER_MOVED, _currentPosition);
 		}
 		// steady
@@ -848,7 +848,7 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
 
         // Runs after this frame's transitions. If the state's finger count disagrees with the
         // recognizer's count, the machine is walked to the default state for that count.
-        int numberOfFinger = _currentLowLevelTransitions.NumberOfFinger;
+        int numberOfFinger = _currentRecognizer.NumberOfFinger;
         if (GetNumberOfFingerForInputState(_currentState) != numberOfFinger) {
             ValbezoDebug.LogError("[InputStateMachine] Wrong state \"" + _currentState + "\" for number of finger " + numberOfFinger + "!!! Correcting with Djikstra!");
             GoToState(GetDefaultStateForNumberOfFinger(numberOfFinger), _currentPosition);

@@ -367,9 +367,9 @@ public class MainCharacterOceanRun : MonoBehaviour
         // auto-repeat tick, so one stick push acts like one key press.
         _hasJustExitedDeadZone = false;
 
-        bool buf2 = Mathf.Abs(valueHorizontal) < _padDeadZoneThreshold && Mathf.Abs(valueVertical) < _padDeadZoneThreshold;
-        _hasJustExitedDeadZone = _inDeadZone && buf2 == false;
-        _inDeadZone = buf2;
+        bool stickInDeadZone = Mathf.Abs(valueHorizontal) < _padDeadZoneThreshold && Mathf.Abs(valueVertical) < _padDeadZoneThreshold;
+        _hasJustExitedDeadZone = _inDeadZone && stickInDeadZone == false;
+        _inDeadZone = stickInDeadZone;
 
         float dt = Time.deltaTime;
         bool inDirection = _inDeadZone == false;
@@ -532,7 +532,7 @@ public class MainCharacterOceanRun : MonoBehaviour
         // Gravity is integrated in ten sub-steps per frame so a low frame rate does not drive the
         // character far below y = 0 before landing is detected. For example, at dt = 0.1 each
         // sub-step is 0.01 s.
-        float subDt = dt * 1.0f / nbSubDiv;
+        float subDt = dt / nbSubDiv;
         for (int i = 0; i < nbSubDiv; ++i)
         {
             _currentJumpSpeed += _gravity * subDt;
