@@ -50,8 +50,7 @@ namespace Valbezo
 		{
 			// Drops every dependency that fails its own check and returns true only when at least
 			// one was removed.
-			int num = this._dependencies.RemoveAll((Dependency dependency) => !dependency.CheckIntegrity());
-			return num > 0;
+			return this._dependencies.RemoveAll((Dependency dependency) => !dependency.CheckIntegrity()) > 0;
 		}
 
 		public bool AddDependency(Dependency dependency)

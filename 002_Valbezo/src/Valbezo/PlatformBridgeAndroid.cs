@@ -36,8 +36,6 @@ namespace Valbezo
 
 		internal override string GetBuildConfigVariable(string sVariableName)
 		{
-			string sVariableValue = null;
-
 			if (_platformBuildConfig != null && _platformBuildConfig.ContainsKey(sVariableName))
 			{
 				// JSON numbers and booleans come back as their ToString form, for example "True"
@@ -45,7 +43,7 @@ namespace Valbezo
 				return _platformBuildConfig[sVariableName].ToString();
 			}
 			
-			return sVariableValue;
+			return null;
 		}
 
 		internal override bool ContainsBuildConfigVariable(string sVariableName)
@@ -67,9 +65,7 @@ namespace Valbezo
 		
 		internal override string GetGraphicConfigPath()
 		{
-			string sPath = "jar:file://" + Application.dataPath + "!/assets/config/graphic_config_properties.xml";
-
-			return sPath;
+			return "jar:file://" + Application.dataPath + "!/assets/config/graphic_config_properties.xml";
 		}
 
 		internal override string GetLocalCountry()

@@ -214,7 +214,7 @@ namespace Valbezo
         }
         public override ICollection<string> Tags
         {
-            get { return ShopEntryProxy.MergeCollections((ICollection<string>)_tags.Keys, _shopEntry.Tags); }
+            get { return ShopEntryProxy.MergeCollections(_tags.Keys, _shopEntry.Tags); }
         }
         #endregion
 

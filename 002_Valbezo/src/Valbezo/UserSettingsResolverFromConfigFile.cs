@@ -82,7 +82,7 @@ namespace Valbezo
 			{
 				// The GameObject constructor adds the component itself, so the object lives in the
 				// scene on its own and the local is not used again.
-				GameObject obj = new GameObject ("UserSettingsResolverFromConfigFileDebugManager", 
+				new GameObject ("UserSettingsResolverFromConfigFileDebugManager", 
 					new System.Type[]{ typeof(UserSettingsResolverFromConfigFileDebugManager)});
 			}
 
