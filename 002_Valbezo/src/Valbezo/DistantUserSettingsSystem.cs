@@ -48,8 +48,7 @@ namespace Valbezo
 				// Always save to disk if the value changes
 				if (value != _isConflicting)
 				{
-					int driverIsConflicting = value ? 1 : 0;
-					PlayerPrefs.SetInt("DistantSaveIsConflicting", driverIsConflicting);
+					PlayerPrefs.SetInt("DistantSaveIsConflicting", value ? 1 : 0);
 					PlayerPrefs.Save(); // Saves immediately to disk
 				}
 
@@ -293,10 +292,10 @@ namespace Valbezo
 				return;
 			}
 
-			EUserSettingsResult latestKnownState_cloudResult = _latestDistantSaveResult.result;					
+			EUserSettingsResult cachedResult = _latestDistantSaveResult.result;					
 			// A conflict can come from the cached result or from the flag, including a flag
 			// restored from disk.
-			bool conflict = latestKnownState_cloudResult == EUserSettingsResult.Conflicting || IsConflicting == true;
+			bool conflict = cachedResult == EUserSettingsResult.Conflicting || IsConflicting == true;
 
 			if ( conflict == true)
 			{ 				
@@ -318,7 +317,7 @@ namespace Valbezo
 			else 
 			{
 				// No conflict
-				onCompleteWrap(latestKnownState_cloudResult);
+				onCompleteWrap(cachedResult);
 			}
 		}
 

@@ -113,7 +113,7 @@ namespace Valbezo
 		private float[] _defaultLevelScores = new[] { 5.0f, 30.0f, 80.0f, 130.0f, 200.0f, 320.0f };
 		private float[] LevelScores { get { return _manualLevelScores == null ? _defaultLevelScores : _manualLevelScores; } }
 
-		private void LoadlLevelScores()
+		private void LoadLevelScores()
 		{
 			bool useManual = BuildConfigVariables.Instance.ContainsVariable("valbezo.quality.levelscore");
 			if (useManual)
@@ -131,8 +131,7 @@ namespace Valbezo
 					_manualLevelScores = new float[nbLevels];
 					for (int i = 0; i < nbLevels; ++i)
 					{
-						string str = splitted[i];
-						if (!float.TryParse(str, NumberStyles.Any, CultureInfo.InvariantCulture, out _manualLevelScores[i]))
+						if (!float.TryParse(splitted[i], NumberStyles.Any, CultureInfo.InvariantCulture, out _manualLevelScores[i]))
 						{
 							_manualLevelScores = null;
 							break;
@@ -240,7 +239,7 @@ namespace Valbezo
 				}
 				else
 				{
-					LoadlLevelScores();
+					LoadLevelScores();
 					int qualityLevel = ComputeQualityConfigAuto();
 					ValbezoDebug.Log("[QualityConfig] Setting quality from auto level. Level: " + qualityLevel);
 					// The computed number is used as a position in Enum.GetValues, which lists
@@ -355,11 +354,11 @@ namespace Valbezo
 					}
 				}
 				//For each children
-				foreach (IXMLNode children in node.Children)
+				foreach (IXMLNode child in node.Children)
 				{
-					if (children.type == XMLNodeType.TEXT)
+					if (child.type == XMLNodeType.TEXT)
 					{
-						entryValue = children.value;
+						entryValue = child.value;
 						break;
 					}
 				}

@@ -46,8 +46,7 @@ namespace Valbezo
         {
             get
             {
-                string path = BuildConfigVariables.Instance.GetVariable("valbezo.shop.resourcepath");
-                return path;
+                return BuildConfigVariables.Instance.GetVariable("valbezo.shop.resourcepath");
             }
         }
 	    
@@ -68,9 +67,7 @@ namespace Valbezo
 			
 			// MiniJSON returns numbers as long or double, so integer attributes are read as long
 			// and ratios as double.
-			Dictionary<string, object> dict = MiniJSON.Json.Deserialize(text.text) as Dictionary<string, object>;
-            
-			return dict;
+			return MiniJSON.Json.Deserialize(text.text) as Dictionary<string, object>;
         }
 
         ///<summary>Load the shop from JSON.</summary>
@@ -258,15 +255,15 @@ namespace Valbezo
                 // becomes "0" before it is parsed.
                 if (!GetAttributeValue(jItemContent, "price", out price))
                 {
-                    long l;
+                    long priceNumber;
 
-                    if (!GetAttributeValue(jItemContent, "price", out l))
+                    if (!GetAttributeValue(jItemContent, "price", out priceNumber))
                     {
                         ValbezoDebug.LogError("[Shop] Unable to retrieve or parse the price from the item named " + itemName + "... Probably an error. Defaulting to 0.");
-                        l = 0;
+                        priceNumber = 0;
                     }
 
-                    price = l.ToString();
+                    price = priceNumber.ToString();
                 }
                 
 	            GameItemList items = new GameItemList();
@@ -552,9 +549,9 @@ namespace Valbezo
 	        }
 	    }
 
-	    private void ParsePacks(Dictionary<string, object> Packs)
+	    private void ParsePacks(Dictionary<string, object> packs)
 	    {
-	        foreach (var pack in Packs)
+	        foreach (var pack in packs)
 	        {
 	            string packName = pack.Key;
 	            Dictionary<string, object> packCategory = pack.Value as Dictionary<string, object>;
@@ -594,7 +591,7 @@ namespace Valbezo
                     
                     if(shopElement != null && shopElement.IsShopItem)
                         //assume that VirtualPrice as no promo
-                        original += (shopElement.Price as VirtualPrice) * (float)items[item].Quantity;
+                        original += (shopElement.Price as VirtualPrice) * items[item].Quantity;
                 }
 
 				ShopEntry entry = new ConcreteShopEntry(packName, items);
@@ -724,9 +721,7 @@ namespace Valbezo
 
 			lvJSONPatch.PatchWithDictionary("Shop", shopLiveVariables);
 
-            Dictionary<string, object> content = lvJSONPatch.GetAllContent();
-
-			return content;
+            return lvJSONPatch.GetAllContent();
 		}
  
         /// <summary>
@@ -760,9 +755,9 @@ namespace Valbezo
             int currentValue;
             // Balances are stored in the user save under the money's name, and a missing value
             // reads as 0.
-            bool b = UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.Shop, GetMoneyName(moneyIndex), out currentValue);
+            bool found = UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.Shop, GetMoneyName(moneyIndex), out currentValue);
 
-            return b ? currentValue : 0;
+            return found ? currentValue : 0;
 	    }
 
 	    public bool ContainsMoney(string moneyName)

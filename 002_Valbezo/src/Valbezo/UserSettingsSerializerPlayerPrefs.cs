@@ -34,9 +34,7 @@ namespace Valbezo
 
             try
             {
-                Stream stream = null;
-                System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
-                stream = memoryStream;
+                Stream stream = new System.IO.MemoryStream();
                 StreamWriter writer = new StreamWriter(stream);
                 writer.Write(json);
                 writer.Flush();
@@ -44,16 +42,16 @@ namespace Valbezo
                 //
                 // Split content into chunk of 450 bytes (500 bytes is used by UWSA for playerpref size
                 //
-                using (BinaryReader b = new BinaryReader(stream))
+                using (BinaryReader reader = new BinaryReader(stream))
                 {
                     int iMaxPlayerPrefLength = 450;
 
                     int counter = 0;
-                    b.BaseStream.Position = 0;
-                    while (b.BaseStream.Position < b.BaseStream.Length)
+                    reader.BaseStream.Position = 0;
+                    while (reader.BaseStream.Position < reader.BaseStream.Length)
                     {
                         byte[] readBytes = new byte[iMaxPlayerPrefLength];
-                        readBytes = b.ReadBytes(iMaxPlayerPrefLength); //Make sure that you have called reader.BaseStream.Position = 0 before
+                        readBytes = reader.ReadBytes(iMaxPlayerPrefLength); //Make sure that you have called reader.BaseStream.Position = 0 before
                         string currentEncodedPortion =  System.Convert.ToBase64String(readBytes);
                         PlayerPrefs.SetString(GetSavePlayerPrefName(counter), currentEncodedPortion);
                         ++counter;
