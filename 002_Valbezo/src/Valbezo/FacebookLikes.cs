@@ -37,21 +37,21 @@ namespace Valbezo
 
 			// For ids "1","2" the query ends "AND (page_id = '1' OR page_id = '2')"; with no ids
 			// it ends "AND ()".
-			string getLikesParamters = "SELECT page_id FROM page_fan WHERE uid= me() AND (";
+			string fqlQuery = "SELECT page_id FROM page_fan WHERE uid= me() AND (";
 			for (int index = 0; index < ids.Length; index++)
 			{
 				if (index != 0)
 				{
-					getLikesParamters += " OR ";
+					fqlQuery += " OR ";
 				}
 
-				getLikesParamters += "page_id = '" + EscapeFql(ids[index]) + "'";
+				fqlQuery += "page_id = '" + EscapeFql(ids[index]) + "'";
 			}
-			getLikesParamters += ")";
+			fqlQuery += ")";
 
 			FacebookSystem.Instance.API("fql", ValbezoHttpMethod.GET,
 				new Dictionary<string, string>(){
-				{ "q", getLikesParamters }
+				{ "q", fqlQuery }
 			}, (ValbezoFBResult result) =>
 				{
 					object obj = null;

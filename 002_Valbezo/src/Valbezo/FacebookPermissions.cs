@@ -62,20 +62,20 @@ namespace Valbezo
 				List<object> data = (List<object>)((Dictionary<string, object>)obj)["data"];
 				if (data != null)
 				{
-					foreach (object i in data)
+					foreach (object entry in data)
 					{
-						if (i.GetType() == typeof(Dictionary<string, object>))
+						if (entry.GetType() == typeof(Dictionary<string, object>))
 						{
-							foreach (var j in((Dictionary<string, object>)i))
+							foreach (var permission in((Dictionary<string, object>)entry))
 							{
 								
 								// Every key in an entry whose value prints as "1" counts as a
 								// granted permission, e.g. {"user_likes":1} adds "user_likes";
 								// entries are appended without removing duplicates.
-								if ("1".Equals(j.Value.ToString()))
+								if ("1".Equals(permission.Value.ToString()))
 								{
-                                    ValbezoDebug.Log("[Facebook] Permissions found: " + j);
-									_permissions.Add(j.Key);
+                                    ValbezoDebug.Log("[Facebook] Permissions found: " + permission);
+									_permissions.Add(permission.Key);
 								}
 							}
 						}
@@ -116,7 +116,7 @@ namespace Valbezo
 		}
 
 
-		static private int Count = 0;
+		static private int _lastWaitingPermissionId = 0;
 		private struct WaitingPermission
 		{
 			public int id;
@@ -128,7 +128,7 @@ namespace Valbezo
 			{
 					// Counter shared by all instances, used only to label stacked requests in the
 					// log.
-					id = FacebookPermissions.Count += 1;
+					id = FacebookPermissions._lastWaitingPermissionId += 1;
 					requiredReadPermissions = inRequiredReadPermissions;
 					requiredPublishPermissions = inRequiredPublishPermissions;
 					completionHandler = inCompletionHandler;

@@ -240,7 +240,7 @@ namespace Valbezo
         {
             // Order matters: the caller's own callback runs before subscribers of
             // loginCompletedEvent are told of the outcome.
-            Action crtCallbackWrapper = () => {
+            Action callbackWrapper = () => {
                 if (onDone != null)
 				{
 					onDone();
@@ -255,11 +255,11 @@ namespace Valbezo
 			{
 				// The wrapper is passed to GetPermissions as its completion callback, so both the
 				// callback and the event wait for the permissions request.
-				PermissionsHelper.GetPermissions(crtCallbackWrapper);
+				PermissionsHelper.GetPermissions(callbackWrapper);
 			}
 			else 
 			{
-				crtCallbackWrapper();
+				callbackWrapper();
 			}
         }
 

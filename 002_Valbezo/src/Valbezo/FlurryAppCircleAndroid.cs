@@ -363,20 +363,20 @@ namespace Valbezo
 			}
 			else
 			{
-				foreach(object json in jsonArray)
+				foreach(object entry in jsonArray)
 				{
 					
 					int rewardData = 0;
 					// Each entry must be an object; one lacking "id" or "rewardData" is delivered
 					// with amount 0 and an empty id.
-					Dictionary<string,object> result_ = (Dictionary<string,object>)json;
+					Dictionary<string,object> reward = (Dictionary<string,object>)entry;
 					string id = string.Empty;
-					if (result_.ContainsKey("rewardData") && result_.ContainsKey("id"))
+					if (reward.ContainsKey("rewardData") && reward.ContainsKey("id"))
 					{
-						id = (string)result_["id"];
+						id = (string)reward["id"];
 						// rewardData arrives as a string: "25" parses to 25, and non-numeric text
 						// leaves 0.
-						int.TryParse((string)result_["rewardData"],out rewardData);
+						int.TryParse((string)reward["rewardData"],out rewardData);
 						ValbezoDebug.Log("[HandleReward] Count: " + rewardData + " id: " + id);
 						
 					}

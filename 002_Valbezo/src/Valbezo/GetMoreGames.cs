@@ -44,14 +44,14 @@ namespace Valbezo
 				{
 					OnGetMoreGamesClicked();
 				}
-				AndroidJavaObject _GMGPlugin;
+				AndroidJavaObject gmgPlugin;
 				using (var pluginClass = new AndroidJavaClass("com.valbezo.getmoregames.GetMoreGamesPlugin"))
 				{	
 					// The plugin singleton is fetched anew on every call rather than kept.
-					_GMGPlugin = pluginClass.CallStatic<AndroidJavaObject>("instance");
+					gmgPlugin = pluginClass.CallStatic<AndroidJavaObject>("instance");
 				}
 				ValbezoDebug.Log("[GMG] JNI call displayGMG");
-				ret = _GMGPlugin.Call<bool>("displayGMG");
+				ret = gmgPlugin.Call<bool>("displayGMG");
 			}
 			return ret;
 		}

@@ -60,11 +60,11 @@ namespace Valbezo
             }
             else if (match.Groups["replacingPrice"].Success)
             {
-                string match1 = match.Groups["replacingPrice"].Value;
+                string replacingPriceText = match.Groups["replacingPrice"].Value;
 
                 // The entry name is passed so a price without an explicit currency can be resolved
                 // for that entry.
-                newPromo = new ReplacingPricePromo(VirtualPrice.Parse(@match1, entryName));
+                newPromo = new ReplacingPricePromo(VirtualPrice.Parse(replacingPriceText, entryName));
             }
             else if (match.Groups["twoForOne"].Success)
             {

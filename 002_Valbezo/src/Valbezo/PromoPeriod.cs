@@ -77,7 +77,7 @@ namespace Valbezo
                 return null;
             }
 
-            PromoPeriod promoPeb = new PromoPeriod();
+            PromoPeriod promoPeriod = new PromoPeriod();
             if (match.Groups["recurring"].Success)
             {
                 // the date is recurrant case
@@ -86,37 +86,37 @@ namespace Valbezo
                 {
                     string dayOfWeek = match.Groups["dayOfWeek"].Value;
 
-                    promoPeb._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_RECURRING_DAY_OF_WEEK;
+                    promoPeriod._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_RECURRING_DAY_OF_WEEK;
 
                     // The regex allows only these seven names, so the final else is unreachable
                     // with the current pattern.
                     if (dayOfWeek == "Monday")
                     {
-                        promoPeb._recurringDayOfWeek = DayOfWeek.Monday;
+                        promoPeriod._recurringDayOfWeek = DayOfWeek.Monday;
                     }
                     else if (dayOfWeek == "Tuesday")
                     {
-                        promoPeb._recurringDayOfWeek = DayOfWeek.Tuesday;
+                        promoPeriod._recurringDayOfWeek = DayOfWeek.Tuesday;
                     }
                     else if (dayOfWeek == "Wednesday")
                     {
-                        promoPeb._recurringDayOfWeek = DayOfWeek.Wednesday;
+                        promoPeriod._recurringDayOfWeek = DayOfWeek.Wednesday;
                     }
                     else if (dayOfWeek == "Thursday")
                     {
-                        promoPeb._recurringDayOfWeek = DayOfWeek.Thursday;
+                        promoPeriod._recurringDayOfWeek = DayOfWeek.Thursday;
                     }
                     else if (dayOfWeek == "Friday")
                     {
-                        promoPeb._recurringDayOfWeek = DayOfWeek.Friday;
+                        promoPeriod._recurringDayOfWeek = DayOfWeek.Friday;
                     }
                     else if (dayOfWeek == "Saturday")
                     {
-                        promoPeb._recurringDayOfWeek = DayOfWeek.Saturday;
+                        promoPeriod._recurringDayOfWeek = DayOfWeek.Saturday;
                     }
                     else if (dayOfWeek == "Sunday")
                     {
-                        promoPeb._recurringDayOfWeek = DayOfWeek.Sunday;
+                        promoPeriod._recurringDayOfWeek = DayOfWeek.Sunday;
                     }
                     else
                     {
@@ -124,44 +124,44 @@ namespace Valbezo
                         return null;
                     }
                     
-                    return promoPeb;
+                    return promoPeriod;
                 }
                 else if (match.Groups["dayOfMonth"].Success)
                 {
-                    promoPeb._recurringDayOfMonth = Int32.Parse(match.Groups["dayOfMonth"].Value);
+                    promoPeriod._recurringDayOfMonth = Int32.Parse(match.Groups["dayOfMonth"].Value);
                     if (match.Groups["monthOfYear"].Success)
                     {
-                        promoPeb._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_RECURRING_DAY_OF_YEAR;
+                        promoPeriod._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_RECURRING_DAY_OF_YEAR;
 
-                        promoPeb._recurringMonthOfYear = Int32.Parse(match.Groups["monthOfYear"].Value);
+                        promoPeriod._recurringMonthOfYear = Int32.Parse(match.Groups["monthOfYear"].Value);
                         // Out-of-range months only warn; the period is still returned and simply
                         // never matches.
-                        if (promoPeb._recurringMonthOfYear > 12 || promoPeb._recurringMonthOfYear <= 0)
+                        if (promoPeriod._recurringMonthOfYear > 12 || promoPeriod._recurringMonthOfYear <= 0)
                         {
-                            ValbezoDebug.LogWarning("[Shop] Month " + promoPeb._recurringMonthOfYear + " does not exist...");
+                            ValbezoDebug.LogWarning("[Shop] Month " + promoPeriod._recurringMonthOfYear + " does not exist...");
                         }
                         else
                         {
-                            if (promoPeb._recurringDayOfMonth <= 0 ||
-                                promoPeb._recurringDayOfMonth > DateTime.DaysInMonth(2012, promoPeb._recurringMonthOfYear))
+                            if (promoPeriod._recurringDayOfMonth <= 0 ||
+                                promoPeriod._recurringDayOfMonth > DateTime.DaysInMonth(2012, promoPeriod._recurringMonthOfYear))
                             {
-                                ValbezoDebug.LogWarning("[Shop] Day " + promoPeb._recurringDayOfMonth
-                                    + " does not exist in the month " + promoPeb._recurringMonthOfYear);
+                                ValbezoDebug.LogWarning("[Shop] Day " + promoPeriod._recurringDayOfMonth
+                                    + " does not exist in the month " + promoPeriod._recurringMonthOfYear);
                             }
                         }
-                        return promoPeb;
+                        return promoPeriod;
                     }
                     else
                     {
-                        promoPeb._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_RECURRING_DAY_OF_MONTH;
+                        promoPeriod._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_RECURRING_DAY_OF_MONTH;
 
                         // Days up to 31 are accepted even though shorter months will skip them.
-                        if (promoPeb._recurringDayOfMonth <= 0 || promoPeb._recurringDayOfMonth > 31)
+                        if (promoPeriod._recurringDayOfMonth <= 0 || promoPeriod._recurringDayOfMonth > 31)
                         {
-                            ValbezoDebug.LogWarning("[Shop] Day " + promoPeb._recurringDayOfMonth + " does not exist.");
+                            ValbezoDebug.LogWarning("[Shop] Day " + promoPeriod._recurringDayOfMonth + " does not exist.");
                         }
                         
-                        return promoPeb;
+                        return promoPeriod;
                     }
                 }
                 else
@@ -182,7 +182,7 @@ namespace Valbezo
                 // then discarded.
                 try
                 {
-                    promoPeb._startDate = new DateTime(startDayYear, startDayMonth, startDayDay);
+                    promoPeriod._startDate = new DateTime(startDayYear, startDayMonth, startDayDay);
                 }
                 catch (Exception)
                 {
@@ -195,7 +195,7 @@ namespace Valbezo
                     match.Groups["endDayDay"].Success && match.Groups["endDayMonth"].Success && match.Groups["endDayYear"].Success)
                 {
                     //If we have the end day too then we have a period
-                    promoPeb._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_PERIOD;
+                    promoPeriod._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_PERIOD;
 
                     //First get the values of the end day
                     int endDayDay = Int32.Parse(match.Groups["endDayDay"].Value);
@@ -204,11 +204,11 @@ namespace Valbezo
 
                     try
                     {
-                        promoPeb._endDate = new DateTime(endDayYear, endDayMonth, endDayDay);
+                        promoPeriod._endDate = new DateTime(endDayYear, endDayMonth, endDayDay);
                         // End is made exclusive-of-next-midnight so the whole last day counts;
                         // e.g. end 10/5 becomes midnight of 11/5, compared inclusively in
                         // NowInPeriod.
-                        promoPeb._endDate = promoPeb._endDate.AddDays(1);
+                        promoPeriod._endDate = promoPeriod._endDate.AddDays(1);
                     }
                     catch (Exception)
                     {
@@ -219,10 +219,10 @@ namespace Valbezo
                 else
                 {
                     // A single date with no end matches only that calendar day.
-                    promoPeb._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_DAY;
+                    promoPeriod._ePromoPeriodType = EPromoPeriodType.E_PROMO_PERIOD_TYPE_DAY;
                 }
 
-                return promoPeb;
+                return promoPeriod;
             }
             else
             {

@@ -381,14 +381,14 @@ namespace Valbezo
 					// of 1000 entries on the leaderboard.
 					string response = _driver._javaInstance.Call<string>("getRankingReaderPageData", _requestId, _separator.ToString());
 					string[] responseSplit = response.Split( _separator );
-					int wantedOffset;
-					int.TryParse(responseSplit[0], out wantedOffset);
+					int rowCount;
+					int.TryParse(responseSplit[0], out rowCount);
 					int.TryParse(responseSplit[1], out _totalSize);
 
-					ValbezoDebug.Log("[UserGameCenter] Loaded leaderboard page successfully. Page size is " + wantedOffset);
+					ValbezoDebug.Log("[UserGameCenter] Loaded leaderboard page successfully. Page size is " + rowCount);
 
 					_rows = new List<RankingRow>();
-					for(int i = 0; i < wantedOffset; i++)
+					for(int i = 0; i < rowCount; i++)
 					{
 						RankingRow rowData;
 						if (GetRowFromJava(i, out rowData))
@@ -397,7 +397,7 @@ namespace Valbezo
 						}
 						else
 						{
-							ValbezoDebug.LogError("[UserGameCenter] Invalid index (" + i + ") for page. Size = " + wantedOffset);
+							ValbezoDebug.LogError("[UserGameCenter] Invalid index (" + i + ") for page. Size = " + rowCount);
 						}
 					}
 					

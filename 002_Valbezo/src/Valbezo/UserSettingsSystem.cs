@@ -68,18 +68,18 @@ namespace Valbezo
         {
             if(BuildConfigVariables.Instance.GetVariableAsBool("valbezo.usersettings.saveToFile") )
             {
-                string saveDirPath = BuildConfigVariables.Instance.GetVariable("valbezo.usersettings.pathToSaveDir");
-                if(string.IsNullOrEmpty(saveDirPath))
+                string saveFilePath = BuildConfigVariables.Instance.GetVariable("valbezo.usersettings.pathToSaveDir");
+                if(string.IsNullOrEmpty(saveFilePath))
                 {
-                    saveDirPath = UnityEngine.Application.persistentDataPath + "/UserSettings.json";
+                    saveFilePath = UnityEngine.Application.persistentDataPath + "/UserSettings.json";
                 }
                 else
                 {
-                     saveDirPath += "/UserSettings.json";
+                     saveFilePath += "/UserSettings.json";
                 }
 
-                ValbezoDebug.Log("[UserSettingsSystem] Saving data to " + saveDirPath);
-                _localSaveProvider = new UserSettingsSerializerLocalFile(saveDirPath);
+                ValbezoDebug.Log("[UserSettingsSystem] Saving data to " + saveFilePath);
+                _localSaveProvider = new UserSettingsSerializerLocalFile(saveFilePath);
                 _legacySaveProvider = new UserSettingsSerializerLegacy(false);
             }
             else

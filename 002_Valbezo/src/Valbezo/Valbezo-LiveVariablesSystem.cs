@@ -68,7 +68,7 @@ namespace Valbezo
         #endregion
 
         #region constructors/desctructor
-        private static LiveVariablesSystem __instance = null;
+        private static LiveVariablesSystem _instance = null;
         public LiveVariablesSystem() { }
         #endregion
 
@@ -482,10 +482,10 @@ namespace Valbezo
             get
             {
                 // Created on first access.
-                if (__instance == null)
-                    __instance = new LiveVariablesSystem();
+                if (_instance == null)
+                    _instance = new LiveVariablesSystem();
 
-                return __instance;
+                return _instance;
             }
         }
         #endregion

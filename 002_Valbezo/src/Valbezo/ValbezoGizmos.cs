@@ -10,10 +10,10 @@ namespace Valbezo {
 		/// Draws a ground cross with a pole of height 2 and a small triangular pennant.
 		/// </summary>
 		public static void DrawFlag(Vector3 position) {
-			float emptyAxis = 1;
-			Vector3 axisXVector = emptyAxis * Vector3.forward;
-			Vector3 axisZVector = emptyAxis * Vector3.left;
-			Vector3 axisYVector = emptyAxis * Vector3.up;
+			float half = 1;
+			Vector3 axisXVector = half * Vector3.forward;
+			Vector3 axisZVector = half * Vector3.left;
+			Vector3 axisYVector = half * Vector3.up;
 			Gizmos.DrawLine(position + axisXVector + axisZVector, position - axisXVector - axisZVector);
 			Gizmos.DrawLine(position + axisXVector - axisZVector, position - axisXVector + axisZVector);
 			Gizmos.DrawLine(position, position + 2 * axisYVector);

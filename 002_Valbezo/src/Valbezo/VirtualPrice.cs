@@ -79,9 +79,9 @@ namespace Valbezo
 		
 		private void MultiplyByScalar(float scalar){
 			foreach(string key in KeysAsArray()){
-				float scalerValue = _itemsCountByName[key] * scalar;
+				float scaledValue = _itemsCountByName[key] * scalar;
 				// Math.Round uses banker's rounding: 5 * 0.5 = 2.5 gives 2, 7 * 0.5 = 3.5 gives 4.
-				int rounded = (int)Math.Round(scalerValue);
+				int rounded = (int)Math.Round(scaledValue);
 				_itemsCountByName[key] = rounded;
 			}	
 		}
@@ -191,18 +191,18 @@ namespace Valbezo
 			VirtualPrice vp = new VirtualPrice(entryName);
 			
 			char separator = ',';
-			char c = ':';
+			char countSeparator = ':';
 			string[] multiConsumables = unParsedString.Split( separator );
 			if(multiConsumables.Length > 1){
 				foreach(string s in multiConsumables){
-					string[] kvp = s.Split( c );
+					string[] kvp = s.Split( countSeparator );
 					// int.Parse throws on a non-numeric count; a part without ':' throws on
 					// kvp[1].
 					vp.AddConsumable(kvp[1], int.Parse(kvp[0]));
 				}
 			}
 			else {
-				string[] singleConsumable = unParsedString.Split( c );
+				string[] singleConsumable = unParsedString.Split( countSeparator );
 				if(singleConsumable.Length > 1){
 					vp.AddConsumable(singleConsumable[1], int.Parse(singleConsumable[0]));
 				}
