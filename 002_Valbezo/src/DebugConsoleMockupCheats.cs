@@ -105,7 +105,7 @@ public class DebugConsoleMockupCheats : MonoBehaviour, IDebugConsoleModule
     string argsString;
     // Every element of args must be a string or null, because Cast<string> throws on any other
     // type.
-    string[] argsStrings = args.Cast<string>().ToList().ToArray();
+    string[] argsStrings = args.Cast<string>().ToArray();
     argsString = string.Join(", ", argsStrings);
     ValbezoDebug.Log("[DebugConsole" + _nameAsCategory + "#CheatCommands] Arguments: " + argsString);
   }

@@ -122,7 +122,7 @@ public class DebugConsoleShop : MonoBehaviour, IDebugConsoleModule
     if (args.Length > 0)
     {
       string itemId = args[0] as string;
-      GameItem item = Shop.Instance.GetGameItem(itemId) as GameItem;
+      GameItem item = Shop.Instance.GetGameItem(itemId);
       item.Give(1);
     }
     else

@@ -51,12 +51,12 @@ public class HUDFacebookStage : MenuStage
 	
 	private void OnGARTAROLikeClick()
 	{
-		Application.OpenURL("https://www.facebook.com/100000000000002");
+		Application.OpenURL("https://www.facebook.com/" + _gartaroID);
 	}
 
 	private void OnValbezoLikeClick()
 	{
-		Application.OpenURL("https://www.facebook.com/100000000000001");
+		Application.OpenURL("https://www.facebook.com/" + _valbezoID);
 	}
 
 	private void OnConnectClick()

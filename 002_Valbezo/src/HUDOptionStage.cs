@@ -97,8 +97,7 @@ public class HUDOptionStage : MenuStage
 		{
 			// Each quality step is 0.2 of the slider, so config 3 shows as 0.6 and config 5 as
 			// 1.0.
-			float value = (float)Valbezo.QualityConfigSystem.Instance.CurrentConfig * 0.2f;
-			return value;
+			return (float)Valbezo.QualityConfigSystem.Instance.CurrentConfig * 0.2f;
 		}
 		set
 		{
@@ -114,8 +113,7 @@ public class HUDOptionStage : MenuStage
 			
 			if(_qualitySlide != null)
 			{
-				float newVal = ((float)conf) * 0.2f;
-				_qualitySlide.value = newVal;
+				_qualitySlide.value = (float)conf * 0.2f;
 			}
 			
 			if(_qualityLabel != null)

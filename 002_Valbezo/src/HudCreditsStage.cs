@@ -48,7 +48,7 @@ public class HUDCreditsStage : MenuStage
 		_yPos = 0;
 		LoadConfigXml();
 
-		((UIPanel)GetComponent<UIPanel>()).baseClipRegion = new Vector4(0f, 0f, _uiHeight * Screen.width / Screen.height, _uiHeight);
+		GetComponent<UIPanel>().baseClipRegion = new Vector4(0f, 0f, _uiHeight * Screen.width / Screen.height, _uiHeight);
 
 		return true;
 	}

@@ -58,8 +58,7 @@ public class LiveVariablesTest : MonoBehaviour
 		// The path goes to Resources.Load unchanged, extension included. If the load finds
 		// nothing, the cast gives null and reading .text throws here.
 		TextAsset txtAsset = (TextAsset)Resources.Load(sResourcePath);
-		LiveVariables new_var = new LiveVariables(txtAsset.text);
-		return new_var;
+		return new LiveVariables(txtAsset.text);
 	}
 
 	/// <summary>

@@ -26,7 +26,7 @@ public class Parabol2D : Abstract2DFunction
     /// </summary>
     public override Vector3 InitForProjectile(Vector3 vFrom, Vector3 vAim, params float[] argsControl)
     {
-        float hb = (float)argsControl[0];
+        float hb = argsControl[0];
         float k = vFrom.y + hb - vAim.y;
         float hb2 = (vFrom.y - vAim.y) / k;
         float rx0;

@@ -515,7 +515,7 @@ public class SystemsInitializationStage : ConcurentStages, IUserGameCenterConfig
         _withinInitialization = true;
         // The result value is ignored, so the sequence goes on whether the login succeeds or
         // fails.
-        UserGameCenter.Instance.Initialize(this, (Valbezo.EUserGameCenterResult EUserGameCenterResult) => {
+        UserGameCenter.Instance.Initialize(this, (Valbezo.EUserGameCenterResult result) => {
             _withinInitialization = false;
         });
     }
@@ -622,7 +622,7 @@ public class SystemsInitializationStage : ConcurentStages, IUserGameCenterConfig
 
             for (int j = 0; j < 1024; ++j)
             {
-                ((object[])table[i])[j] = new byte[1024];
+                subtable[j] = new byte[1024];
             }
         }
     }

@@ -38,7 +38,7 @@ public class ValbezoGetMoreGames {
     private void Init()
     {
         _coroutinerGameObject = new GameObject("ValbezoGetMoreGamesCoroutiner");
-        WebCoroutiner _webCoroutineComponent = _coroutinerGameObject.AddComponent<WebCoroutiner>() as WebCoroutiner;
+        _coroutinerGameObject.AddComponent<WebCoroutiner>();
 
 
 
@@ -60,9 +60,7 @@ public class ValbezoGetMoreGames {
 
         string json = MiniJSON.Json.Serialize(dict);
         byte[] body = encoding.GetBytes(EncryptorDecryptor.Instance.EncryptAndBase64(json, null));
-        WWW www = new WWW(url, body);
-
-        return www;
+        return new WWW(url, body);
     }
 
 
