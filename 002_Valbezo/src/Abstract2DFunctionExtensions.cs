@@ -9,7 +9,7 @@ public static class Abstract2DFunctionExtensions
     /// </summary>
     public static void CreateArrow01(this Abstract2DFunction self, int step, float beginArrowTime, float arrowWidth, float endArrowWidth, Material arrowMaterial)
     {
-        MeshFilter mesh = self.gameObject.AddComponent<MeshFilter>();
+        MeshFilter meshFilter = self.gameObject.AddComponent<MeshFilter>();
         MeshRenderer meshRenderer = self.gameObject.AddComponent<MeshRenderer>();
         meshRenderer.material = arrowMaterial;
 
@@ -154,6 +154,6 @@ public static class Abstract2DFunctionExtensions
         normals[indexPrevPosPlus] = rightNormal;
         normals[index1StartArrow] = rightNormal;
         arrowMesh.normals = normals;
-        mesh.mesh = arrowMesh;
+        meshFilter.mesh = arrowMesh;
     }
 }

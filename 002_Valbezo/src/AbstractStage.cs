@@ -30,7 +30,7 @@ public abstract class AbstractStage : MonoBehaviour
 	public bool				StageIsActive					{ get { return _stageIsActive; } }
 	
 	// helper methods called by the parent stage
-	public void GatherInitializationList(AbstractStage parentStage, ref List<AbstractStage> _gatheredStageToInit)
+	public void GatherInitializationList(AbstractStage parentStage, ref List<AbstractStage> gatheredStageToInit)
 	{
 		// A second gather only logs a warning, so the first parent that gathered this stage stays
 		// recorded as its parent.
@@ -53,8 +53,8 @@ public abstract class AbstractStage : MonoBehaviour
 			
 			// The stage is added before its children, so the list runs parent first and then
 			// children in gather order.
-			_gatheredStageToInit.Add (this);
-			OnGatherInitializationList (ref _gatheredStageToInit);
+			gatheredStageToInit.Add (this);
+			OnGatherInitializationList (ref gatheredStageToInit);
 			
 			_gatheredIntoInitializationList = true;
 		}
@@ -114,7 +114,7 @@ public abstract class AbstractStage : MonoBehaviour
 	}
 	
 	// callbacks defined by concrete stage
-	protected virtual void OnGatherInitializationList(ref List<AbstractStage> _gatheredStageToInit) {}
+	protected virtual void OnGatherInitializationList(ref List<AbstractStage> gatheredStageToInit) {}
 	protected virtual bool OnInit() { return true; }
 
 	protected virtual void OnEnterStage() { }

@@ -5,7 +5,7 @@ public class AmortizedRandomShake : CameraFx
 	//camera effect filter parameters
 	private float _inverseSquarredCameraFadeDistance													= 0;
 
-	private Transform _t;
+	private Transform _target;
 	private bool _looping
 	;
 	private float _scale;
@@ -32,18 +32,18 @@ public class AmortizedRandomShake : CameraFx
 
 	private static Vector3 LinearRandomShake(float totalRatio)
 	{
-		// Despite the names, upperIndex is the floor position and lowerIndex is it wrapped into
-		// range, e.g. ratio 1.3 with 8 points gives 10 and 2.
-		int upperIndex = Mathf.FloorToInt(totalRatio * CameraFx._randomShakeNormalizedPoints.Length);
-		int lowerIndex = upperIndex % CameraFx._randomShakeNormalizedPoints.Length;
+		// step is the floor position and index is it wrapped into range, e.g. ratio 1.3 with 8
+		// points gives 10 and 2.
+		int step = Mathf.FloorToInt(totalRatio * CameraFx._randomShakeNormalizedPoints.Length);
+		int index = step % CameraFx._randomShakeNormalizedPoints.Length;
 
 		// Fraction between the two points, e.g. 10.4 - 10 = 0.4, giving 0.4 of point 3 and 0.6 of
 		// point 2.
-		float lowerValue = totalRatio * CameraFx._randomShakeNormalizedPoints.Length - upperIndex;
+		float fraction = totalRatio * CameraFx._randomShakeNormalizedPoints.Length - step;
 
-		int upperRankIndex = (lowerIndex + 1) % CameraFx._randomShakeNormalizedPoints.Length;
+		int nextIndex = (index + 1) % CameraFx._randomShakeNormalizedPoints.Length;
 
-		return lowerValue * CameraFx._randomShakeNormalizedPoints[upperRankIndex] + (1 - lowerValue) * CameraFx._randomShakeNormalizedPoints[lowerIndex];
+		return fraction * CameraFx._randomShakeNormalizedPoints[nextIndex] + (1 - fraction) * CameraFx._randomShakeNormalizedPoints[index];
 	}
 
 	private void Init(float scale, float frequency, float duration, float amortizement, float startDuration, float fadeDistance, Transform t, Transform camera, bool looping)
@@ -51,7 +51,7 @@ public class AmortizedRandomShake : CameraFx
 		// A zero fade distance gives infinity here; that only matters when both a target and a
 		// camera are set.
 		_inverseSquarredCameraFadeDistance													= 1.0f / (fadeDistance*fadeDistance);
-		_t = t;
+		_target = t;
 		_looping = looping;
 		_scale = scale;
 		_amortizement = amortizement;
@@ -110,22 +110,22 @@ public class AmortizedRandomShake : CameraFx
 		}
 
 		// start transition -- shake increase in magnitude within a certain time
-		float startEndRatio = Mathf.Clamp(_currentRatio * _inverseEndStartRatio, 0f, 1f);
+		float rampInFactor = Mathf.Clamp(_currentRatio * _inverseEndStartRatio, 0f, 1f);
 		
 		//Camera effect filter on the node fx ---> parameter _inverseFadeDistance																				
 		float cameraCamShakeAmplitude = 1.0f;																				
 
-		if(_t != null && _camera != null)																				
+		if(_target != null && _camera != null)																				
 		{																				
 			// Squared distance is compared with the squared fade distance, so the amplitude fades
 			// with squared distance, reaching 0 at the fade distance.
-			float distance = (_t.position - _camera.position).sqrMagnitude;																			
+			float sqrDistance = (_target.position - _camera.position).sqrMagnitude;																			
 																																										
 			//Determine the fx amplitude according the distance with the camera ( farther the object is the less the fx is perceived )
-			cameraCamShakeAmplitude = 1.0f - Mathf.Clamp((distance) * _inverseSquarredCameraFadeDistance, 0.0f, 1.0f);
+			cameraCamShakeAmplitude = 1.0f - Mathf.Clamp((sqrDistance) * _inverseSquarredCameraFadeDistance, 0.0f, 1.0f);
 		}
 		
 		// Every factor lies in 0..1, so scale is the largest possible offset.
-		return _scale * startEndRatio * cameraCamShakeAmplitude * amortizationfactor * LinearRandomShake(_currentRatio);
+		return _scale * rampInFactor * cameraCamShakeAmplitude * amortizationfactor * LinearRandomShake(_currentRatio);
 	}
 }

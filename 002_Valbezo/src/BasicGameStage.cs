@@ -58,12 +58,12 @@ public class BasicGameStage : PausableStage
 		OnEnterStage();
 	}
 
-	protected override void OnGatherInitializationList(ref List<AbstractStage> _gatheredStageToInit)
+	protected override void OnGatherInitializationList(ref List<AbstractStage> gatheredStageToInit)
 	{
-		_gameplayStage.GatherInitializationList(this, ref _gatheredStageToInit);
-		_inGameMenuStage.GatherInitializationList(this, ref _gatheredStageToInit);
-		_pauseMenuStage.GatherInitializationList(this, ref _gatheredStageToInit);
-		_gameOverStage.GatherInitializationList(this, ref _gatheredStageToInit);
+		_gameplayStage.GatherInitializationList(this, ref gatheredStageToInit);
+		_inGameMenuStage.GatherInitializationList(this, ref gatheredStageToInit);
+		_pauseMenuStage.GatherInitializationList(this, ref gatheredStageToInit);
+		_gameOverStage.GatherInitializationList(this, ref gatheredStageToInit);
 	}
 	
 	protected override void OnEnterStage()

@@ -131,11 +131,11 @@ public class DebugConsoleUserSettings : MonoBehaviour, IDebugConsoleModule
         }
     }
 
-    public List<string> SetSaveLoadServerFakeResultParams(List<string> _params)
+    public List<string> SetSaveLoadServerFakeResultParams(List<string> chosenArguments)
     {
         // With no argument chosen yet, every EUserSettingsResult name is offered; once one is
         // picked, null signals no further suggestions.
-        if (_params.Count == 0)
+        if (chosenArguments.Count == 0)
         {
             var allEnumStrings = System.Enum.GetNames(typeof(EUserSettingsResult));
             var asList = new List<string>(allEnumStrings);
@@ -174,8 +174,8 @@ public class DebugConsoleUserSettings : MonoBehaviour, IDebugConsoleModule
         // top-right corner.
         if (UserSettingsSystem.CurrentSave.GetStoredValue(EEnvDict.Player, "TestForDistantSave", out distantVar))
         {
-            Rect fpsTextPos = new Rect(Screen.width - 90, 2, 80, 80);
-            GUI.Label(fpsTextPos, "DistantVar : " + distantVar, _textStyle);
+            Rect textPos = new Rect(Screen.width - 90, 2, 80, 80);
+            GUI.Label(textPos, "DistantVar : " + distantVar, _textStyle);
         }
     }
 }

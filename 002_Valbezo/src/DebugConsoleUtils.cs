@@ -19,11 +19,11 @@ public class DebugConsoleUtils : MonoBehaviour, IDebugConsoleModule
     /// Real time at which the current FPS counting window began; at zero, the first window is
     /// measured from startup.
     /// </summary>
-    private float timeA;
+    private float _fpsWindowStart;
     /// <summary>
     /// Frames counted so far in the current window.
     /// </summary>
-    private int fps;
+    private int _framesInWindow;
     /// <summary>
     /// Last completed window's frame count, which is the value shown on screen.
     /// </summary>
@@ -139,14 +139,14 @@ public class DebugConsoleUtils : MonoBehaviour, IDebugConsoleModule
 
     public void ForceGraphicConfig(object[] args)
     {
-        string firtArg = args[0].ToString();
+        string firstArg = args[0].ToString();
 
         // Compares the argument with every QualityConfig name; a name with no match leaves the
         // current config unchanged without any message.
-        foreach (QualityConfig _config in System.Enum.GetValues(typeof(QualityConfig)))
+        foreach (QualityConfig config in System.Enum.GetValues(typeof(QualityConfig)))
         {
-            if(firtArg == _config.ToString())
-                QualityConfigSystem.Instance.CurrentConfig = _config;
+            if(firstArg == config.ToString())
+                QualityConfigSystem.Instance.CurrentConfig = config;
         }
 
         
@@ -157,19 +157,19 @@ public class DebugConsoleUtils : MonoBehaviour, IDebugConsoleModule
     /// ---- GUI ----
     private void Update()
     {
-        // Frames counted while under one second of real time since timeA; realtimeSinceStartup
+        // Frames counted while under one second of real time since _fpsWindowStart; realtimeSinceStartup
         // keeps the count unaffected by timeScale.
-        if (Time.realtimeSinceStartup - timeA <= 1f)
+        if (Time.realtimeSinceStartup - _fpsWindowStart <= 1f)
         {
-            fps++;
+            _framesInWindow++;
         }
         else
         {
             // The +1 counts the frame that closed the window: 59 counted frames followed by the
             // crossing frame shows 60.
-            lastFPS = fps + 1;
-            timeA = Time.realtimeSinceStartup;
-            fps = 0;
+            lastFPS = _framesInWindow + 1;
+            _fpsWindowStart = Time.realtimeSinceStartup;
+            _framesInWindow = 0;
         }
     }
     private void OnGUI()

@@ -97,8 +97,8 @@ public class HUDTitleStage : MenuStage
 		}
 
 		// If logout was done elsewhere (in the more game), refresh the buttons.
-		foreach (var go in _perGameCenterButtons) {
-			go.RefreshSignInButton();
+		foreach (var buttons in _perGameCenterButtons) {
+			buttons.RefreshSignInButton();
 		}
 
 		//Display singleton GooglePopup if connect with failed while lauching game
@@ -127,10 +127,10 @@ public class HUDTitleStage : MenuStage
 	{
 		bool oneGameCenterUser = false;
 
-		foreach (var go in _perGameCenterButtons) {
+		foreach (var buttons in _perGameCenterButtons) {
 			// Manage is called first so every button group updates even after one has already
 			// returned true.
-			oneGameCenterUser = go.Manage () || oneGameCenterUser;
+			oneGameCenterUser = buttons.Manage () || oneGameCenterUser;
 		}
 
 		if (_gameCenterCommonBackground != null)
@@ -288,7 +288,7 @@ public class HUDTitleStage : MenuStage
             }
 			else
 			{
-                SafeDestroyAllButtons();
+                HideAllButtons();
                 return false;
             }
         }
@@ -302,7 +302,7 @@ public class HUDTitleStage : MenuStage
             }
         }
 
-        private void SafeDestroyAllButtons()
+        private void HideAllButtons()
         {
             if(_accessGameCenterButton != null)
             {

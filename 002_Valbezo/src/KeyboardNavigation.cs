@@ -243,7 +243,7 @@ public class KeyboardNavigation : MonoBehaviour
             // The first Validate press only picks a starting button; a button outside the open
             // popup counts as no selection.
             if (CurrentButton == null || !CurrentButton.enabled || !CurrentButton.gameObject.activeInHierarchy ||
-               (NotificationsManager.DisplayingPopup && !IsChilOf(NotificationsManager.CurrentPopup.transform, CurrentButton.transform)))
+               (NotificationsManager.DisplayingPopup && !IsChildOf(NotificationsManager.CurrentPopup.transform, CurrentButton.transform)))
             {
                 FindDefaultButton();
             }
@@ -669,11 +669,11 @@ public class KeyboardNavigation : MonoBehaviour
     /// <summary>
     /// Also true when child is parent itself.
     /// </summary>
-    private static bool IsChilOf(Transform parent, Transform child)
+    private static bool IsChildOf(Transform parent, Transform child)
     {
         if (child == null) return false;
         if (parent == child) return true;
-        return IsChilOf(parent, child.parent);
+        return IsChildOf(parent, child.parent);
     }
 
     #endregion

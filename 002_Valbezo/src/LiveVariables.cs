@@ -313,8 +313,8 @@ public class LiveVariables : IEnumerable<KeyValuePair<string, object>>
             string categoryName = ROOT_CATEGORY;
             for (int i = 0; i < path.Length; ++i)
             {
-                string tmpCategoryName = path[i];
-                string fullpath = (i == 0) ? tmpCategoryName : categoryName + PATH_SEPARATOR + tmpCategoryName;
+                string segment = path[i];
+                string fullpath = (i == 0) ? segment : categoryName + PATH_SEPARATOR + segment;
                 // Only the last segment names a variable; every earlier prefix names a category.
                 Dictionary<string, List<string>> dict = (i == path.Length - 1) ? _variablesNameByCategory : _categoriesNameByCategory;
 

@@ -107,16 +107,16 @@ public class PurchaseDisplayer : AbstractShopDisplayer
 	/// </summary>
 	public string GenerateTags()
 	{
-		string sprite = string.Empty;
+		string tags = string.Empty;
 		
 		if(_titleLabel != null && _titleLabel.KeyLoc != null && _titleLabel.KeyLoc != string.Empty)
 		{
-			sprite += "\t\t\t<Tag>TitleKeyLoc@" + _titleLabel.KeyLoc + "</Tag>\n";
+			tags += "\t\t\t<Tag>TitleKeyLoc@" + _titleLabel.KeyLoc + "</Tag>\n";
 		}
 		
 		if(_descLabel != null && _descLabel.KeyLoc != null && _descLabel.KeyLoc != string.Empty)
 		{
-			sprite += "\t\t\t<Tag>DescriptionKeyLoc@" + _descLabel.KeyLoc + "</Tag>\n";
+			tags += "\t\t\t<Tag>DescriptionKeyLoc@" + _descLabel.KeyLoc + "</Tag>\n";
 		}
 		
 		if( _sprite != null
@@ -126,7 +126,7 @@ public class PurchaseDisplayer : AbstractShopDisplayer
 		{
 			// Sprite tag value is name, local x, y, z, width, height; for example
 			// "Coin,0,12.5,0,64,64".
-			sprite += "\t\t\t<Tag>Sprite@" + _sprite.spriteName + "," +
+			tags += "\t\t\t<Tag>Sprite@" + _sprite.spriteName + "," +
 					_sprite.transform.localPosition.x + "," +
 					_sprite.transform.localPosition.y + "," +
 					_sprite.transform.localPosition.z + "," +
@@ -136,10 +136,10 @@ public class PurchaseDisplayer : AbstractShopDisplayer
 		
 		if(_buttonLabel != null && _buttonLabel.KeyLoc != null && _buttonLabel.KeyLoc != string.Empty)
 		{
-			sprite += "\t\t\t<Tag>ButtonKeyLoc@" + _buttonLabel.KeyLoc + "</Tag>\n";
+			tags += "\t\t\t<Tag>ButtonKeyLoc@" + _buttonLabel.KeyLoc + "</Tag>\n";
 		}
 		
-		return sprite;
+		return tags;
 	}
 
 	public void OnBuy()

@@ -465,12 +465,12 @@ public class SimpleFx : AbstractStoppableFx
 		/// </summary>
 		public override void Finish()
 		{
-			AnimationState at = _animationObject[_chosenClip]; 
-			at.enabled = true;
-			at.time = 0;
-			at.weight = 1;
+			AnimationState state = _animationObject[_chosenClip]; 
+			state.enabled = true;
+			state.time = 0;
+			state.weight = 1;
 			_animationObject.Sample();
-			at.enabled = false;
+			state.enabled = false;
 		}
 	}
 

@@ -22,7 +22,7 @@ public abstract class SlidableMenuStage : MenuStage
 
 
     private bool _shouldResetPosition = false;
-    private bool _isCorrect = false;
+    private bool _isConfigured = false;
 
     private List<GameObject> _content = new List<GameObject>();
     private List<GameObject> _activeContent = new List<GameObject>();
@@ -46,7 +46,7 @@ public abstract class SlidableMenuStage : MenuStage
 
             if (_contentPrefab != null && _uiGrid != null && _draggablePanel != null && _contentPrefab.GetComponent<UIDragScrollView>() != null)
             {
-                _isCorrect = true;
+                _isConfigured = true;
                 _firstInit = false;
             }
             else
@@ -54,7 +54,7 @@ public abstract class SlidableMenuStage : MenuStage
                 ValbezoDebug.LogError("[Menu.Sliding] Not configured!");
                 _firstInit = false;
                 // Returning true ends init for a stage that is not set up; later calls skip the
-                // set-up check and keep _isCorrect false.
+                // set-up check and keep _isConfigured false.
                 return true;
             }
         }
@@ -67,14 +67,14 @@ public abstract class SlidableMenuStage : MenuStage
         // Init new prefabs if needed.
         for (int i = maxPossible, max = Mathf.Min(maxRequired, maxPossible + _maxNumberOfElementsPerInitialization); i < max; ++i)
         {
-            GameObject ctt = NGUITools.AddChild(gameObject, _contentPrefab.gameObject);
+            GameObject item = NGUITools.AddChild(gameObject, _contentPrefab.gameObject);
             // The numeric suffix sets the order of items in the grid; inverse sorting counts down
             // from maxRequired.
-            ctt.name += _inverseSorting ? (maxRequired - i).ToString("000") : i.ToString("000"); // Sort the items on the draggable menu.
-            _content.Add(ctt);
+            item.name += _inverseSorting ? (maxRequired - i).ToString("000") : i.ToString("000"); // Sort the items on the draggable menu.
+            _content.Add(item);
 
             // Check prefab across collider size and cell size...
-            BoxCollider collider = ctt.GetComponent<BoxCollider>();
+            BoxCollider collider = item.GetComponent<BoxCollider>();
             if (collider == null)
             {
                 ValbezoDebug.LogError("[Menu.Sliding] no collider on DragPanelContent. The ");
@@ -83,7 +83,7 @@ public abstract class SlidableMenuStage : MenuStage
             {
                 ValbezoDebug.LogWarning("[Menu.Sliding] DragPanelContent has a different size than UIGrid cell size...");
             }
-            NGUITools.SetActive(ctt, false);
+            NGUITools.SetActive(item, false);
         }
 
         // False tells the caller to call OnInit again until every item exists.
@@ -99,7 +99,7 @@ public abstract class SlidableMenuStage : MenuStage
 
     public virtual void RefreshMenu()
     {
-        if (!_isCorrect)
+        if (!_isConfigured)
         {
             ValbezoDebug.LogError("[SlidableMenuStage] Not configured! ( OnEnter )");
             return;

@@ -24,7 +24,7 @@ public class ValbezoGartaroAdsAndroidManager : MonoBehaviour {
         if (_callbackShowInterstitial != null)
         {
             // Only the exact status "success" counts as true; any other value is a failure.
-            bool result = status == "success" ? true : false;
+            bool result = status == "success";
             _callbackShowInterstitial(result);
             _callbackShowInterstitial = null;
         }
@@ -35,7 +35,7 @@ public class ValbezoGartaroAdsAndroidManager : MonoBehaviour {
 
         if (_callbackCacheInterstitial != null)
         {
-            bool result = status == "success" ? true : false;
+            bool result = status == "success";
             _callbackCacheInterstitial(result);
             _callbackCacheInterstitial = null;
         }
@@ -50,9 +50,9 @@ public class ValbezoGartaroAdsAndroidManager : MonoBehaviour {
 
         // Expects "SDK/amount"; the SDK part becomes the OfferData context. If the amount does not
         // parse, TryParse leaves 0, and Ads drops zero results.
-        string[] componants = sSDKAndAmount.Split('/');
-        string sSDK = componants[0];
-        int.TryParse(componants[1], out amount);
+        string[] parts = sSDKAndAmount.Split('/');
+        string sSDK = parts[0];
+        int.TryParse(parts[1], out amount);
 
         if (_currentOfferwallCoinsReceived != null)
         {

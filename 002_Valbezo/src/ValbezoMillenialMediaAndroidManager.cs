@@ -14,8 +14,8 @@ public class ValbezoMillenialMediaAndroidManager : MonoBehaviour
 				ValbezoDebug.Log ("[Ads] MillenialMedia.OnShowInterstitial returned: "+status);
 				if( _callbackShowInterstitial != null)
 				{
-						bool bSun=status=="success";
-						_callbackShowInterstitial(bSun);
+						bool success=status=="success";
+						_callbackShowInterstitial(success);
 						_callbackShowInterstitial=null;		
 				}
 		}
@@ -24,8 +24,8 @@ public class ValbezoMillenialMediaAndroidManager : MonoBehaviour
 				ValbezoDebug.Log ("[Ads] MillenialMedia.OnCacheInterstitial returned: "+status);
 				if( _callbackCacheInterstitial != null)
 				{
-						bool bSun=status=="success";
-						_callbackCacheInterstitial(bSun);
+						bool success=status=="success";
+						_callbackCacheInterstitial(success);
 						_callbackCacheInterstitial=null;		
 				}
 		}
