@@ -59,6 +59,7 @@ namespace StubsAndroid
 		private bool _signedIn = false;
 		private string _filePath;
 		private SavedState _state;
+		private List<OtherPlayer> _otherPlayers;
 		private Dictionary<int, Page> _pages = new Dictionary<int, Page>();
 
 		/// <summary>
@@ -78,6 +79,8 @@ namespace StubsAndroid
 		{
 			_filePath = FilePath;
 			_state = Load(_filePath);
+			string playersPath = Environment.GetEnvironmentVariable("GAME_LEADERBOARD_PLAYERS");
+			_otherPlayers = string.IsNullOrEmpty(playersPath) ? new List<OtherPlayer>() : JsonSerializer.Deserialize<List<OtherPlayer>>(File.ReadAllText(playersPath));
 		}
 
 		#region Sign in
@@ -213,9 +216,7 @@ namespace StubsAndroid
 			{
 				rows.Add(new Row { name = getPlayerName(), score = myScore, linkType = "me" });
 			}
-			string playersPath = Environment.GetEnvironmentVariable("GAME_LEADERBOARD_PLAYERS");
-			List<OtherPlayer> players = string.IsNullOrEmpty(playersPath) ? new List<OtherPlayer>() : JsonSerializer.Deserialize<List<OtherPlayer>>(File.ReadAllText(playersPath));
-			foreach (OtherPlayer player in players)
+			foreach (OtherPlayer player in _otherPlayers)
 			{
 				long score;
 				if (player.scores.TryGetValue(leaderboardId, out score) && (!friendsOnly || player.friend))
