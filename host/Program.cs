@@ -19,9 +19,10 @@ public static class Program
 			LiveVariablesServer.Start(serverUrl);
 		// GAME_START_SCENE=Loader starts with the loader scene, as the phone build does; Downloader
 		// with the expansion downloader scene, as the phone build that ships an expansion file does.
-		if(Environment.GetEnvironmentVariable("GAME_START_SCENE") == LoaderScene.Name)
+		string startScene = Environment.GetEnvironmentVariable("GAME_START_SCENE");
+		if(startScene == LoaderScene.Name)
 			LoaderScene.Start();
-		else if(Environment.GetEnvironmentVariable("GAME_START_SCENE") == DownloaderScene.Name)
+		else if(startScene == DownloaderScene.Name)
 			DownloaderScene.Start();
 		else
 			GameScene.Build();
