@@ -3,7 +3,6 @@
  * it, so a request still waiting can be withdrawn by type. The server's address comes from the
  * build configuration (valbezo.livevariables.url); without it requests answer with an error.
  */
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
