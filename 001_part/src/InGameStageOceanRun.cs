@@ -1191,7 +1191,7 @@ public class InGameStageOceanRun : PausableStage {
 	// Left & Right Tuto
 	private void OnTriggerShouldDoLeftInput(float baseDistance) {
 		SlowTime(baseDistance);
-		_mainCharacter.EnableInput(false, true, false, false);
+		_mainCharacter.EnableInput(true, false, false, false);
 		_mainCharacter.onSwitchLeft += OnSwitchLeft;
 	}
 	private void OnSwitchLeft() {
@@ -1201,7 +1201,7 @@ public class InGameStageOceanRun : PausableStage {
 	}
 	private void OnTriggerShouldDoRightInput(float baseDistance) {
 		SlowTime(baseDistance);
-		_mainCharacter.EnableInput(true, false, false, false);
+		_mainCharacter.EnableInput(false, true, false, false);
 		_mainCharacter.onSwitchRight += OnSwitchRight;
 	}
 	private void OnSwitchRight() {

@@ -679,7 +679,7 @@ public class MainCharacterOceanRun : MonoBehaviour
 
     void SwitchLane(int laneDelta)
     {
-        if ((!_enableSwitchLeft && laneDelta > 0) || (!_enableSwitchRight && laneDelta < 0))
+        if ((!_enableSwitchLeft && laneDelta < 0) || (!_enableSwitchRight && laneDelta > 0))
         {
             ValbezoDebug.Log("[MainCharacterOceanRun] switch input is not enabled");
             return;

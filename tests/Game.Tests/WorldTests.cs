@@ -289,6 +289,19 @@ public class WorldTests : EngineTest
 	}
 
 	[Fact]
+	public void OnlyTheEnabledSwitchMoves()
+	{
+		StartRun(0);
+		Runner.EnableInput(false, true, true, true);
+		Key(KeyCode.LeftArrow);
+		Frames(10);
+		Assert.Equal(MainCharacterOceanRun.ELane.CENTER, Runner.CurrentLane);
+		Key(KeyCode.RightArrow);
+		Frames(10);
+		Assert.Equal(MainCharacterOceanRun.ELane.RIGHT, Runner.CurrentLane);
+	}
+
+	[Fact]
 	public void HeldArrowRepeatsAfterOneSecond()
 	{
 		StartRun(0);
