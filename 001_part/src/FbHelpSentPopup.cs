@@ -56,7 +56,6 @@ public class FbHelpSentPopup : PopupWithFbPicts
 			// _containerFriends must be at least as long as _FbPlaceHolder.
 			_containerFriends[i].SetActive(i < friendsList.Count);
 		}
-		// nbGot is never reset, so counts from an earlier showing of this popup are given again.
 		ComputeReward (friendsList.Count);
 		
 		foreach (WeightsProba it in _weights) 
@@ -94,6 +93,9 @@ public class FbHelpSentPopup : PopupWithFbPicts
 	private void ComputeReward(int nRewardToGive)
 	{
 		_rewardsName = new string[nRewardToGive];
+		// Counts from an earlier showing of this popup are not given again.
+		foreach (WeightsProba entry in _weights)
+			entry.nbGot = 0;
 		float sumProba = 0.0f;
 		HighLevelGameFlow.LifeInfo currentLifeState = HighLevelGameFlow.GetCurrentLivesInfo();
 		bool maxReachLife = false;
@@ -114,15 +116,16 @@ public class FbHelpSentPopup : PopupWithFbPicts
 			float tirageReward = UnityEngine.Random.value*sumProba;
 			float cut = 0.0f;
 			int nCut = -1;
-			// Walks cumulative weights until they pass the draw; a draw of exactly 0 leaves nCut
-			// at -1 and the index below throws.
-			while (cut<tirageReward && nCut < _weights.Length-1) 
+			// Walks cumulative weights until they pass the draw, so a draw of exactly 0 still
+			// picks an entry.
+			while (cut<=tirageReward && nCut < _weights.Length-1) 
 			{
 				nCut++;
 				if ((_weights[nCut].title!="hearts") || (maxReachLife==false))
 				{
 					cut+=_weights[nCut].weight;
-				if (_weights[nCut].title=="hearts")
+				// Only hearts that the walk stops on count as a life.
+				if (_weights[nCut].title=="hearts" && cut>tirageReward)
 				{
 					addLife++;
 				}

@@ -249,6 +249,21 @@ public class FacebookTests : MenuTest, IDisposable
 	}
 
 	[Fact]
+	public void AnotherRewardLeavesHeartsInTheDraw()
+	{
+		Boot();
+		FacebookSystem.Instance.Login();
+		HighLevelGameFlow.GetCurrentLivesInfo();
+		Shop.Instance.GetGameItem("RefillOneLifeItem").SetOwnedCount(4);
+		UnityEngine.Random.seed = 2;
+
+		NotificationsManager.AskForPopup(GameScene.FbHelpSentPrefab, new object[] { new List<string> { "1", "2", "3", "4", "5" } });
+
+		Assert.NotEqual("Life", Find("RewardSprite0").GetComponent<UISprite>().spriteName);
+		Assert.Equal(5, Owned("RefillOneLifeItem"));
+	}
+
+	[Fact]
 	public void ARefusedLoginSendsNoHelpRequest()
 	{
 		Boot("\"refuseLogin\": true");
