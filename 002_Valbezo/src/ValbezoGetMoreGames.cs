@@ -111,9 +111,9 @@ public class ValbezoGetMoreGames {
                     {
                         Dictionary<string, object> gameAsDict = game as Dictionary<string, object>;
 
-                        if (gameAsDict != null && gameAsDict.ContainsKey("gameID") && gameAsDict.ContainsKey("pictureURL") && gameAsDict.ContainsKey("pictureURL"))
+                        if (gameAsDict != null && gameAsDict.ContainsKey("gameID") && gameAsDict.ContainsKey("pictureURL") && gameAsDict.ContainsKey("link"))
                         {
-                            listToReturn.Add(new BeanGetMoreGames(gameAsDict["gameID"].ToString(), gameAsDict["pictureURL"].ToString(), gameAsDict["pictureURL"].ToString()));
+                            listToReturn.Add(new BeanGetMoreGames(gameAsDict["gameID"].ToString(), gameAsDict["pictureURL"].ToString(), gameAsDict["link"].ToString()));
 
                         }
                     

@@ -3,7 +3,7 @@
  * machine (System.Net.HttpListener) answering the POSTs under /GetMoreGamesEndPoint.svc/, whose
  * bodies are encrypted as the game's EncryptorDecryptor does (base64 of the IV then AES-CBC over
  * UTF-8 JSON, the key the SHA-256 of the default key text), and encrypting its answers the same way:
- *   getmoregames      {"gameID"}             -> {"games": [{"gameID", "pictureURL"}...]} (the others)
+ *   getmoregames      {"gameID"}             -> {"games": [{"gameID", "pictureURL", "link"}...]} (the others)
  *   updateplayergames {"playerID", "gameID"} -> "Update Ok" (remembers the game as played)
  *   getplayedgames    {"playerID"}           -> {"PlayedGames": [...]}
  * The catalogue is the game ids given to Start; played games are kept in memory.
@@ -92,7 +92,7 @@ public static class GetMoreGamesServer
 				case "getmoregames":
 					JsonArray games = new JsonArray();
 					foreach (string game in _catalogue.Where(g => g != gameID))
-						games.Add(new JsonObject { ["gameID"] = game, ["pictureURL"] = url + "/pictures/" + game + ".png" });
+						games.Add(new JsonObject { ["gameID"] = game, ["pictureURL"] = url + "/pictures/" + game + ".png", ["link"] = url + "/games/" + game });
 					return new JsonObject { ["games"] = games }.ToJsonString();
 				case "updateplayergames":
 					if (!_playedGames.ContainsKey(playerID))

@@ -169,6 +169,7 @@ public class BootTests : EngineTest, IDisposable
 		Assert.True(SpinUntil(() => played != null && games != null));
 		Assert.Equal(new[] { "4201" }, played);
 		Assert.Equal(new[] { "4202", "4203" }, games.Select(g => g.GameID));
+		Assert.Equal(url + "/games/4202", games[0].Link);
 	}
 	#endregion
 
