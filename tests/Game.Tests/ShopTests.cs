@@ -325,6 +325,14 @@ public class ShopTests : MenuTest, IDisposable
 		Assert.Equal(withPromo, shopEntry.Price.DisplayedPrice(shopEntry.PricePromo));
 	}
 
+	[Fact]
+	public void AnItemNotBuyableAloneIsNoEntryOfItsOwn()
+	{
+		BootToTitle();
+		Assert.Null(Shop.Instance.GetShopEntry("StarterX2Item"));
+		Assert.NotNull(Item("StarterX2Item"));
+	}
+
 	[Theory]
 	[InlineData("ContinueItem", 3, true)]
 	[InlineData("NoAdsItem", 1, false)]

@@ -167,8 +167,8 @@ namespace Valbezo
 	            ParseMoneys(moneyCategory);
 	        
                 
-	        // Names of items marked canBeBoughtAlone = false are collected here but not used
-	        // afterwards in this method.
+	        // Names of items marked canBeBoughtAlone = false: their entries leave the shop once the
+	        // packs have summed their prices.
 	        List<string> itemFallingWithinDependentFalseCategory = new List<string>();
 
 	        if (itemCategory != null)
@@ -190,7 +190,8 @@ namespace Valbezo
 	        if (promoCategory != null)
 	            ParsePromos(promoCategory);
 	        
-
+	        foreach (string itemName in itemFallingWithinDependentFalseCategory)
+	            _shopEntries.Remove(itemName);
 	    }
 
 	    /// <summary>
