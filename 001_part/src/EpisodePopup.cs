@@ -71,7 +71,7 @@ public class EpisodePopup : PopupWithFbPicts
 		}
 
 		// Screenshots are indexed from the previous episode, so episode index 1 uses list entry 0;
-		// index 0 passes -1, which the count check does not reject.
+		// index 0 passes -1 and shows no screenshot.
 		DisplayEpisodeScreenshot (_episodeIndex - 1);
 
 		// Throws if the episode index is outside episodesUnlockInfos.
@@ -123,7 +123,7 @@ public class EpisodePopup : PopupWithFbPicts
 
 	private void DisplayEpisodeScreenshot(int episodeId)
 	{
-		if (_screenshotSprite != null && _episodeScreenshotName.Count > episodeId) {
+		if (_screenshotSprite != null && episodeId >= 0 && _episodeScreenshotName.Count > episodeId) {
 			_screenshotSprite.spriteName = _episodeScreenshotName [episodeId];
 			_screenshotSprite.MakePixelPerfect ();
 		}
