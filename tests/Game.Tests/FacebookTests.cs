@@ -233,12 +233,7 @@ public class FacebookTests : MenuTest, IDisposable
 	[InlineData(0, 5)]
 	public void RewardsGiveOneItemPerFriendAndNoLifeBeyondTheMaximum(int lives, int freeLives)
 	{
-		Boot();
-		FacebookSystem.Instance.Login();
-		HighLevelGameFlow.GetCurrentLivesInfo();
-		Shop.Instance.GetGameItem("RefillOneLifeItem").SetOwnedCount(lives);
-		int others = Owned("StarterX2Item") + Owned("StarterSpeedItem");
-		UnityEngine.Random.seed = lives;
+		int others = LoggedInWithLives(lives, lives);
 
 		NotificationsManager.AskForPopup(GameScene.FbHelpSentPrefab, new object[] { new List<string> { "1", "2", "3", "4", "5", "6", "7" } });
 
@@ -251,16 +246,23 @@ public class FacebookTests : MenuTest, IDisposable
 	[Fact]
 	public void AnotherRewardLeavesHeartsInTheDraw()
 	{
-		Boot();
-		FacebookSystem.Instance.Login();
-		HighLevelGameFlow.GetCurrentLivesInfo();
-		Shop.Instance.GetGameItem("RefillOneLifeItem").SetOwnedCount(4);
-		UnityEngine.Random.seed = 2;
+		LoggedInWithLives(4, 2);
 
 		NotificationsManager.AskForPopup(GameScene.FbHelpSentPrefab, new object[] { new List<string> { "1", "2", "3", "4", "5" } });
 
 		Assert.NotEqual("Life", Find("RewardSprite0").GetComponent<UISprite>().spriteName);
 		Assert.Equal(5, Owned("RefillOneLifeItem"));
+	}
+
+	/// <summary>Boots logged in with the lives given and the draws seeded; returns the starter items owned.</summary>
+	int LoggedInWithLives(int lives, int seed)
+	{
+		Boot();
+		FacebookSystem.Instance.Login();
+		HighLevelGameFlow.GetCurrentLivesInfo();
+		Shop.Instance.GetGameItem("RefillOneLifeItem").SetOwnedCount(lives);
+		UnityEngine.Random.seed = seed;
+		return Owned("StarterX2Item") + Owned("StarterSpeedItem");
 	}
 
 	[Fact]
